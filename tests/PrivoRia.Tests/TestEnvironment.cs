@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using TorneLin;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PrivoRia.Tests
+{
+    /// <summary>
+    /// The settings every test runs with: staging on, so every web call goes to 127.0.0.1:5080.
+    /// test.sh gives the run a fresh XDG_CONFIG_HOME.
+    /// </summary>
+    internal static class TestEnvironment
+    {
+        internal const int BackendPort = 5080;
+
+        internal static CMSettings EnsureStagingSettings()
+        {
+            var settings = new CMSettings();
+            if (!settings.IsStaging)
+            {
+                settings.IsStaging = true;
+                settings.Save();
+            }
+            return settings;
+        }
+
+        internal static string SettingsFolder =>
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrivoRia");
+    }
+}
