@@ -13,6 +13,10 @@ namespace TorneLin
         Active,
         InActive,
         LoggedOut,
-        Disconnected
+        Disconnected,
+        /// <summary>
+        /// Not yet known: the add-in has started and no sign-in state has been read.
+        /// </summary>
+        Unknown
     }
 }

@@ -210,7 +210,7 @@ namespace PrivoRia
             {
                 // Visible only on a paid account with a desktop mail merge folder available. This
                 // mirrors the guard in the click handlers.
-                e.Value = (AccountStatus == CMAccountStatus.Paid && DesktopMailMergeManager != null && DesktopMailMergeManager.MailMergeFolder != null);
+                e.Value = (AccountStatus == CMAccountStatus.Active && DesktopMailMergeManager != null && DesktopMailMergeManager.MailMergeFolder != null);
             }
             if (e.PropertyType == ADXRibbonControlPropertyType.Enabled)
             {
@@ -342,7 +342,7 @@ namespace PrivoRia
                     // The paid-account check applies last and can only turn enabled off.
                     if ((bool)e.Value)
                     {
-                        if (AccountStatus != CMAccountStatus.Paid)
+                        if (AccountStatus != CMAccountStatus.Active)
                         {
                             e.Value = false;
                         }
@@ -506,7 +506,7 @@ namespace PrivoRia
                     {
                         // The login flags are snapshots taken when the wrapper is created. Any
                         // later change in account status is not reflected here.
-                        if (AddinModule.CurrentInstance.AccountStatus != CMAccountStatus.Paid)
+                        if (AddinModule.CurrentInstance.AccountStatus != CMAccountStatus.Active)
                         {
                             inspWrapper.LoggedIntoPrivoRia = false;
                         }

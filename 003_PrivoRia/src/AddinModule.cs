@@ -400,12 +400,12 @@ namespace PrivoRia
                             InspectorWrapper inspectorWrapper = this.GetActiveInspectorWrapper();
 
                             // Because && binds tighter than ||, this reads as "signing out in the
-                            // active compose window" OR status Unknown OR Logged_Out. An IC user
+                            // active compose window" OR status Unknown OR LoggedOut. An IC user
                             // who is not yet signed in keeps the dashboard region so they can sign
                             // in; once signed in, the region is cancelled.
                             if (inspectorWrapper != null && inspectorWrapper.ComposeWrapper != null && inspectorWrapper.ComposeWrapper.SigningOut || 
                                 AccountStatus == CMAccountStatus.Unknown ||
-                                AccountStatus == CMAccountStatus.Logged_Out)
+                                AccountStatus == CMAccountStatus.LoggedOut)
                             {
                                 Log.Verbose("IC user is signing out or logged out - keeping region open");
                                 return;
@@ -644,7 +644,7 @@ namespace PrivoRia
                     // Inline replies are handled only for mail items while the account is signed
                     // in with a cookie. Otherwise no wrapper state is touched.
                     if (sender == null || !(itemObject is Microsoft.Office.Interop.Outlook.MailItem) || Settings == null ||
-                        this.AccountStatus != CMAccountStatus.Success || string.IsNullOrEmpty(this.Cookie))
+                        this.AccountStatus != CMAccountStatus.Active || string.IsNullOrEmpty(this.Cookie))
                     {
                         Log.Debug("Prerequisites not satisfied, exiting...");
                         return;

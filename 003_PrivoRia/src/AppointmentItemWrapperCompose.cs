@@ -260,7 +260,7 @@ namespace PrivoRia
                     {
                         // The sidebar lookup needs both sessions. Without them, the refresh is
                         // skipped.
-                        if (AddinModule.CurrentInstance.AccountStatus != TorneLin.CMAccountStatus.OK)
+                        if (AddinModule.CurrentInstance.AccountStatus != TorneLin.CMAccountStatus.Active)
                         {
                             Log.Warn("Not logged into CM");
                             return;

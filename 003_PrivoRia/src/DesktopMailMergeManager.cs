@@ -106,7 +106,7 @@ namespace PrivoRia
         private static int mailSenderStartCounter = 0;
 
         /// <summary>
-        /// Holds every EmailSender that reached Pending and was handed to TaskManager. Entries are
+        /// Holds every EmailSender that reached NotStarted and was handed to TaskManager. Entries are
         /// never removed here.
         /// </summary>
         private List<EmailSender> EmailSenders;
@@ -591,9 +591,9 @@ namespace PrivoRia
                             Log.Debug("WM_StartMailSender. Creating EmailSender");
                             EmailSender emailSender = new EmailSender(targetFolder, mailSenderStartID, allowRecipientResolution: true, bUseOOM: AddinModule.CurrentInstance.Settings.SendMailViaOom);
                             // Handlers are attached and the task is queued only while the sender
-                            // is still Pending. Any other status is treated as fatal and nothing
+                            // is still NotStarted. Any other status is treated as fatal and nothing
                             // is queued.
-                            if (emailSender.TaskStatus == TaskStatus.Pending)
+                            if (emailSender.TaskStatus == TaskStatus.NotStarted)
                             {
                                 // These subscriptions are removed in EmailSender_Completed and
                                 // EmailSender_Failed. Either event ends the sender's link to this

@@ -159,8 +159,8 @@ namespace PrivoRia
                 }
                 Log.Debug("InitializeMore succeeded");
                 this.IsInlineResponse = false;
-                this.TrackEmailPressed = this.InspectorWrapper.settings.TrackEmailByDefaultMM;
-                this.TrackHyperlinksPressed = this.InspectorWrapper.settings.TrackHyperlinksByDefaultMM;
+                this.TrackEmailPressed = InspectorWrapper.settings.TrackEmailByDefaultMM;
+                this.TrackHyperlinksPressed = InspectorWrapper.settings.TrackHyperlinksByDefaultMM;
                 this.InitializeEventHandlers();
                 try
                 {
@@ -282,7 +282,7 @@ namespace PrivoRia
                     // inspector rather than from the raw HTML body.
                     this.BodyUpdater = new HtmlBodyDataObject(((MailItem)this.Item).HTMLBody, AddinModule.CurrentInstance.Settings.PrivoRiaBaseURL);
                     this.IsImportedHtml = false;
-                    this.SFTemplateFieldsInBody = new CmOlBodyTemplateFields(item, (IEnumerable<string>)this.AvailableFieldNames);
+                    this.SFTemplateFieldsInBody = new CmOlBodyTemplateFields(item, this.AvailableFieldNames);
                     this.HyperlinkList = OutlookUtility.GetHyperlinksFromInspectorUsingWord(item);
                 }
                 if (this.HyperlinkList != null && this.HyperlinkList.Count > 0)
@@ -357,7 +357,7 @@ namespace PrivoRia
                         return null;
                     }
                     recipientProcessor = new RecipientProcessor(this.RDOMail.Recipients, this.UseAggregateRecipients,
-                        enableDDGProcessing: this.EnableDDGProcessingPressed, enableFullDDGRetrieval: this.EnableFullDDGContactDetailsRetrievalPressed, getWindowsCredentialsOnly: this.UseWindowsCredentialsPressed, compose: false, isMailMerge: true);
+                        expandDDGs: this.EnableDDGProcessingPressed, getFullDDGContactDetails: this.EnableFullDDGContactDetailsRetrievalPressed, useWindowsAuth: this.UseWindowsCredentialsPressed, expandDGsForMemberCountOnly: false, isDesktopMailMerge: true);
                     object resultOrError = recipientProcessor.ProcessSelectedRecipients();
                     if (resultOrError is System.Exception)
                     {
@@ -369,7 +369,7 @@ namespace PrivoRia
                     // Outlook recipients are expanded by the recipient processor and then handed
                     // to the validation region, so the validation errors checked below apply to
                     // them as well.
-                    this.ValidationRegion.SERVICE_SetMailMergeMode(RenvaZo.Objects.MailMergeSender.MailMergeModes.OutlookRecipients, new MailMergeRecipients(MM_recipients_list));
+                    this.ValidationRegion.SERVICE_SetMailMergeMode(RenvaZo.Objects.MailMergeSender.MailMergeModes.Outlook, new MailMergeRecipients(MM_recipients_list));
                 }
                 else
                     MM_recipients_list = this.ValidationRegion.GETRECIPIENTS();
@@ -438,13 +438,13 @@ namespace PrivoRia
                 if (this.IsImportedFromServer)
                     htmlBody = htmlBody.Replace("<title></title><meta charset=\"UTF-8\">",
                         "<title></title><meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\">");
-                if (ValidationRegion.MailMergeMode == RenvaZo.Objects.MailMergeSender.MailMergeModes.CsvRecipients)
+                if (ValidationRegion.MailMergeMode == RenvaZo.Objects.MailMergeSender.MailMergeModes.CSV)
                     htmlBody = ValidationRegion.ResolveCsvFieldsForRecipient(htmlBody, e.Recipient);
                 htmlBody = SFTemplateFieldsInBody.ResolveFieldsForRecipient(htmlBody, e.Recipient);
                 e.HtmlBodyUpdater.ModifiedHtmlBody = htmlBody;
                 Log.Debug("Resolving subject fields");
                 string subject = e.SubjectUpdated;
-                if (ValidationRegion.MailMergeMode == RenvaZo.Objects.MailMergeSender.MailMergeModes.CsvRecipients)
+                if (ValidationRegion.MailMergeMode == RenvaZo.Objects.MailMergeSender.MailMergeModes.CSV)
                     subject = ValidationRegion.ResolveCsvFieldsForRecipient(subject, e.Recipient);
                 subject = SFTemplateFieldsInSubject.ResolveFieldsForRecipient(subject, e.Recipient);
                 e.SubjectUpdated = subject;
@@ -468,7 +468,7 @@ namespace PrivoRia
                 if (sender is RenvaZo.Objects.MailMergeSender && (sender as RenvaZo.Objects.MailMergeSender).EnableLinkTracking)  //LINK TRACKING
                 {
                     Log.Debug("Link tracking");
-                    string html = RedemptionUtils.ConvertHtmlLinks2(e.ApiUrl, e.CustomApiUrl, e.HtmlBodyUpdater.ModifiedHtmlBody, e.Recipient.SessionID, e.Recipient.Links, e.IsImportedHtml, CampaignStatUuid: e.HtmlBodyUpdater.CampaignStatUuid, h: e.HtmlBodyUpdater);
+                    string html = RedemptionUtils.ConvertHtmlLinks2(e.ApiUrl, e.CustomApiUrl, e.HtmlBodyUpdater.ModifiedHtmlBody, e.Recipient.SessionID, e.Recipient.Links, e.IsImportedHtml, campaignStatUuid: e.HtmlBodyUpdater.CampaignStatUuid, htmlBodyDataObject: e.HtmlBodyUpdater);
                     e.HtmlBodyUpdater.ModifiedHtmlBody = html;
                 }
                 // Errors from updating social reactions and events do not stop the send; they are
@@ -496,7 +496,7 @@ namespace PrivoRia
                 if (e.HtmlBodyUpdater.CampaignStatReadtimeEnable)
                 {
                     Log.Debug("ReadTime_Enable");
-                    string trackingImageTag = this.InspectorWrapper.settings.GetReadTimeImageTag(e.CustomApiUrl, e.Recipient.SessionID, e.HtmlBodyUpdater.CampaignStatUuid);
+                    string trackingImageTag = InspectorWrapper.settings.GetReadTimeImageTag(e.CustomApiUrl, e.Recipient.SessionID, e.HtmlBodyUpdater.CampaignStatUuid);
                     string html = e.HtmlBodyUpdater.ModifiedHtmlBody;
                     html = CMUtility.RemoveTrackingImageFromHtml(e.HtmlBodyUpdater.ModifiedHtmlBody, addinModule.UrlReadTimeImagePrefix( e.CustomApiUrl));
                     html = CMUtility.RemoveTrackingImageFromHtml(html, addinModule.UrlReadTimeImagePrefix(e.CustomApiUrl));

@@ -1493,7 +1493,7 @@ namespace PrivoRia
                 try
                 {
                     // Are account stats unavailable? or the status is kFree;  LoggedIntoMC = true
-                    if (AddinModule.CurrentInstance.AccountStatus != TorneLin.CMAccountStatus.Unavailable)
+                    if (AddinModule.CurrentInstance.AccountStatus != TorneLin.CMAccountStatus.Disconnected)
                     {
                         LoggedIntoPrivoRia = false;
                     }

@@ -72,7 +72,7 @@ namespace PrivoRia
         {
             try
             {
-                if (AddinModule.CurrentInstance.AccountStatus != CMAccountStatus.ACCOUNT_OK)
+                if (AddinModule.CurrentInstance.AccountStatus != CMAccountStatus.Active)
                 {
                     Log.Warn("Inactive CM account - leaving");
                     return;
@@ -142,7 +142,7 @@ namespace PrivoRia
                     // running. It is only restarted below if entries remain.
                     timerTrySave.Stop();
 
-                    if (AddinModule.CurrentInstance.AccountStatus != CMAccountStatus.ACCOUNT_OK)
+                    if (AddinModule.CurrentInstance.AccountStatus != CMAccountStatus.Active)
                     {
                         Log.Warn("Inactive CM account - leaving...");
                         return;

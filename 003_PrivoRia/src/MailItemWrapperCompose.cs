@@ -723,7 +723,7 @@ namespace PrivoRia
 
                 // Recipient changes update the sidebar only when it is visible and both the CM and
                 // Salesforce sessions are active.
-                if (AddinModule.CurrentInstance.AccountStatus != CMAccountStatus.AccountOk)
+                if (AddinModule.CurrentInstance.AccountStatus != CMAccountStatus.Active)
                 {
                     Log.Warn("Not logged into CM");
                     return;
@@ -813,10 +813,10 @@ namespace PrivoRia
                 // Sign-out counts as finished on a forced sign-out, or after a disconnect once the
                 // dashboard or sign-in page shows, the account is OK again and a page type was
                 // recorded.
-                if (originalStatus == CMAccountStatus.ForcedSignOut || 
+                if (originalStatus == CMAccountStatus.LoggedOut || 
                     (originalStatus == CMAccountStatus.Disconnected && 
                      (DashboardRegionForm.DashboardHelper.PageType == DashboardHelper.CMPageTypes.DashboardPage || DashboardRegionForm.DashboardHelper.PageType == DashboardHelper.CMPageTypes.SignInPage) &&
-                     AddinModule.CurrentInstance.AccountStatus == CMAccountStatus.AccountOk && LastPageType != DashboardHelper.CMPageTypes.None))
+                     AddinModule.CurrentInstance.AccountStatus == CMAccountStatus.Active && LastPageType != DashboardHelper.CMPageTypes.None))
                 {
                     try
                     {
@@ -1526,7 +1526,7 @@ namespace PrivoRia
                     Log.Error(ex);
                 }
 
-                if (AddinModule.CurrentInstance.AccountStatus != CMAccountStatus.AccountOk)
+                if (AddinModule.CurrentInstance.AccountStatus != CMAccountStatus.Active)
                 {
                     Log.Warn("CM Account not active");
                 }
@@ -1926,7 +1926,7 @@ namespace PrivoRia
         {
             try
             {
-                if (AddinModule.CurrentInstance.AccountStatus != CMAccountStatus.AccountOk)
+                if (AddinModule.CurrentInstance.AccountStatus != CMAccountStatus.Active)
                 {
                     LoggedIntoPrivoRia = false;
                 }

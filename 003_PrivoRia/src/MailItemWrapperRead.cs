@@ -329,7 +329,7 @@ namespace PrivoRia
 			using (Log.VerboseCall())
 			{
                 // Any account status other than Valid counts as logged out.
-                if (AddinModule.CurrentInstance.AccountStatus != CMAccountStatus.Valid)
+                if (AddinModule.CurrentInstance.AccountStatus != CMAccountStatus.Active)
                     this.LoggedIntoPrivoRia = false;
                 else
                     this.LoggedIntoPrivoRia = true;

@@ -516,7 +516,7 @@ namespace PrivoRia
                     {
                         //already existing
                         Log.Warn("What??");
-                        appointmentActionType = AppointmentSyncActionTypes.Update;
+                        appointmentActionType = AppointmentSyncActionTypes.Edit;
                     }
                 }
                 else
@@ -549,7 +549,7 @@ namespace PrivoRia
                                 return;
                             }
                             Log.Debug("Edit item in SF");
-                            appointmentActionType = AppointmentSyncActionTypes.Update;
+                            appointmentActionType = AppointmentSyncActionTypes.Edit;
                         }
                         else
                         {
@@ -698,7 +698,7 @@ namespace PrivoRia
                             actionText = "created";
                             break;
 
-                        case AppointmentSyncActionTypes.Update:
+                        case AppointmentSyncActionTypes.Edit:
                             Log.DebugFormat("Updating appointment '{0}' (PR_SEARCH_KEY: {1})",
                                 appt.Subject, prSearchKey);
                             actionText = "updated";

@@ -1522,7 +1522,7 @@ namespace PrivoRia
                     // against the user's address, so an empty string is returned.
                     if (AddinModule.CurrentInstance.Settings == null ||
                         string.IsNullOrEmpty(AddinModule.CurrentInstance.Settings.EmailAddress) ||
-                        AddinModule.CurrentInstance.AccountStatus != CMAccountStatus.Good)
+                        AddinModule.CurrentInstance.AccountStatus != CMAccountStatus.Active)
                     {
                         Log.Warn("Not signed in - aborting");
                         return string.Empty;

@@ -7,7 +7,6 @@ namespace RenvaZo.Objects
     using System.Linq;
     using System.Text.RegularExpressions;
 
-    using RenvaZo.HttpClient;
     using RenvaZo.Properties;
 
     using HtmlAgilityPack;

@@ -87,7 +87,7 @@ namespace PrivoRia.Objects
                   // Any web or internet error returns a 0 (or negative) status code, so we can track failed data logging attempts.
 
                   // ignore network/web errors if user is disconnecting their PrivoRia account
-                  if (e.Name == "CMConnectLastError.txt" && AddinModule.CurrentInstance.AccountStatus != TorneLin.CMAccountStatus.Inactive)
+                  if (e.Name == "CMConnectLastError.txt" && AddinModule.CurrentInstance.AccountStatus != TorneLin.CMAccountStatus.InActive)
                   {
                      // Error files seen within two seconds of the last one handled are ignored.
                      // Example: last handled at 12:00:00, an event at 12:00:01 is skipped, one at

@@ -126,7 +126,7 @@ namespace PrivoRia.Objects {
       }
 
       private static CMRecipient CreateCMRecipientFromAddressEntry(RDOAddressEntry rdoAE, rdoMailRecipientType recipientType) {
-         var cmRecip = new CMRecipient(rdoAE.EntryID,  rdoAE.Name, rdoAE.Name, rdoAE.SMTPAddress, recipientType, rdoAE.Type, CMRecipient.DataTypes.AddressEntry);
+         var cmRecip = new CMRecipient(rdoAE.EntryID,  rdoAE.Name, rdoAE.Name, rdoAE.SMTPAddress, recipientType, rdoAE.Type, CMRecipient.DataTypes.GAL);
          try {
             cmRecip.CompanyName = rdoAE.CompanyName;
             cmRecip.FirstName = rdoAE.FirstName;
@@ -183,7 +183,7 @@ namespace PrivoRia.Objects {
             CMExchangeGroup cmGroup = null;
             List<CMRecipient> members = EWSHelper.ExpandDistributionLists(rdoAE.SMTPAddress, fullDDGContactDetails);
             if (members != null)
-               cmGroup = CMExchangeGroup.AddGroup(targetGroup, rdoAE.Name, rdoAE.SMTPAddress, CMExchangeGroup.GroupTypes.DDG, members, isRecipientLevel);
+               cmGroup = CMExchangeGroup.AddGroup(targetGroup, rdoAE.Name, rdoAE.SMTPAddress, CMExchangeGroup.GroupTypes.DynamicDistributionList, members, isRecipientLevel);
             return cmGroup;
          }
          return null;
@@ -339,7 +339,7 @@ namespace PrivoRia.Objects {
                                  // this branch; in distlist mode the recipient is built from the
                                  // address entry further down instead.
                                  if (!fromRDODistList) {
-                                    cmRecip = new CMRecipient(recordSet.Fields[ENTRY_ID].Value.ToString(), recordSet.Fields[NAME_DISPLAY_NAME].Value.ToString(), recordSet.Fields[NAME_DISPLAY_NAME].Value.ToString(), recordSet.Fields[NAME_SMTP_ADDRESS].Value.ToString(), rdoMailRecipientType.olTo, addressType, CMRecipient.DataTypes.AddressEntry);
+                                    cmRecip = new CMRecipient(recordSet.Fields[ENTRY_ID].Value.ToString(), recordSet.Fields[NAME_DISPLAY_NAME].Value.ToString(), recordSet.Fields[NAME_DISPLAY_NAME].Value.ToString(), recordSet.Fields[NAME_SMTP_ADDRESS].Value.ToString(), rdoMailRecipientType.olTo, addressType, CMRecipient.DataTypes.GAL);
 
                                     if (recordSet.Fields[NAME_COMPANY_NAME].Value != DBNull.Value)
                                        cmRecip.CompanyName = recordSet.Fields[NAME_COMPANY_NAME].Value.ToString();
@@ -374,7 +374,7 @@ namespace PrivoRia.Objects {
                                     // name, address and type are filled from the address entry
                                     // after it is fetched.
                                     if (fromRDODistList)
-                                       cmRecip = new CMRecipient(displayName, CMRecipient.DataTypes.ContactItem);
+                                       cmRecip = new CMRecipient(displayName, CMRecipient.DataTypes.Contact);
 
                                     // For a non-SMTP user in distlist mode nothing was built
                                     // above, so cmRecip can still be null here.
@@ -486,7 +486,7 @@ namespace PrivoRia.Objects {
                                     try {
                                        // The distlist query form is used only for type 11 members;
                                        // types 1 and 5 are re-read with the full column set.
-                                       CreateGroupFromDL(targetGroup, childRDOAE, CMExchangeGroup.GroupTypes.DL, childMembers, displayType == 11, sourceRecipientType);
+                                       CreateGroupFromDL(targetGroup, childRDOAE, CMExchangeGroup.GroupTypes.DistributionList, childMembers, displayType == 11, sourceRecipientType);
                                     } catch (Exception ex) {
                                        // Only the no-DDG message is passed upward, as a returned
                                        // exception rather than a thrown one; every other expansion
@@ -536,7 +536,7 @@ namespace PrivoRia.Objects {
                                        Log.Verbose("DoNotExpandDLs/use Aggregate enabled - returning DDG '" + childRDOAE.Name + "' (" + childRDOAE.SMTPAddress + ")");
 
                                        try {
-                                          cmRecip = new CMRecipient(childRDOAE.EntryID, childRDOAE.Name, childRDOAE.Name, childRDOAE.SMTPAddress, childRDOAE.Type, CMRecipient.DataTypes.AddressEntry);
+                                          cmRecip = new CMRecipient(childRDOAE.EntryID, childRDOAE.Name, childRDOAE.Name, childRDOAE.SMTPAddress, childRDOAE.Type, CMRecipient.DataTypes.GAL);
                                           cmRecip.CompanyName = childRDOAE.CompanyName;
                                           cmRecip.FirstName = childRDOAE.FirstName;
                                           cmRecip.LastName = childRDOAE.LastName;
@@ -631,7 +631,7 @@ namespace PrivoRia.Objects {
                         // This has to be done because we otherwise cannot access the Meeting Resource Settings (Approval flags)
                         if (rdoAE.DisplayType == 10 || rdoAE.Type == "SMTP") {
                            Log.DebugFormat("rdoAE.DisplayType={0} rdoAE.Type={1}", rdoAE.DisplayType, rdoAE.Type);
-                           cmRecip.DataType = CMRecipient.DataTypes.ContactItem;
+                           cmRecip.DataType = CMRecipient.DataTypes.Contact;
                            rdoContact = ProcessContact(rdoAE, cmRecip);
                         }
 
@@ -695,10 +695,10 @@ namespace PrivoRia.Objects {
                                     // nothing when expansion is disabled, so forcing the first
                                     // recipient does not cause a full expansion.
                                     if (rdoAE.DisplayType == 5) {
-                                       CreateGroupFromDL(TopLevelGroup, rdoAE, CMExchangeGroup.GroupTypes.DDL, rdoAEs, true, recipientTypeParam, isRecipientLevel);
+                                       CreateGroupFromDL(TopLevelGroup, rdoAE, CMExchangeGroup.GroupTypes.PrivateDistributionList, rdoAEs, true, recipientTypeParam, isRecipientLevel);
                                     }
                                     else {
-                                       CreateGroupFromDL(TopLevelGroup, rdoAE, CMExchangeGroup.GroupTypes.DL, rdoAEs, true, recipientTypeParam, isRecipientLevel);
+                                       CreateGroupFromDL(TopLevelGroup, rdoAE, CMExchangeGroup.GroupTypes.DistributionList, rdoAEs, true, recipientTypeParam, isRecipientLevel);
                                     }
                               } catch (Exception ex) {
                                  if (ex.Message == strNoDDGsPossible)
@@ -746,7 +746,7 @@ namespace PrivoRia.Objects {
                               RDOAddressEntries rdoAEs = rdoAE.Members;
                               if (rdoAEs != null) {
                                  try {
-                                    CreateGroupFromDL(TopLevelGroup, rdoAE, CMExchangeGroup.GroupTypes.DL, rdoAEs, false, recipientTypeParam, isRecipientLevel);
+                                    CreateGroupFromDL(TopLevelGroup, rdoAE, CMExchangeGroup.GroupTypes.DistributionList, rdoAEs, false, recipientTypeParam, isRecipientLevel);
                                  } catch (Exception ex) {
                                     if (ex.Message == strNoDDGsPossible)
                                        return new Exception(strNoDDGsPossible);
@@ -796,7 +796,7 @@ namespace PrivoRia.Objects {
                                  Log.Verbose("DoNotExpandDLs/use Aggregate enabled - returning DDG '" + rdoAE.Name + "' (" + rdoAE.SMTPAddress + ")");
 
                                  try {
-                                    CMRecipient cmRecip = new CMRecipient(rdoAE.EntryID, rdoAE.Name, rdoAE.Name, rdoAE.SMTPAddress, recipientType, rdoAE.Type, CMRecipient.DataTypes.AddressEntry);
+                                    CMRecipient cmRecip = new CMRecipient(rdoAE.EntryID, rdoAE.Name, rdoAE.Name, rdoAE.SMTPAddress, recipientType, rdoAE.Type, CMRecipient.DataTypes.GAL);
                                     cmRecip.CompanyName = rdoAE.CompanyName;
                                     cmRecip.FirstName = rdoAE.FirstName;
                                     cmRecip.LastName = rdoAE.LastName;
@@ -813,7 +813,7 @@ namespace PrivoRia.Objects {
                               Log.Verbose("DoNotExpandDLs/use Aggregate enabled (IsDesktopMailMerge) - returning DDG '" + rdoAE.Name + "' (" + rdoAE.SMTPAddress + ")");
 
                               try {
-                                 CMRecipient cmRecip = new CMRecipient(rdoAE.EntryID, rdoAE.Name, rdoAE.Name, rdoAE.SMTPAddress, recipientType, rdoAE.Type, CMRecipient.DataTypes.AddressEntry);
+                                 CMRecipient cmRecip = new CMRecipient(rdoAE.EntryID, rdoAE.Name, rdoAE.Name, rdoAE.SMTPAddress, recipientType, rdoAE.Type, CMRecipient.DataTypes.GAL);
                                  cmRecip.CompanyName = rdoAE.CompanyName;
                                  cmRecip.FirstName = rdoAE.FirstName;
                                  cmRecip.LastName = rdoAE.LastName;

@@ -435,7 +435,7 @@ namespace PrivoRia.Regions
             {
                 // Login flags copy the module's state at the moment the wrapper is created. Any
                 // status other than VALID counts as logged out.
-                if (AddinModule.CurrentInstance.AccountStatus != CMAccountStatus.VALID)
+                if (AddinModule.CurrentInstance.AccountStatus != CMAccountStatus.Active)
                     this.inspectorWrapper.LoggedIntoPrivoRia = false;
                 else
                     this.inspectorWrapper.LoggedIntoPrivoRia = true;
@@ -469,7 +469,7 @@ namespace PrivoRia.Regions
                 // RegionActivated untouched.
                 switch (this.inspectorWrapper.InspectorType)
                 {
-                    case Regions.InspectorWrapper.InspectorTypes.Mail:
+                    case InspectorWrapper.InspectorTypes.Mail:
 
                         if (this.inspectorWrapper.ComposeWrapper != null)
                         {
@@ -506,7 +506,7 @@ namespace PrivoRia.Regions
                         }
 
                         break;
-                    case Regions.InspectorWrapper.InspectorTypes.Appointment:
+                    case InspectorWrapper.InspectorTypes.Appointment:
                         if (this.inspectorWrapper.AppointmentComposeWrapper != null)
                         {
                             if (this.inspectorWrapper.AppointmentComposeWrapper.Closing)
@@ -611,7 +611,7 @@ namespace PrivoRia.Regions
 
                     switch (this.inspectorWrapper.InspectorType)
                     {
-                        case Regions.InspectorWrapper.InspectorTypes.Mail:
+                        case InspectorWrapper.InspectorTypes.Mail:
                             if (this.inspectorWrapper.InspectorMode == InspectorWrapper.InspectorModes.Compose)
                             {
                                 if (this.inspectorWrapper.ComposeWrapper != null)
@@ -628,7 +628,7 @@ namespace PrivoRia.Regions
                             }
 
                             break;
-                        case Regions.InspectorWrapper.InspectorTypes.Appointment:
+                        case InspectorWrapper.InspectorTypes.Appointment:
                             if (this.inspectorWrapper.AppointmentComposeWrapper != null)
                                 this.inspectorWrapper.AppointmentComposeWrapper.UpdateControlStates();
                             break;

@@ -131,7 +131,7 @@ namespace PrivoRia.Regions
         protected override void LoadDefaultMergeFields()
         {
             // Convert custom MailMergeFields to cloud merge fields
-            List<MailMergeField> mailMergeFields = RenvaZo.Objects.MailMergeRecipient.AvailableFields;
+            List<RenvaZo.Objects.MailMergeField> mailMergeFields = RenvaZo.Objects.MailMergeRecipient.AvailableFields;
             List<RenvaZo.Objects.CloudMailMergeFields> cmmfList = new List<RenvaZo.Objects.CloudMailMergeFields>();
             // Each recipient field is copied into a cloud merge field by its label and name only,
             // so the grid shows the default field list until a CSV is imported.

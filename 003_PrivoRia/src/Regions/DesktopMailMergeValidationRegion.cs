@@ -1254,7 +1254,7 @@ namespace PrivoRia.Regions
 			VALIDATE_GetValidationErrors(showReport);
 
 			// Need to be logged in
-			if (addinModule.AccountStatus == CMAccountStatus.NotLogged)
+			if (addinModule.AccountStatus == CMAccountStatus.LoggedOut)
 			{
 				MessageBox.Show(
 					new WindowHandle(Handle),
@@ -1670,7 +1670,7 @@ namespace PrivoRia.Regions
 				availableFields = new List<string>();
 				try
 				{
-					ExcelDataTable = MailMergeHelper.ParseCSV(excelDataSource1.FileName, excelDataSource1.SourceOptions.UseFirstRowAsHeader, excelDataSource1.SourceOptions.SkipEmptyRows, ref errMsg);
+					ExcelDataTable = MailMergeHelper.ParseCSV(excelDataSource1.FileName, excelDataSource1.SourceOptions.UseFirstRowAsHeader, excelDataSource1.SourceOptions.SkipEmptyRows, out errMsg);
 
 					Log.DebugFormat("Validating import file '{0}'", excelDataSource1.FileName);
 					if (ExcelDataTable != null)

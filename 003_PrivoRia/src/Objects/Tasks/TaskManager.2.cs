@@ -321,9 +321,9 @@ namespace PrivoRia.Objects.Tasks
                 // int.MaxValue gives a priority task no time limit.
                 TaskRunArgs args = new TaskRunArgs(task, int.MaxValue);
 
-                // Only a task still in the Initial state is run. Its TaskResult is judged either
+                // Only a task still in the NotStarted state is run. Its TaskResult is judged either
                 // way.
-                if (task.TaskStatus == TaskStatus.Initial)
+                if (task.TaskStatus == TaskStatus.NotStarted)
                 {
                     try
                     {
@@ -348,11 +348,11 @@ namespace PrivoRia.Objects.Tasks
                 currentTask = null;
                 Log.InfoFormat("Task '{0}' is processed in foreground. Result={1}", task, task.TaskResult);
 
-                // Any result other than OK or Cancel, Undefined included, stops the whole manager.
+                // Any result other than Succeded or Failed, Unknown included, stops the whole manager.
                 switch (task.TaskResult)
                 {
-                    case TaskResult.OK:
-                    case TaskResult.Cancel:
+                    case TaskResult.Succeded:
+                    case TaskResult.Failed:
                         tasks.Remove(task.Id);
                         break;
                     default:
@@ -422,7 +422,7 @@ namespace PrivoRia.Objects.Tasks
                         bool isElevated = task.IsElevated;
                         if (!IsTimeout || isElevated)
                         {
-                            if (task.TaskStatus == TaskStatus.Paused || task.TaskStatus==TaskStatus.Initial)
+                            if (task.TaskStatus == TaskStatus.Paused || task.TaskStatus==TaskStatus.NotStarted)
                             {
                                 // An elevated task can reach this point after the timeout. It is
                                 // then requeued rather than run, so elevation only lets it through
@@ -479,18 +479,18 @@ namespace PrivoRia.Objects.Tasks
                                 Log.VerboseFormat("{0} {1}", task, task.TaskResult);
                                 switch (task.TaskResult)
                                 {
-                                    // Undefined means the handler gave back control without
+                                    // Unknown means the handler gave back control without
                                     // finishing. Only a Paused task is kept for the next batch.
-                                    // Any other status with Undefined drops out of the queue but
+                                    // Any other status with Unknown drops out of the queue but
                                     // stays in tasks.
-                                    case TaskResult.Undefined:
+                                    case TaskResult.Unknown:
                                         if (task.TaskStatus == TaskStatus.Paused)
                                         {
                                             waitingQueue.Enqueue(task);
                                         }
                                         break;
-                                    case TaskResult.OK:
-                                    case TaskResult.Cancel:
+                                    case TaskResult.Succeded:
+                                    case TaskResult.Failed:
                                         Log.InfoFormat("Task '{0}' is processed in background IsElevated={2}. Result={1}", task, task.TaskResult, task.IsElevated);
                                         // Remove the elevation from the task and its subtasks
                                         // before it is dropped, so the app can undo it.
