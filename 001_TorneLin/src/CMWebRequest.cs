@@ -51,6 +51,11 @@ namespace TorneLin
                             requestStream.Write(postData, 0, postData.Length);
                         }
                     }
+                    else if (request.Method != "GET" && request.Method != "DELETE")
+                    {
+                        // A PUT or POST without a body still states its length.
+                        request.ContentLength = 0;
+                    }
                     using (var response = (HttpWebResponse)request.GetResponse())
                     using (var reader = new StreamReader(response.GetResponseStream()))
                     {

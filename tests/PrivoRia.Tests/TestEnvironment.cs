@@ -26,6 +26,17 @@ namespace PrivoRia.Tests
             return settings;
         }
 
+        /// <summary>
+        /// The backend replacement on the staging address, with the settings pointing at it.
+        /// </summary>
+        internal static Backend.BackendServer StartBackend()
+        {
+            EnsureStagingSettings();
+            var server = new Backend.BackendServer(BackendPort);
+            server.Start();
+            return server;
+        }
+
         internal static string SettingsFolder =>
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrivoRia");
     }

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Text;
-using System.Threading.Tasks;
 using TorneLin;
 using TorneLin.JSONObjects;
 using TorneLin.ViewModel;
@@ -55,36 +52,6 @@ namespace PrivoRia.Tests
             Assert.Equal(new[] { "a@mail.example", "b@mail.example", "c@mail.example" },
                 model.EmailRecipients.ConvertAll(r => r.recipient_email));
             Assert.Equal("7", model.EmailRecipients[1].id);
-        }
-    
-        [Fact]
-        public void GetUserInfoSendsTheCookieAndParsesTheFirstAccount()
-        {
-            TestEnvironment.EnsureStagingSettings();
-            using (var listener = new HttpListener())
-            {
-                listener.Prefixes.Add("http://127.0.0.1:" + TestEnvironment.BackendPort + "/");
-                listener.Start();
-                string path = null, cookie = null;
-                var serve = Task.Run(() =>
-                {
-                    var context = listener.GetContext();
-                    path = context.Request.Url.PathAndQuery;
-                    cookie = context.Request.Headers["Cookie"];
-                    byte[] body = Encoding.ASCII.GetBytes("[{\"user_id\":\"005U1\",\"org_id\":\"00DO1\",\"salesforce_bcc_email\":\"bcc@sf.example\"},{\"user_id\":\"second\"}]");
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                });
-
-                SFUserInfo info = SFWebService.GetUserInfo("_session=abc", true);
-                serve.Wait(5000);
-
-                Assert.Equal("/api/v1/salesforce/get_userinfo?include_sf_bcc_email=1", path);
-                Assert.Equal("_session=abc", cookie);
-                Assert.Equal("005U1", info.user_id);
-                Assert.Equal("00DO1", info.org_id);
-                Assert.Equal("bcc@sf.example", info.salesforce_bcc_email);
-            }
         }
     }
 }

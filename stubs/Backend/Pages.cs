@@ -1,0 +1,105 @@
+// Stands in for the product backend's browser pages (survey §4.6): sign-in (auth/index issues the
+// session cookie, then outlook_login_complete), dashboard, stats, templates, campaign verify and
+// the Salesforce add-email form. Plain minimal HTML built from the stored data.
+using System;
+using System.Linq;
+using System.Net;
+using System.Text;
+
+namespace Backend
+{
+    public partial class BackendServer
+    {
+        static string H(object s) => WebUtility.HtmlEncode(s?.ToString() ?? "");
+
+        static string Html(string title, string body) =>
+            "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>" + H(title) + "</title></head><body><h1>" + H(title) + "</h1>" + body + "</body></html>";
+
+        Reply HtmlPage(string title, string body) => Text(200, Html(title, body), "text/html; charset=utf-8");
+
+        Reply Page(Req q)
+        {
+            var p = q.Path;
+            var u = q.User;
+            if (p == "" && q.Q("event_id") != null)
+            {
+                lock (gate) hits.Add(new TrackerHit { Kind = "event", Session = q.Q("cm_session"), UserEmail = q.Q("cm_user_email"), Time = DateTime.UtcNow, Query = q.Query.ToDictionary(k => k.Key, k => k.Value[0]) });
+                return HtmlPage("Event", "<p>Event " + H(q.Q("event_id")) + " recorded.</p>");
+            }
+            if (p == "auth/index") return SignInPage(q);
+            if (p == "outlook_login_complete" || p == "azure_login_complete")
+                return HtmlPage("Signed in", u == null ? "<p>Not signed in.</p>" : "<p id=\"email\">" + H(u.Email) + "</p><p>You can close this window.</p>");
+            if (u == null && (p.StartsWith("dashboard") || p.StartsWith("stats") || p.StartsWith("templates") || p.StartsWith("teams")))
+                return new Reply { Status = 302, Location = BaseUrl + "auth/index", ContentType = "text/plain" };
+            if (p == "dashboard" || p == "dashboard/stats")
+                return HtmlPage("Dashboard",
+                    "<p id=\"email\">" + H(u.Email) + "</p><p id=\"account-type\">" + (u.Paid ? "paid" : "unpaid") + "</p>" +
+                    "<p>Tracked e-mails: <span id=\"emails\">" + Emails.Count(e => e.Owner == u.Email) + "</span>; opens: <span id=\"opens\">" +
+                    TrackerHits.Count(h => h.Kind == "open" && Emails.Any(e => e.Session == h.Session && e.Owner == u.Email)) + "</span></p>" +
+                    "<p><a href=\"" + BaseUrl + "stats/campaigns\">Campaigns</a> <a href=\"" + BaseUrl + "templates\">Templates</a></p>");
+            if (p == "stats/campaigns")
+                return HtmlPage("Campaigns", "<table><tr><th>Id</th><th>Subject</th><th>Send at</th><th>Recipients</th></tr>" +
+                    string.Concat(Campaigns.Where(c => c.Owner == u.Email).Select(c => "<tr><td>" + H(c.Id) + "</td><td>" + H(c.Fields.TryGetValue("subject", out var s) ? s : "") +
+                        "</td><td>" + H(c.Fields.TryGetValue("send_at", out var t) ? t : "") + "</td><td>" + RecipientLists.FirstOrDefault(l => l.Id == c.RecipientListId)?.Rows.Count + "</td></tr>")) +
+                    "</table><h2>Send results</h2><ul>" + string.Concat(SendStatuses.Where(s => s.Owner == u.Email).Select(s => "<li>" + H(s.Subject) + ": " + H(s.Status) + " " + H(s.ErrorMessage) + "</li>")) + "</ul>");
+            if (p == "templates")
+                return HtmlPage("Templates", "<ul>" + string.Concat(Templates.OrderByDescending(t => t.UpdatedAt).Select(t =>
+                    "<li><a href=\"" + BaseUrl + "templates/" + t.Id + "/edit\">" + H(t.Name) + "</a> (" + H(t.Owner) + ")</li>")) + "</ul>");
+            var seg = p.Split('/');
+            if (seg.Length == 3 && seg[0] == "templates" && seg[2] == "edit")
+            {
+                var t = Templates.FirstOrDefault(x => x.Id.ToString() == seg[1]);
+                return t == null ? Text(404, "Template not found", "text/plain")
+                    : HtmlPage("Template " + t.Name, "<p>Owner: " + H(t.Owner) + "</p><textarea name=\"html\" rows=\"20\" cols=\"80\">" + H(t.Html) + "</textarea>");
+            }
+            if (p == "teams/mail-merge-campaigns/verify")
+            {
+                var l = RecipientLists.FirstOrDefault(x => x.Id.ToString() == q.Q("mail_merge_recipient_list_id"));
+                return HtmlPage("Verify campaign", (l == null ? "<p>Recipient list not found.</p>" :
+                    "<p>Recipients: <span id=\"recipients\">" + l.Rows.Count + "</span></p><p>Merge fields: " + H(string.Join(", ", l.MergeFields.Values)) + "</p>") +
+                    "<dl>" + string.Concat(q.Query.Where(k => k.Key.StartsWith("mail_merge_campaign[")).Select(k => "<dt>" + H(k.Key.Substring(20).TrimEnd(']')) + "</dt><dd>" + H(k.Value[0]) + "</dd>")) + "</dl>");
+            }
+            if (p == "dashboard/add-email/new") return AddEmailPage(q);
+            return null;
+        }
+
+        // GET without email: the form. GET/POST with email: session cookie, then outlook_login_complete.
+        Reply SignInPage(Req q)
+        {
+            var email = q.Q("email");
+            if (q.Method == "POST" && email == null) { var f = Form(q.Text); email = f.TryGetValue("email", out var l) ? l[0] : null; }
+            if (string.IsNullOrWhiteSpace(email) || !email.Contains("@"))
+                return HtmlPage("Sign in", "<form method=\"post\" action=\"" + BaseUrl + "auth/index\"><input type=\"email\" name=\"email\"><button type=\"submit\">Sign in</button></form>");
+            var cookie = SignIn(email.Trim());
+            var r = new Reply { Status = 302, Location = BaseUrl + "outlook_login_complete", ContentType = "text/plain" };
+            r.Cookies.Add(cookie + "; path=/");
+            return r;
+        }
+
+        // The embedded "add email to Salesforce" form (AddToSalesforceHelper): GET shows it, POST stores
+        // the record and shows the hidden fields and flash message the add-in reads.
+        Reply AddEmailPage(Req q)
+        {
+            string hidden(string n, string v) => "<input type=\"hidden\" name=\"" + n + "\" value=\"" + H(v) + "\">";
+            if (q.Method == "POST")
+            {
+                var f = Form(q.Text);
+                string V(string k) => f.TryGetValue(k, out var l) ? l[0] : "";
+                var r = StoreAddToSfPage(q, V("subject"), f.TryGetValue("from_address[]", out var fr) ? fr[0] : V("from_address"), V("to"), V("body"));
+                return HtmlPage("Add email", "<div class=\"flash_alert\">Email successfully added to SalesForce!</div>" +
+                    hidden("force_redirect_to_save_and_send_complete", "true") + hidden("who_id", V("who_id")) + hidden("task_ids", string.Join(",", r.TaskIds)) +
+                    hidden("selected_attachments", string.Join(",", f.Keys.Where(k => k.StartsWith("available_attachments[")).Select(k => k.Substring(22).TrimEnd(']')))));
+            }
+            var fields = string.Concat(q.Query.Select(k => hidden(k.Key, k.Value[0])));
+            return HtmlPage("Add email", "<form method=\"post\">" + fields + "<p>Subject: " + H(q.Q("subject")) +
+                "</p><textarea name=\"body\" id=\"email_body\"></textarea><div id=\"upload_progress\"></div><input type=\"text\" name=\"to\"><button type=\"submit\">Add</button></form>");
+        }
+
+        AddToSfRecord StoreAddToSfPage(Req q, string subject, string from, string to, string body)
+        {
+            var r = new AddToSfRecord { Api = "page", Owner = q.User?.Email, Subject = subject, From = from, Body = body, To = to.Split(',').Select(x => x.Trim()).Where(x => x.Length > 0).ToList() };
+            StoreAddToSf(r);
+            return r;
+        }
+    }
+}
