@@ -71,7 +71,7 @@ namespace Backend
             if (string.IsNullOrWhiteSpace(email) || !email.Contains("@"))
                 return HtmlPage("Sign in", "<form method=\"post\" action=\"" + BaseUrl + "auth/index\"><input type=\"email\" name=\"email\"><button type=\"submit\">Sign in</button></form>");
             var cookie = SignIn(email.Trim());
-            var r = new Reply { Status = 302, Location = BaseUrl + "outlook_login_complete", ContentType = "text/plain" };
+            var r = new Reply { Status = 302, Location = BaseUrl + "outlook_login_complete?account_status=" + (GetUser(email.Trim()).Paid ? "active" : "inactive"), ContentType = "text/plain" };
             r.Cookies.Add(cookie + "; path=/");
             return r;
         }

@@ -124,6 +124,8 @@ namespace PrivoRia.Regions
 		private void TemplateWrapper_TemplateWrapperInitialized(object sender, EventArgs e)
 		{
 			Initialize();
+			// This region has no browser of its own; it shares the inspector sidebar's helper.
+			DashboardHelper = TemplateWrapper?.DashboardRegionForm?.DashboardHelper;
 		}
 
 		private bool BEFOREFORMSHOW_DetermineVisibility()
