@@ -1406,6 +1406,35 @@ namespace RenvaZo.Objects
         }
 
         /// <summary>
+        /// Maps the Exchange server version of the store ("major.minor.build") to the EWS version
+        /// to request. A store that is not an Exchange mailbox, or an unreadable version, gives the
+        /// last version found.
+        /// </summary>
+        public static ExchangeVersion GetExchangeVersion(RDOStore rdoStore)
+        {
+            try
+            {
+                Version version;
+                if (rdoStore is RDOExchangeMailboxStore exchangeStore && Version.TryParse(exchangeStore.ServerVersion, out version))
+                {
+                    if (version.Major == 8)
+                        ExchangeVersion = ExchangeVersion.Exchange2007_SP1;
+                    else if (version.Major == 14)
+                        ExchangeVersion = version.Minor == 0 ? ExchangeVersion.Exchange2010 : version.Minor == 1 ? ExchangeVersion.Exchange2010_SP1 : ExchangeVersion.Exchange2010_SP2;
+                    else if (version.Major >= 15)
+                        // Exchange 2013 SP1 is build 15.0.847; later servers all answer 2013 SP1 requests.
+                        ExchangeVersion = version.Major == 15 && version.Minor == 0 && version.Build < 847 ? ExchangeVersion.Exchange2013 : ExchangeVersion.Exchange2013_SP1;
+                    Log.DebugFormat("Exchange server version {0}: {1}", version, ExchangeVersion);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex);
+            }
+            return ExchangeVersion;
+        }
+
+        /// <summary>
         /// The first account in the mail-category order list is the default; it is cached after the
         /// first success.
         /// </summary>

@@ -14,7 +14,6 @@ namespace ADODB {
         /// reaches the same default member.
         /// </summary>
         [System.Runtime.InteropServices.DispIdAttribute(0)]
-        [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Struct)]
         new object Value {
             // InternalCall means the runtime forwards the call to the COM object. There is no
             // managed body to change.
@@ -42,7 +41,6 @@ namespace ADODB {
         /// reordered or inserted.
         /// </summary>
         [System.Runtime.InteropServices.DispIdAttribute(0)]
-        [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Struct)]
         object Value {
             // MarshalAs Struct passes the value as a VARIANT, so any ADO field type arrives boxed
             // as object.

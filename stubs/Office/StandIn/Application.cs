@@ -262,6 +262,7 @@ namespace OfficeStandIn
         public bool IsCachedExchange => ExchangeStoreType != OlExchangeStoreType.olNotExchange;
         public bool IsDataFileStore => ExchangeStoreType == OlExchangeStoreType.olNotExchange;
         public OlExchangeStoreType ExchangeStoreType { get; set; }
+        public string ServerVersion { get; set; } = "15.1.2507.6";
         public PropertyAccessor PropertyAccessor { get; }
         public MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType) =>
             defaults.TryGetValue(FolderType, out var f) ? f : throw new System.Runtime.InteropServices.COMException("The store has no such default folder.");
