@@ -281,7 +281,6 @@ namespace PrivoRia
         #region Methods
         private void AddinModule_AddinStartupComplete(object sender, System.EventArgs e)
         {
-            System.Diagnostics.Debugger.Launch();
             using (Log.DebugCall())
             {
                 BaseDirectory = ADXAppDomain.BaseDirectory;
