@@ -12,7 +12,7 @@ namespace PrivoRia
     /// Wraps one appointment compose inspector. It ties the shared ribbon buttons and the sidebar
     /// region to this window and refreshes the sidebar when attendees change.
     /// </summary>
-    internal class AppointmentItemWrapperCompose : InspectorWrapper, IComposeWrapper, IItemWrapper
+    internal partial class AppointmentItemWrapperCompose : InspectorWrapper, IComposeWrapper, IItemWrapper
     {
         #region Fields
         private static readonly Logger Log = Logger.GetLogger("AddIn.AppointmentItemWrapperCompose");

@@ -15,7 +15,7 @@ namespace PrivoRia
     /// open tracking once its body can be read. Entries are held as EntryID/StoreID pairs rather
     /// than live COM objects, and are re-fetched when the timer fires.
     /// </summary>
-    class FolderWrapper
+    partial class FolderWrapper
     {
         private String folderPath = null;
         private Items items = null;

@@ -17,7 +17,7 @@ namespace PrivoRia
     /// mail-merge and validation regions, and it chooses the concrete wrapper type for each opened
     /// inspector.
     /// </summary>
-    internal abstract class InspectorWrapper
+    internal abstract partial class InspectorWrapper
     {
         /// <summary>
         /// This field is static, so every wrapper shares it. Each call to CreateWrapperFor

@@ -23,7 +23,7 @@ using Word = global::Microsoft.Office.Interop.Word;
 
 namespace PrivoRia
 {
-    internal class MailItemWrapperCompose : InspectorWrapper, IComposeWrapper, IItemWrapper
+    internal partial class MailItemWrapperCompose : InspectorWrapper, IComposeWrapper, IItemWrapper
     {
 
         #region Declarations

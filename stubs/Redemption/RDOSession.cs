@@ -57,6 +57,7 @@ namespace Redemption
             }
         }
 
+        public RDOMail GetMessageFromID(string EntryIDMessage, object EntryIDStore = null, object Flags = null) => new RDOMail(this, (MailItem)Ns.GetItemFromID(EntryIDMessage, EntryIDStore));
         public RDOAddressEntry GetAddressEntryFromID(string EntryID)
         {
             if (!seen.TryGetValue(EntryID ?? "", out var ae))
@@ -230,7 +231,7 @@ namespace Redemption
         }
     }
 
-    public interface RDOFolder { }
+    public interface RDOFolder { string EntryID { get; } RDOFolders Folders { get; } }
 
     // reads a member of an Outlook stand-in object by its Outlook name, for properties the interop interfaces the project uses do not list
     static class Late

@@ -41,3 +41,35 @@ namespace PrivoRia.Tests
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrivoRia");
     }
 }
+
+namespace PrivoRia.Tests
+{
+    /// <summary>
+    /// The backend replacement for one test, stopped at the end of it.
+    /// </summary>
+    internal sealed class BackendScope : System.IDisposable
+    {
+        internal Backend.BackendServer Backend { get; } = TestEnvironment.StartBackend();
+
+        public void Dispose()
+        {
+            Backend.Stop();
+        }
+    }
+
+    /// <summary>
+    /// A fresh in-memory Outlook with Redemption attached to it, as the add-in's startup does.
+    /// </summary>
+    internal static class StandIn
+    {
+        internal static OfficeStandIn.OutlookApplication Outlook(string name, string smtp)
+        {
+            OfficeStandIn.ComBehaviour.Install();
+            var app = new OfficeStandIn.OutlookApplication(name, smtp);
+            var session = Redemption.RedemptionLoader.new_RDOSession();
+            session.MAPIOBJECT = app.Profile.MAPIOBJECT;
+            RenvaZo.Objects.RedemptionUtils.RedemptionSession = session;
+            return app;
+        }
+    }
+}

@@ -42,7 +42,7 @@ namespace RenvaZo.Objects
     public string ErrorMessage { get; set; }
   }
 
-  public class MailMergeSender : IDisposable
+  public partial class MailMergeSender : IDisposable
   {
     private static readonly TracerX.Logger Log = TracerX.Logger.GetLogger("RenvaZo.MailMergeSender");
 

@@ -39,7 +39,7 @@ using UserProperty = Microsoft.Office.Interop.Outlook.UserProperty;
 
 namespace PrivoRia.Regions
 {
-    public class CloudMailMergeRegion : ADXOlForm
+    public partial class CloudMailMergeRegion : ADXOlForm
     {
         #region "mail merge message headers"
 

@@ -9,7 +9,7 @@ using AddinExpress.OL;
 
 namespace PrivoRia.Regions
 {
-    public class DashboardInspectorRegion : AddinExpress.OL.ADXOlForm
+    public partial class DashboardInspectorRegion : AddinExpress.OL.ADXOlForm
     {
         private static readonly Logger Log = Logger.GetLogger("AddIn.DashboardInspectorRegion");
 
