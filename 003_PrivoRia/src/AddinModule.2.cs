@@ -16,7 +16,6 @@ using TracerX;
 using system_diagnostics = System.Diagnostics;
 using PrivoRia.Forms;
 using TorneLin;
-using TorneLin.DataAccessObjects;
 using DevExpress.Utils;
 using PrivoRia.Properties;
 using System.Runtime.ExceptionServices;

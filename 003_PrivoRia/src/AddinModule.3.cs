@@ -11,8 +11,6 @@ using System.Windows.Forms;
 using AddinExpress.MSO;
 using AddinExpress.OL;
 using TorneLin;
-using PrivoRia.Common;
-using PrivoRia.Controls;
 using PrivoRia.Objects;
 using PrivoRia.Properties;
 using Microsoft.Office.Core;

@@ -1,7 +1,6 @@
 using System;
 using AddinExpress.MSO;
 using TracerX;
-using Model = TorneLin.Model;
 using Microsoft.Office.Interop.Outlook;
 using System.IO;
 using PrivoRia.Forms;

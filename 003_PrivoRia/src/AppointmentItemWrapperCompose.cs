@@ -1,4 +1,3 @@
-using PrivoRia.Sidebar.Extensions;
 using AddinExpress.MSO;
 using AddinExpress.OL;
 using System;

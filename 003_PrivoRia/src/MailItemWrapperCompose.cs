@@ -1,6 +1,5 @@
 using AddinExpress.MSO;
 using AddinExpress.OL;
-using PrivoRia.Dialogs;
 using PrivoRia.Objects;
 using PrivoRia.Regions;
 using TorneLin;

@@ -5,9 +5,7 @@ using System.Net.Mail;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Microsoft.Office.Interop.Outlook;
-using TorneLin.DataAccess;
 using TorneLin;
-using TorneLin.Helpers;
 using PrivoRia.Helpers;
 using Microsoft.Office.Interop.Word;
 
@@ -21,8 +19,6 @@ using RenvaZo;
 using PrivoRia.Forms;
 using Brushes = System.Drawing.Brushes;
 using Font = System.Drawing.Font;
-using TorneLin.Methods;
-using CMSA;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Exception = System.Exception;

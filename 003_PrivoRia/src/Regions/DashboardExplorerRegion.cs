@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using AddinExpress.OL;
 using PrivoRia.Objects;
-using PrivoRia.OutlookApp;
 using PrivoRia.Properties;
 using Timer = System.Windows.Forms.Timer;
 

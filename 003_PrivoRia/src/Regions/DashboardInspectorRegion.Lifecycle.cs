@@ -18,6 +18,14 @@ namespace PrivoRia.Regions
             this.Load += DashboardInspectorRegion_Load;
             this.SizeChanged += DashboardInspectorRegion_SizeChanged;
             this.Disposed += DashboardInspectorRegion_Disposed;
+
+            DashboardHelper = new PrivoRia.Objects.DashboardHelper(this.webBrowserDashboard, PrivoRia.Objects.DashboardHelper.ContainerTypes.InspectorRegion,
+                this.panelGetStarted, this.picBoxLoading, this.timerReAttachHtmlElementsEventHandlers, this.timerFailedToLoad, this.panelErrorMessage);
+            this.btnGetStarted.Click += DashboardHelper.btnGetStarted_Click;
+            this.webBrowserDashboard.DocumentCompleted += DashboardHelper.webBrowserDashboard_DocumentCompleted;
+            this.webBrowserDashboard.ProgressChanged += DashboardHelper.webBrowserDashboard_ProgressChanged;
+            this.timerFailedToLoad.Tick += DashboardHelper.timerFailedToLoad_Tick;
+            this.timerReAttachHtmlElementsEventHandlers.Tick += DashboardHelper.timerReAttachHtmlElementsEventHandlers_Tick;
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using PrivoRia.HTML;
 using TorneLin;
 using Microsoft.Office.Interop.Outlook;
 using TracerX;

@@ -1,5 +1,4 @@
 using AddinExpress.OL;
-using RenvaZo.Extensions;
 using RenvaZo.Objects;
 using PrivoRia.Forms;
 using DevExpress.XtraGrid.Columns;
@@ -14,11 +13,8 @@ using System.Linq;
 using System.Windows.Forms;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using PrivoRia.Objects;
-using PrivoRia.Interfaces;
 using DevExpress.XtraEditors.Controls;
-using PrivoRia.AwsServices.Messages;
 using DevExpress.XtraSplashScreen;
-using CMServiceClient;
 
 namespace PrivoRia.Regions
 {
@@ -270,7 +266,7 @@ namespace PrivoRia.Regions
                     // check fails.
                     if (composeWrapper == null && _mailItem == null)
                     {
-                        MailItem = _inspector.CurrentItem as Outlook.MailItem;
+                        _mailItem = _inspector.CurrentItem as Outlook.MailItem;
                         if (MailItem == null)
                         {
                             Log.Error("Could not get MailItem from Inspector!");

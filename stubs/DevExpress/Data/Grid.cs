@@ -30,6 +30,10 @@ namespace DevExpress.XtraGrid
             SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
             BackgroundColor = SystemColors.Window;
+            // the view's events come from the grid's
+            CellDoubleClick += (s, e) => mainView?.RaiseDoubleClick(e);
+            MouseDown += (s, e) => mainView?.RaiseMouseDown(e);
+            CellPainting += (s, e) => { if (e.ColumnIndex >= 0 && Columns[e.ColumnIndex].Tag is GridColumn c) mainView?.RaiseCustomDrawCell(new RowCellCustomDrawEventArgs(c)); };
         }
 
         public RepositoryItemCollection RepositoryItems { get; } = new RepositoryItemCollection();
@@ -141,6 +145,8 @@ namespace DevExpress.XtraGrid.Views.Base
         public void EndInit() => grid?.Rebind();
     }
 
+    public delegate void RowCellCustomDrawEventHandler(object sender, RowCellCustomDrawEventArgs e);
+
     public class RowCellCustomDrawEventArgs : EventArgs
     {
         public RowCellCustomDrawEventArgs(GridColumn column) { Column = column; }
@@ -165,6 +171,12 @@ namespace DevExpress.XtraGrid.Views.Grid
         public GridColumnCollection Columns { get; } = new GridColumnCollection();
         public GridColumnSortInfoCollection SortInfo { get; } = new GridColumnSortInfoCollection();
         public GridOptionsView OptionsView { get; } = new GridOptionsView();
+        public event EventHandler DoubleClick;
+        public event MouseEventHandler MouseDown;
+        public event RowCellCustomDrawEventHandler CustomDrawCell;
+        internal void RaiseDoubleClick(EventArgs e) => DoubleClick?.Invoke(this, e);
+        internal void RaiseMouseDown(MouseEventArgs e) => MouseDown?.Invoke(this, e);
+        internal void RaiseCustomDrawCell(RowCellCustomDrawEventArgs e) => CustomDrawCell?.Invoke(this, e);
 
         public int FocusedRowHandle => GridControl?.CurrentCell?.RowIndex ?? InvalidRowHandle;
 

@@ -31,6 +31,7 @@ namespace Microsoft.Office.Interop.Outlook
     public delegate void InspectorsEvents_NewInspectorEventHandler(Inspector Inspector);
     public delegate void ExplorersEvents_NewExplorerEventHandler(Explorer Explorer);
     public delegate void ExplorerEvents_10_ActivateEventHandler();
+    public delegate void ExplorerEvents_10_DeactivateEventHandler();
     public delegate void ExplorerEvents_10_FolderSwitchEventHandler();
     public delegate void ExplorerEvents_10_BeforeFolderSwitchEventHandler(object NewFolder, ref bool Cancel);
     public delegate void ExplorerEvents_10_SelectionChangeEventHandler();
@@ -50,6 +51,7 @@ namespace Microsoft.Office.Interop.Outlook
     public delegate void ItemEvents_10_OpenEventHandler(ref bool Cancel);
     public delegate void ItemEvents_10_PropertyChangeEventHandler(string Name);
     public delegate void ItemEvents_10_BeforeDeleteEventHandler(object Item, ref bool Cancel);
+    public delegate void ItemEvents_10_AttachmentAddEventHandler(Attachment Attachment);
 
     // ---- event interfaces ----
     public interface ApplicationEvents_11_Event
@@ -63,6 +65,7 @@ namespace Microsoft.Office.Interop.Outlook
     public interface ExplorerEvents_10_Event
     {
         event ExplorerEvents_10_ActivateEventHandler Activate;
+        event ExplorerEvents_10_DeactivateEventHandler Deactivate;
         event ExplorerEvents_10_FolderSwitchEventHandler FolderSwitch;
         event ExplorerEvents_10_BeforeFolderSwitchEventHandler BeforeFolderSwitch;
         event ExplorerEvents_10_SelectionChangeEventHandler SelectionChange;
@@ -94,6 +97,7 @@ namespace Microsoft.Office.Interop.Outlook
         event ItemEvents_10_OpenEventHandler Open;
         event ItemEvents_10_PropertyChangeEventHandler PropertyChange;
         event ItemEvents_10_BeforeDeleteEventHandler BeforeDelete;
+        event ItemEvents_10_AttachmentAddEventHandler AttachmentAdd;
     }
 
     // ---- application, session, stores, accounts ----

@@ -12,6 +12,7 @@ namespace Microsoft.Office.Interop.Word
         Application Application { get; }
         Range Content { get; }
         InlineShapes InlineShapes { get; }
+        Hyperlinks Hyperlinks { get; }
     }
     public interface Document : _Document { }
     public interface Selection
@@ -62,4 +63,6 @@ namespace Microsoft.Office.Interop.Word
         void Delete();
     }
     public interface LinkFormat { string SourceFullName { get; } }
+    public interface Hyperlinks : System.Collections.IEnumerable { int Count { get; } }
+    public interface Hyperlink { string Address { get; } }
 }

@@ -27,6 +27,8 @@ namespace OfficeStandIn
 
         // ---- host / test API ----
         public OutlookNameSpace Profile { get; }
+        // the explorer losing the focus to another window hears Deactivate
+        internal void Deactivate(object next) { if (active is OutlookExplorer e && e != next) e.RaiseDeactivate(); }
         public OutlookStore DefaultStore => Profile.stores[0];
         public OutlookFolder GetFolder(OlDefaultFolders f) => DefaultStore.Folder(f);
         public OutlookComAddIns AddIns { get; } = new OutlookComAddIns();

@@ -119,6 +119,7 @@ namespace OfficeStandIn
             a.owner = this;
             list.Add(a);
             item.Changed("Attachments");
+            item.RaiseAttachmentAdd(a);
             return a;
         }
         public void Remove(int Index) => list[Index - 1].Delete();
@@ -151,6 +152,8 @@ namespace OfficeStandIn
         byte[] changeKey;
         ItemEvents_10_SendEventHandler send; ItemEvents_10_WriteEventHandler write; ItemEvents_10_CloseEventHandler close;
         ItemEvents_10_OpenEventHandler open; ItemEvents_10_PropertyChangeEventHandler propertyChange; ItemEvents_10_BeforeDeleteEventHandler beforeDelete;
+        ItemEvents_10_AttachmentAddEventHandler attachmentAdd;
+        internal void RaiseAttachmentAdd(Attachment a) => attachmentAdd?.Invoke(a);
 
         protected OutlookItem(OutlookApplication app, OutlookFolder folder)
         {
@@ -277,6 +280,7 @@ namespace OfficeStandIn
         event ItemEvents_10_OpenEventHandler ItemEvents_10_Event.Open { add => open += value; remove => open -= value; }
         event ItemEvents_10_PropertyChangeEventHandler ItemEvents_10_Event.PropertyChange { add => propertyChange += value; remove => propertyChange -= value; }
         event ItemEvents_10_BeforeDeleteEventHandler ItemEvents_10_Event.BeforeDelete { add => beforeDelete += value; remove => beforeDelete -= value; }
+        event ItemEvents_10_AttachmentAddEventHandler ItemEvents_10_Event.AttachmentAdd { add => attachmentAdd += value; remove => attachmentAdd -= value; }
         public override string ToString() => GetType().Name + ": " + Subject;
     }
 

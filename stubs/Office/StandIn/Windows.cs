@@ -29,7 +29,7 @@ namespace OfficeStandIn
         OutlookFolder folder;
         List<object> selected = new List<object>();
         OutlookMailItem inline;
-        ExplorerEvents_10_ActivateEventHandler activate; ExplorerEvents_10_FolderSwitchEventHandler folderSwitch; ExplorerEvents_10_BeforeFolderSwitchEventHandler beforeFolderSwitch;
+        ExplorerEvents_10_ActivateEventHandler activate; ExplorerEvents_10_DeactivateEventHandler deactivate; ExplorerEvents_10_FolderSwitchEventHandler folderSwitch; ExplorerEvents_10_BeforeFolderSwitchEventHandler beforeFolderSwitch;
         ExplorerEvents_10_SelectionChangeEventHandler selectionChange; ExplorerEvents_10_CloseEventHandler close;
         ExplorerEvents_10_InlineResponseEventHandler inlineResponse; ExplorerEvents_10_InlineResponseCloseEventHandler inlineResponseClose;
         internal OutlookExplorer(OutlookApplication app, OutlookFolder folder) { this.app = app; this.folder = folder; }
@@ -64,7 +64,8 @@ namespace OfficeStandIn
         public string Caption => folder.Name + " - " + app.Profile.User.PrimarySmtpAddress + " - Outlook";
         public object ActiveInlineResponse => inline;
         public object ActiveInlineResponseWordEditor => inline == null ? null : new WordDocument(inline);
-        public void Activate() { app.active = this; activate?.Invoke(); }
+        public void Activate() { app.Deactivate(this); app.active = this; activate?.Invoke(); }
+        internal void RaiseDeactivate() => deactivate?.Invoke();
         public void Close()
         {
             if (IsClosed) return;
@@ -78,6 +79,7 @@ namespace OfficeStandIn
         public void ClearSelection() => Select();
         public void AddToSelection(object Item) => Select(selected.Concat(new[] { Item }).ToArray());
         event ExplorerEvents_10_ActivateEventHandler ExplorerEvents_10_Event.Activate { add => activate += value; remove => activate -= value; }
+        event ExplorerEvents_10_DeactivateEventHandler ExplorerEvents_10_Event.Deactivate { add => deactivate += value; remove => deactivate -= value; }
         event ExplorerEvents_10_FolderSwitchEventHandler ExplorerEvents_10_Event.FolderSwitch { add => folderSwitch += value; remove => folderSwitch -= value; }
         event ExplorerEvents_10_BeforeFolderSwitchEventHandler ExplorerEvents_10_Event.BeforeFolderSwitch { add => beforeFolderSwitch += value; remove => beforeFolderSwitch -= value; }
         event ExplorerEvents_10_SelectionChangeEventHandler ExplorerEvents_10_Event.SelectionChange { add => selectionChange += value; remove => selectionChange -= value; }
@@ -129,7 +131,7 @@ namespace OfficeStandIn
         public object WordEditor => item is OutlookMailItem m ? doc ?? (doc = new WordDocument(m)) : null;
         public CommandBars CommandBars { get; } = new OutlookCommandBars();
         public string Caption => (item.Subject.Length == 0 ? "Untitled" : item.Subject) + (item is OutlookMailItem ? " - Message" : item is OutlookAppointmentItem ? " - Appointment" : " - Contact");
-        public void Activate() { Visible = true; app.active = this; activate?.Invoke(); }
+        public void Activate() { Visible = true; app.Deactivate(this); app.active = this; activate?.Invoke(); }
         /// <summary>Closes the item's window (the item's Close event first, which may cancel).</summary>
         public void Close(OlInspectorClose SaveMode) => item.Close(SaveMode);
         public void Display(object Modal = null) => Activate();

@@ -96,6 +96,7 @@ namespace OfficeStandIn
         public Word.Application Application => this;
         public Word.Range Content => new WordRange(this, 0, DocumentText.Length);
         public Word.InlineShapes InlineShapes => new WordInlineShapes(this);
+        public Word.Hyperlinks Hyperlinks => new WordHyperlinks(Html ? Regex.Matches(mail.HTMLBody, "<a\\s[^>]*?href\\s*=\\s*[\"']([^\"']*)[\"']", RegexOptions.IgnoreCase).Cast<Match>().Select(m => System.Net.WebUtility.HtmlDecode(m.Groups[1].Value)).ToList() : new List<string>());
         // Application
         public Word.Selection Selection => this;
         // Selection (the caret; at the start of the body unless the host moves it)
@@ -208,6 +209,21 @@ namespace OfficeStandIn
             for (int i = matches.Count - 1; i >= 0; i--) range.doc.Replace(matches[i].Index, matches[i].Index + matches[i].Length, matches[i].Result(with));
             return matches.Count > 0;
         }
+    }
+
+    /// <summary>The links of the body: one per anchor with an href, in document order.</summary>
+    public class WordHyperlinks : Word.Hyperlinks, IStandInObject
+    {
+        readonly List<string> addresses;
+        internal WordHyperlinks(List<string> addresses) { this.addresses = addresses; }
+        public int Count => addresses.Count;
+        public IEnumerator GetEnumerator() => addresses.Select(a => (Word.Hyperlink)new WordHyperlink(a)).ToList().GetEnumerator();
+    }
+
+    public class WordHyperlink : Word.Hyperlink, IStandInObject
+    {
+        internal WordHyperlink(string address) { Address = address; }
+        public string Address { get; }
     }
 
     public class WordInlineShapes : Word.InlineShapes, IStandInObject
