@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using Microsoft.Office.Interop.Outlook;
 using OfficeStandIn;
 
-[assembly: System.Reflection.AssemblyVersion("1.0.0.0")]
 
 namespace Redemption
 {
