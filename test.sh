@@ -7,4 +7,11 @@ RUNNER=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.
 export XDG_CONFIG_HOME=$(mktemp -d)
 export MONO_IOMAP=all
 trap 'rm -rf "$XDG_CONFIG_HOME"' EXIT
-xvfb-run -a mono "$RUNNER" tests/PrivoRia.Tests/bin/Release/net48/PrivoRia.Tests.dll -noshadow -parallel none
+RUN=(xvfb-run -a mono "$RUNNER" tests/PrivoRia.Tests/bin/Release/net48/PrivoRia.Tests.dll -noshadow -parallel none)
+# The tests start the backend replacement on the staging address 127.0.0.1:5080. In a network
+# namespace of their own (when this user may make one) a running ./start.sh can't be in the way.
+if unshare -n true 2>/dev/null; then
+  unshare -n bash -c 'ip link set lo up 2>/dev/null || ifconfig lo up; exec "$@"' run "${RUN[@]}"
+else
+  "${RUN[@]}"
+fi
