@@ -21,6 +21,7 @@ namespace OutlookHost
         static readonly List<HostRegion> pending = new List<HostRegion>();
         static int printedErrors;
         static bool refreshQueued;
+        internal static bool Asking; // the host is asking ribbon properties; an Invalidate from a get-handler asks for nothing new
 
         [STAThread]
         static int Main(string[] args)
@@ -107,7 +108,7 @@ namespace OutlookHost
         // After a click or an Invalidate the ribbons are asked again (once, later on the UI thread).
         internal static void QueueRibbonRefresh()
         {
-            if (refreshQueued || Ui == null) return;
+            if (refreshQueued || Asking || Ui == null) return;
             refreshQueued = true;
             Ui.Post(_ =>
             {

@@ -36,12 +36,18 @@ namespace OutlookHost
             var menus = new Dictionary<ADXRibbonCustomControl, ToolStripItemCollection>();
             ToolStrip strip = null;
             int hiddenBelow = int.MaxValue;
-            foreach (var s in Program.Host.GetRibbon(Ribbon.Value, Context))
+            IList<RibbonControlState> states;
+            Program.Asking = true;
+            try { states = Program.Host.GetRibbon(Ribbon.Value, Context); }
+            finally { Program.Asking = false; }
+            foreach (var s in states)
             {
                 if (s.Level > hiddenBelow) continue;
-                hiddenBelow = s.Visible ? int.MaxValue : s.Level;
-                if (!s.Visible) continue;
                 var c = s.Control;
+                // a contextual tab (tabSet) shows only in its context: the explorer's inline response
+                bool shown = s.Visible && (!(c is ADXRibbonTab t) || t.Context == "" || (Context as Outlook._Explorer)?.ActiveInlineResponse != null);
+                hiddenBelow = shown ? int.MaxValue : s.Level;
+                if (!shown) continue;
                 string caption = string.IsNullOrEmpty(s.Caption) ? (c as ADXRibbonTab)?.IdMso ?? c.Id : s.Caption;
                 if (s.Kind == "tab")
                 {
@@ -92,13 +98,13 @@ namespace OutlookHost
             Program.QueueRibbonRefresh();
         }
 
-        // A region form becomes a child of the window, docked right (sidebars) or bottom (inspector editor regions).
+        // A region form becomes a child of the window, docked right (sidebars) or, for inspector form regions, at the bottom.
         internal void AddRegion(HostRegion region)
         {
             var f = region.Form;
             f.TopLevel = false;
             f.FormBorderStyle = FormBorderStyle.None;
-            f.Dock = !region.InExplorer && region.Item.InspectorLayout == ADXOlInspectorLayout.ilEditor ? DockStyle.Bottom : DockStyle.Right;
+            f.Dock = !region.InExplorer && region.Item.InspectorLayout == ADXOlInspectorLayout.ilForm ? DockStyle.Bottom : DockStyle.Right;
             Body.Controls.Add(f);
         }
     }
@@ -298,7 +304,7 @@ namespace OutlookHost
             ((Outlook.InspectorEvents_10_Event)inspector).Close -= OnOutlookClose;
             Program.Windows.Remove(inspector);
             closedByOutlook = true;
-            if (!IsDisposed) Close();
+            if (Visible) Close(); else Dispose();
         }
 
         void OnClosing(object sender, FormClosingEventArgs e)

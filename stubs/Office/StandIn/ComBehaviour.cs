@@ -29,6 +29,11 @@ namespace OfficeStandIn
                 var invoke = rt.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                     .First(m => m.Name == "InvokeMember" && m.DeclaringType == rt && m.GetParameters().Length == 8);
                 h.Patch(invoke, prefix: new HarmonyMethod(typeof(ComBehaviour).GetMethod(nameof(InvokePrefix), BindingFlags.Static | BindingFlags.NonPublic)));
+                // Windows paths: MONO_IOMAP maps them for managed file IO, but Image.Save hands the
+                // path to libgdiplus as it is, so the same mapping is applied there.
+                if (Environment.GetEnvironmentVariable("MONO_IOMAP") != null)
+                    h.Patch(typeof(System.Drawing.Image).GetMethod(nameof(System.Drawing.Image.Save), new[] { typeof(string) }),
+                        prefix: new HarmonyMethod(typeof(ComBehaviour).GetMethod(nameof(SavePrefix), BindingFlags.Static | BindingFlags.NonPublic)));
                 Installed = true;
             }
         }
@@ -38,6 +43,11 @@ namespace OfficeStandIn
             if (!(__0 is IStandInObject)) return true;
             __result = 0;
             return false;
+        }
+
+        static void SavePrefix(ref string __0)
+        {
+            if (System.IO.Path.DirectorySeparatorChar == '/') __0 = __0.Replace('\\', '/');
         }
 
         static void InvokePrefix(ref BindingFlags __1, object __3)
