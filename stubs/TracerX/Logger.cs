@@ -139,9 +139,15 @@ namespace TracerX
             }
         }
 
+        // Logging never fails its caller: a line that can't be written (the file closed at process
+        // exit, a full disk) is dropped.
         internal void Write(string line)
         {
-            lock (_lock) _writer?.WriteLine(line);
+            lock (_lock)
+            {
+                try { _writer?.WriteLine(line); }
+                catch (Exception) { _writer = null; }
+            }
         }
     }
 
