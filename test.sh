@@ -10,8 +10,14 @@ trap 'rm -rf "$XDG_CONFIG_HOME"' EXIT
 RUN=(xvfb-run -a mono "$RUNNER" tests/PrivoRia.Tests/bin/Release/net48/PrivoRia.Tests.dll -noshadow -parallel none)
 # The tests start the backend replacement on the staging address 127.0.0.1:5080. In a network
 # namespace of their own (when this user may make one) a running ./start.sh can't be in the way.
+LOG="$XDG_CONFIG_HOME/xunit.log"
+status=0
 if unshare -n true 2>/dev/null; then
-  unshare -n bash -c 'ip link set lo up 2>/dev/null || ifconfig lo up; exec "$@"' run "${RUN[@]}"
+  unshare -n bash -c 'ip link set lo up 2>/dev/null || ifconfig lo up; exec "$@"' run "${RUN[@]}" | tee "$LOG" || status=$?
 else
-  "${RUN[@]}"
+  "${RUN[@]}" | tee "$LOG" || status=$?
 fi
+# The plain closing line: "N passed, N failed".
+sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' "$LOG" |
+  awk '{ printf "%d passed, %d failed, %d skipped\n", $1 - $2 - $3 - $4, $2 + $3, $4 }'
+exit $status
