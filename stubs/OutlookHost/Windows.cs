@@ -124,6 +124,8 @@ namespace OutlookHost
             this.explorer = explorer;
             var bar = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
             bar.Items.Add(new ToolStripButton("New Email", null, (s, e) => { Program.App.Compose(); Program.FlushErrors(); }));
+            bar.Items.Add(new ToolStripButton("New Appointment", null, (s, e) => { ((OutlookItem)Program.App.CreateItem(Outlook.OlItemType.olAppointmentItem)).Display(); Program.FlushErrors(); }));
+            bar.Items.Add(new ToolStripButton("Delete", null, (s, e) => { foreach (var i in list.SelectedItems.Cast<ListViewItem>().Select(r => r.Tag).OfType<OutlookItem>().ToList()) i.Delete(); Program.FlushErrors(); }));
             list.Columns.Add("Subject", 320); list.Columns.Add("From", 190); list.Columns.Add("Received", 140);
             Body.Controls.Add(list);
             Body.Controls.Add(tree);
@@ -262,7 +264,7 @@ namespace OutlookHost
             else if (item is OutlookAppointmentItem a)
             {
                 Field("Subject", a.Subject, true); Field("Location", a.Location, true); Field("Attendees", a.RequiredAttendees, true);
-                Field("Start", a.Start.ToString("g"), false); Field("End", a.End.ToString("g"), false);
+                Field("Start", a.Start.ToString("g"), true); Field("End", a.End.ToString("g"), true);
                 bodyText = a.Body;
             }
             else if (item is OutlookContactItem c) { Field("Name", c.FullName, false); Field("E-mail", c.Email1Address, false); Field("Company", c.CompanyName, false); bodyText = c.Body; }
@@ -276,6 +278,7 @@ namespace OutlookHost
             {
                 var bar = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
                 bar.Items.Add(new ToolStripButton("Send", null, (s, e) => Send()));
+                if (item is OutlookAppointmentItem) bar.Items.Add(new ToolStripButton("Save && Close", null, (s, e) => SaveAndClose()));
                 Controls.Add(bar);
             }
             var ev = (Outlook.InspectorEvents_10_Event)i;
@@ -334,13 +337,33 @@ namespace OutlookHost
                 }
                 else if (item is OutlookAppointmentItem a)
                 {
-                    if (Changed("Subject") is string subject) a.Subject = subject;
-                    if (Changed("Location") is string location) a.Location = location;
-                    if (Changed("Attendees") is string attendees) a.RequiredAttendees = attendees;
-                    if (body.Text != bodyText) a.Body = body.Text;
+                    WriteAppointment(a);
                     a.Send();
                     if (!a.MeetingSent) status.Text = "The send was cancelled.";
                 }
+            }
+            catch (Exception ex) { status.Text = ex.Message; }
+            Program.FlushErrors();
+        }
+
+        void WriteAppointment(OutlookAppointmentItem a)
+        {
+            if (Changed("Subject") is string subject) a.Subject = subject;
+            if (Changed("Location") is string location) a.Location = location;
+            if (Changed("Attendees") is string attendees) a.RequiredAttendees = attendees;
+            if (Changed("Start") is string start) a.Start = DateTime.Parse(start);
+            if (Changed("End") is string end) a.End = DateTime.Parse(end);
+            if (body.Text != bodyText) a.Body = body.Text;
+        }
+
+        // The appointment's Save & Close: the edited fields are written back, then the item is saved as its window closes.
+        void SaveAndClose()
+        {
+            status.Text = "";
+            try
+            {
+                WriteAppointment((OutlookAppointmentItem)item);
+                inspector.Close(Outlook.OlInspectorClose.olSave);
             }
             catch (Exception ex) { status.Text = ex.Message; }
             Program.FlushErrors();

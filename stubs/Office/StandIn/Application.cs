@@ -44,6 +44,7 @@ namespace OfficeStandIn
             foreach (var r in to.Length == 0 ? new[] { Profile.User.Address } : to) m.Recipients.Add(r);
             m.Recipients.ResolveAll();
             m.MarkSent(DateTime.Now);
+            m.EntryID = Profile.NewId(m); // a delivered mail has its entry id (NewMailEx passes it)
             inbox.items.Insert(m);
             NewMailEx?.Invoke(m.EntryID);
             return m;

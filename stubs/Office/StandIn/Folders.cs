@@ -114,10 +114,10 @@ namespace OfficeStandIn
             item.folder = folder;
             item.Removed = false;
             list.Add(item);
-            itemAdd?.Invoke(item);
+            folder.ns.App.Notify(() => itemAdd?.Invoke(item));
         }
-        internal void Remove(OutlookItem item) { if (list.Remove(item)) itemRemove?.Invoke(); }
-        internal void Changed(OutlookItem item) => itemChange?.Invoke(item);
+        internal void Remove(OutlookItem item) { if (list.Remove(item)) folder.ns.App.Notify(() => itemRemove?.Invoke()); }
+        internal void Changed(OutlookItem item) => folder.ns.App.Notify(() => itemChange?.Invoke(item));
 
         public int Count => list.Count;
         public object this[object Index] => Index is string s
@@ -165,5 +165,23 @@ namespace OfficeStandIn
         }
         public UserDefinedProperty Find(string Name) => list.FirstOrDefault(p => string.Equals(p.Name, Name, StringComparison.OrdinalIgnoreCase));
         public IEnumerator GetEnumerator() => list.ToList().GetEnumerator();
+    }
+
+    /// <summary>
+    /// Outlook raises a folder's ItemAdd/ItemChange/ItemRemove from MAPI store notifications, which
+    /// reach it after the change and one at a time: one that arises while a handler runs (or while
+    /// an inspector saves and closes) is delivered when that has finished, never inside it.
+    /// </summary>
+    public partial class OutlookApplication
+    {
+        readonly Queue<Action> notifications = new Queue<Action>();
+        int notificationHold;
+        internal void Notify(Action raise) { notifications.Enqueue(raise); if (notificationHold == 0) HoldNotifications(null); }
+        internal void HoldNotifications(Action body)
+        {
+            notificationHold++;
+            try { body?.Invoke(); while (notificationHold == 1 && notifications.Count > 0) notifications.Dequeue()(); }
+            finally { notificationHold--; }
+        }
     }
 }

@@ -172,7 +172,7 @@ namespace OfficeStandIn
         internal bool RaiseSend() { bool c = false; send?.Invoke(ref c); return !c; }
 
         public Application Application => app;
-        public string EntryID { get; private set; } = "";
+        public string EntryID { get; internal set; } = "";
         public object Parent => folder;
         public bool Saved { get; protected set; }
         public DateTime CreationTime { get; } = DateTime.Now;
@@ -198,25 +198,20 @@ namespace OfficeStandIn
             Saved = true;
             if (!InFolder) folder.items.Insert(this); else folder.items.Changed(this);
         }
-        public void Display(object Modal = null)
-        {
-            var insp = Inspector;
-            if (insp == null)
-            {
-                bool cancel = false;
-                open?.Invoke(ref cancel);
-                if (cancel) return;
-                insp = app.AddInspector(this);
-            }
-            insp.Activate();
-        }
+        /// <summary>As in Outlook: the new inspector is announced (NewInspector) first, then the item's Open (on the inspector's first Display).</summary>
+        public void Display(object Modal = null) => (Inspector ?? app.AddInspector(this, show: false)).Display();
+        internal bool RaiseOpen() { bool c = false; open?.Invoke(ref c); return !c; }
         public void Close(OlInspectorClose SaveMode)
         {
             bool cancel = false;
             close?.Invoke(ref cancel);
             if (cancel) return;
-            if (SaveMode == OlInspectorClose.olSave || (SaveMode == OlInspectorClose.olPromptForSave && !Saved)) Save();
-            Inspector?.CloseWindow();
+            // The folder hears of the save (ItemAdd/ItemChange) after the window has closed.
+            app.HoldNotifications(() =>
+            {
+                if (SaveMode == OlInspectorClose.olSave || (SaveMode == OlInspectorClose.olPromptForSave && !Saved)) Save();
+                Inspector?.CloseWindow();
+            });
         }
         /// <summary>Moves the item to Deleted Items; an item already there (or never saved) is gone for good.</summary>
         public void Delete()

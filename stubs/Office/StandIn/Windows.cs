@@ -134,7 +134,13 @@ namespace OfficeStandIn
         public void Activate() { Visible = true; app.Deactivate(this); app.active = this; activate?.Invoke(); }
         /// <summary>Closes the item's window (the item's Close event first, which may cancel).</summary>
         public void Close(OlInspectorClose SaveMode) => item.Close(SaveMode);
-        public void Display(object Modal = null) => Activate();
+        /// <summary>The first display raises the item's Open (Outlook: the inspector exists but is not shown yet); a cancelled Open closes it.</summary>
+        public void Display(object Modal = null)
+        {
+            if (!opened) { opened = true; if (!item.RaiseOpen()) { CloseWindow(); return; } }
+            Activate();
+        }
+        bool opened;
         event InspectorEvents_10_ActivateEventHandler InspectorEvents_10_Event.Activate { add => activate += value; remove => activate -= value; }
         event InspectorEvents_10_CloseEventHandler InspectorEvents_10_Event.Close { add => close += value; remove => close -= value; }
     }
@@ -159,7 +165,7 @@ namespace OfficeStandIn
             var i = new OutlookInspector(app: this, item: item);
             inspectors.Add(i);
             ((OutlookInspectors)Inspectors).newInspector?.Invoke(i);
-            if (show) i.Activate();
+            if (show) i.Display();
             return i;
         }
     }
