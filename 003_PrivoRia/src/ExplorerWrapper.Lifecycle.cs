@@ -71,6 +71,7 @@ namespace PrivoRia
                     if (RegionForm != null && RegionForm.DashboardHelper != null)
                     {
                         RegionForm.DashboardHelper.AccountStatusChanged -= _statsControl_AccountStatusChanged;
+                        RegionForm.DashboardHelper.SalesforceQuickAddClicked -= DashboardHelper_SalesforceQuickAddClicked;
                     }
 
                     if (Explorer != null)

@@ -108,6 +108,7 @@ namespace PrivoRia
                     // The handler is added on each non-null assignment and never removed here, so
                     // assigning again adds it again.
                     RegionForm.DashboardHelper.AccountStatusChanged += _statsControl_AccountStatusChanged;
+                    RegionForm.DashboardHelper.SalesforceQuickAddClicked += DashboardHelper_SalesforceQuickAddClicked;
                 }
             }
         }
@@ -171,6 +172,17 @@ namespace PrivoRia
 
         private void DashboardHelper_SalesforceQuickAddClicked(object sender, EventArgs e)
         {
+            using (Log.DebugCall())
+            {
+                try
+                {
+                    ((DashboardHelper)sender).QuickAddToSalesforce();
+                }
+                catch (System.Exception ex)
+                {
+                    Log.Error(ex);
+                }
+            }
         }
 
         private void Explorer_FolderSwitch()

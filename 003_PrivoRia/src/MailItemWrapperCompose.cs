@@ -1685,6 +1685,7 @@ namespace PrivoRia
         {
             using (Log.VerboseCall())
             {
+                ApplySalesForceTemplate(DashboardRegionForm.DashboardHelper.TemplateID, templatebody, subject, isHTML, null);
             }
         }
 

@@ -30,8 +30,8 @@ namespace PrivoRia.Objects
     /// Element ids the pages carry:
     ///   insert-email-template (button)      -> InsertEmailTemplateClicked
     ///   insert-salesforce-template (button) -> InsertSalesforceTemplateClicked
-    ///   salesforce-quick-add (button)       -> SalesforceQuickAddClicked, then the item is filed
-    ///                                          through AddinModule.AddEmailToSalesForce
+    ///   salesforce-quick-add (button)       -> SalesforceQuickAddClicked; the explorer's handler files
+    ///                                          the item through QuickAddToSalesforce
     ///   salesforce-add-email (button)       -> opens the add-to-Salesforce form for the item
     ///   email-template-body (data-id)       -> TemplateID of the template shown
     ///   email-content (div)                 -> SFTemplateReceived when it receives a template
@@ -1057,7 +1057,6 @@ namespace PrivoRia.Objects
                             break;
                         case IdSalesforceQuickAdd:
                             SalesforceQuickAddClicked?.Invoke(this, EventArgs.Empty);
-                            QuickAddToSalesforce();
                             break;
                         case IdSalesforceAddEmail:
                             OpenAddToSalesforceForm();
@@ -1102,7 +1101,7 @@ namespace PrivoRia.Objects
         }
 
         /// <summary>Files the page's mail against the Salesforce objects selected on the page.</summary>
-        private void QuickAddToSalesforce()
+        internal void QuickAddToSalesforce()
         {
             using (Log.DebugCall())
             {
