@@ -71,7 +71,9 @@ namespace TorneLin
                 try
                 {
                     Log.DebugFormat("Watching '{0}'", this.folderPath);
-                    this.watcher.Path = this.folderPath;
+                    // The watcher gets the path in the platform's separators: MONO_IOMAP maps the
+                    // backslashes for file access but not for the watcher.
+                    this.watcher.Path = this.folderPath.Replace('\\', Path.DirectorySeparatorChar);
                     this.watcher.IncludeSubdirectories = false;
                     // LastWrite and Attributes can each raise an event for the same file.
                     // Duplicates are removed only while a path is still waiting in the list. A
@@ -264,6 +266,8 @@ namespace TorneLin
                                         {
                                             if (NodeExit.InnerText == "true")
                                             {
+                                                // Exit ends the relay: no later request file is read.
+                                                this.watcher.EnableRaisingEvents = false;
                                                 this.OnCompleted();
                                             }
                                         }

@@ -1032,9 +1032,8 @@ namespace PrivoRia
                     {
                         Log.Info("No email sessions keys - sending request to server");
                         GenerateEmailSessionKey();
-                        // This waits up to six one-second sleeps, about six seconds, for a key to
-                        // arrive. With the current GenerateEmailSessionKey, which sends no
-                        // request, the list only changes if something else fills it.
+                        // This waits up to six one-second sleeps, about six seconds, for the
+                        // key CMConnectWatcher adds when CMConnect's answer arrives.
                         for (int cntr = 0; newEmailSessionKeys.Count == 0 && cntr <= 5; cntr++)
                         {
                             System.Threading.Thread.Sleep(1000);
@@ -1065,11 +1064,36 @@ namespace PrivoRia
             }
         }
 
+        /// <summary>
+        /// Asks the backend for a new email session key through CMConnect: a CMConnect_*.xml
+        /// request file for a GET of api/v1/email. CMConnect writes the answer as an ESK_*.txt
+        /// file, which CMConnectWatcher adds to newEmailSessionKeys.
+        /// </summary>
         internal void GenerateEmailSessionKey()
         {
             using (Log.InfoCall())
             {
-                Log.Debug("Skipping request for email session key");
+                try
+                {
+                    if (Settings == null || AccountStatus != CMAccountStatus.Active || string.IsNullOrEmpty(Cookie))
+                    {
+                        Log.Debug("Not signed in - skipping request for email session key");
+                        return;
+                    }
+
+                    string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\PrivoRia\\";
+                    string filePath = folderPath + "CMConnect_" + Guid.NewGuid().ToString() + ".xml";
+                    new System.Xml.Linq.XElement("connect",
+                        new System.Xml.Linq.XElement("url", Settings.PrivoRiaBaseURL + "api/v1/email"),
+                        new System.Xml.Linq.XElement("method", "GET"),
+                        new System.Xml.Linq.XElement("accept", "application/json"),
+                        new System.Xml.Linq.XElement("cookie", Cookie)).Save(filePath);
+                    Log.DebugFormat("Request for email session key written to '{0}'", filePath);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex);
+                }
             }
         }
 

@@ -245,6 +245,9 @@ namespace PrivoRia
 
                     EmailTrackingHelper = new EmailTrackingHelper();
 
+                    // CMConnect relays the request files (CMConnect_*.xml) to the backend and
+                    // writes the answers the watcher reads.
+                    CMConnectInstance = new TorneLin.CMConnect();
                     CMConnectWatcherInstance = new CMConnectWatcher();
                     CMConnectWatcherInstance.StartWatching();
 

@@ -899,6 +899,8 @@ namespace PrivoRia
 
         internal TorneLin.CMSettings Settings { get; set; }
 
+        internal TorneLin.CMConnect CMConnectInstance { get; set; }
+
         internal PrivoRia.Objects.CMConnectWatcher CMConnectWatcherInstance { get; set; }
 
         internal bool ShowInfoMessage { get; set; }

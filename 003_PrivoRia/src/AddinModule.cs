@@ -214,6 +214,9 @@ namespace PrivoRia
         {
             Log.DebugFormat("AddinModule", "AddinModule_AddinBeginShutdown...");
 
+            // Queued sent-email records are saved and CMConnect is told to exit.
+            EmailTrackingHelper?.CleanUp();
+
             try
             {
                 // The events object is created only during startup, and not when calendar sync is
@@ -818,6 +821,20 @@ namespace PrivoRia
 
         private void adxOutlookEvents_ItemSend(object sender, AddinExpress.MSO.ADXOlItemSendEventArgs e)
         {
+            using (Log.DebugCall())
+            {
+                try
+                {
+                    if (e.Item is Microsoft.Office.Interop.Outlook.MailItem mailItem)
+                    {
+                        TellUserAboutSendingItem(ProcessSendingItemForTracking(mailItem));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex);
+                }
+            }
         }
 
         private void adxOutlookEvents_NewExplorer(object sender, object explorer)

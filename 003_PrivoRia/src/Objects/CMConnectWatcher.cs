@@ -272,7 +272,9 @@ namespace PrivoRia.Objects
                // run are never queued.
                CleanUpMissedFiles(path);
 
-               Watcher.Path = path;
+               // The watcher gets the path in the platform's separators: MONO_IOMAP maps the
+               // backslashes for file access but not for the watcher.
+               Watcher.Path = path.Replace('\\', Path.DirectorySeparatorChar);
                // Events fire on attribute and last-write changes only; Created is also hooked so
                // new reply files are caught.
                Watcher.NotifyFilter = NotifyFilters.Attributes | NotifyFilters.LastWrite;

@@ -65,8 +65,8 @@ namespace PrivoRia.Objects
             MailItemEntryIdsToBeSaved.ListChanged += MailItemEntryIdsToBeSaved_ListChanged;
             ControlMainThread.CreateControl();
 
-            // The email timer is configured here but never started in this code; its tick handler
-            // stops and restarts it.
+            // The email timer is configured here and started by AddToCmEmailsToBeSaved; its tick
+            // handler stops and restarts it.
             _timerSaveEmail.Interval = 500;
             _timerSaveEmail.Tick += timerSaveEmail_Tick;
 
@@ -175,6 +175,30 @@ namespace PrivoRia.Objects
             catch (Excep excep2)
             {
                Log.Error(excep2);
+            }
+         }
+      }
+
+      /// <summary>
+      /// Queues the record of a tracked email that is being sent and starts the save timer.
+      /// </summary>
+      internal void AddToCmEmailsToBeSaved(CMEmail email)
+      {
+         using (Log.VerboseCall())
+         {
+            try
+            {
+               CmEmailsToBeSaved.Add(email);
+               Log.DebugFormat("Email '{0}' queued; session key: {1}; {2} in queue", email.EmailSubject, email.EmailSession, CmEmailsToBeSaved.Count);
+
+               if (!_timerSaveEmail.Enabled)
+               {
+                  _timerSaveEmail.Start();
+               }
+            }
+            catch (Excep excep)
+            {
+               Log.Error(excep);
             }
          }
       }
