@@ -345,6 +345,9 @@ namespace PrivoRia
 
                     InitializeSolution();
 
+                    // The explorer Outlook starts with raises no NewExplorer, so it is wrapped here.
+                    GetActiveExplorerWrapper();
+
                     // This flag is set only if Redemption loaded and the solution initialized. Any
                     // exception above leaves it false while startup continues.
                     this.AddinStartupCompleted = true;

@@ -35,7 +35,7 @@ namespace PrivoRia.Tests
         /// <summary>Signs in (paid), sets the preferences and opens a new mail; waits for its session key.</summary>
         static OutlookMailItem Compose(LoadedAddin addin, string html, bool bcc = false)
         {
-            addin.SignIn(paid: true);
+            if (string.IsNullOrEmpty(addin.Module.Cookie)) addin.SignIn(paid: true);
             var settings = addin.Module.Settings;
             settings.TrackEmailByDefault = settings.TrackHyperlinksByDefault = true;
             settings.BccToSalesForceByDefault = bcc;
@@ -94,6 +94,134 @@ namespace PrivoRia.Tests
                 Assert.Contains("bob@customer.example", record.Fields["cm_to"]);
                 Assert.Equal(LinkA + "," + LinkB, record.Fields["links"]);
                 Assert.Equal(2, record.Fields["uuids"].Split(',').Length);
+            }
+        }
+        [Fact]
+        public void PlainTextTrackingOffAndNetworkErrorsTakeTheirBranches()
+        {
+            using (var addin = new LoadedAddin())
+            {
+                var plain = Compose(addin, TwoLinks);
+                plain.BodyFormat = OlBodyFormat.olFormatPlain;
+                int keys = addin.Module.newEmailSessionKeys.Count;
+                Assert.Contains(Forms.CMMessage.GetText(Forms.CMMessage.MessageType.EmailFormatMessageAfter), string.Join("|", Dialogs(plain.Send)));
+                Assert.True(plain.Sent);
+                Assert.DoesNotContain("cm_session=", Sent(addin));
+                Assert.Equal(keys, addin.Module.newEmailSessionKeys.Count);
+
+                var off = addin.App.Compose();
+                off.To = "bob@customer.example";
+                off.HTMLBody = TwoLinks;
+                Assert.True(addin.Host.Click(addin.Host.FindControl(HostRibbon.MailCompose, "Track Email"), off.GetInspector));
+                Assert.Empty(Dialogs(off.Send));
+                Assert.Equal(TwoLinks, Sent(addin));
+
+                Pump(() => !Directory.GetFiles(TestEnvironment.SettingsFolder).Any(f => f.EndsWith(".xml") && Path.GetFileName(f).StartsWith("CMConnect_") || Path.GetFileName(f).StartsWith("ESK_")));
+                addin.Backend.Stop();
+                addin.Module.newEmailSessionKeys.Clear();
+                var unreachable = addin.App.Compose();
+                unreachable.To = "bob@customer.example";
+                unreachable.HTMLBody = TwoLinks;
+                Assert.True(Pump(() => addin.Module.CMConnectWatcherInstance.NetworkErrorsDetected), "no network error marked");
+                Assert.Contains(Forms.CMMessage.GetText(Forms.CMMessage.MessageType.NetworkError), string.Join("|", Dialogs(unreachable.Send)));
+                Assert.True(unreachable.Sent);
+                Assert.Equal(TwoLinks, Sent(addin));
+            }
+        }
+
+        [Fact]
+        public void BccToSalesforceBlindCopiesTheMailAndFilesIt()
+        {
+            using (var addin = new LoadedAddin())
+            {
+                var mail = Compose(addin, TwoLinks, bcc: false);
+                Assert.True(addin.Host.Click(addin.Host.FindControl(HostRibbon.MailCompose, "Bcc to Salesforce"), mail.GetInspector));
+
+                mail.Send();
+
+                Assert.Contains(addin.Module.SalesForceUserInfo.salesforce_bcc_email, mail.BCC);
+                Assert.Contains(AddinModule.outlookCategoryAddedToSalesForce, mail.Categories);
+            }
+        }
+
+        [Fact]
+        public void InlineReplyUsesTheGroupAndClosingCleansUp()
+        {
+            using (var addin = new LoadedAddin())
+            {
+                addin.SignIn(paid: true);
+                addin.Module.Settings.TrackEmailByDefault = true;
+                addin.Module.Settings.TrackHyperlinksByDefault = false;
+                var explorer = (OutlookExplorer)addin.Explorer;
+                var reply = (OutlookMailItem)addin.App.CreateItem(OlItemType.olMailItem);
+                reply.To = "bob@customer.example";
+                reply.HTMLBody = TwoLinks;
+
+                explorer.StartInlineResponse(reply);
+                var wrapper = addin.Module.wrappedExplorers.Values.Single();
+                Assert.Same(reply, wrapper.ActiveInlineResponse.CurrentItem);
+                Assert.Equal(new List<string> { LinkA, LinkB }, wrapper.ActiveInlineResponse.PreExistingLinks);
+                var ribbon = addin.Host.GetRibbon(HostRibbon.Explorer, explorer);
+                Assert.True(ribbon.Single(c => c.Control == addin.Module.adxRBInlineTrackEmail).Pressed);
+                Assert.False(ribbon.Single(c => c.Control == addin.Module.adxRBInlineTrackHyperlinks).Pressed);
+                Assert.True(Pump(() => addin.Module.newEmailSessionKeys.Count > 0), "no session key arrived");
+                string session = addin.Module.newEmailSessionKeys[0];
+
+                reply.Send();
+                Assert.Contains("cm_session=" + session + "&cm_type=open", Sent(addin));
+                Assert.Contains("href=\"" + LinkA + "\"", Sent(addin));
+
+                explorer.EndInlineResponse();
+                Assert.Null(wrapper.ActiveInlineResponse);
+                Assert.False(wrapper.BccToSalesforcePressed);
+            }
+        }
+
+        [Fact]
+        public void SentMailIsLinkedToItsSessionAndQueuedRecordsAreSavedAtShutdown()
+        {
+            using (var addin = new LoadedAddin())
+            {
+                // Loading always turns the setting off (CMSettings.Load); it is turned on before
+                // the startup timer reads it.
+                addin.Module.Settings.EnableSentEmailLinking = true;
+                var mail = Compose(addin, TwoLinks);
+                Assert.True(Pump(() => addin.Module.EmailTrackingHelper.FolderWrapperList.Count == 1), "Sent Items not watched");
+                string session = addin.Module.newEmailSessionKeys[0];
+                mail.Send();
+                string storeId = ((MAPIFolder)mail.Parent).StoreID;
+                Assert.True(Pump(() => addin.Backend.Emails.Any(e => e.Session == session && e.Fields.ContainsKey("cm_entry_id") && e.Fields["cm_entry_id"] == mail.EntryID + "|" + storeId), 15000), "entry id not stored");
+
+                var queued = Compose(addin, TwoLinks);
+                string queuedSession = addin.Module.newEmailSessionKeys[0];
+                queued.Send();
+                Assert.DoesNotContain(addin.Backend.Emails, e => e.Session == queuedSession);
+                addin.Host.Shutdown();
+                Assert.Contains(addin.Backend.Emails, e => e.Session == queuedSession && e.Fields["cm_subject"] == "Offer");
+            }
+        }
+
+        [Fact]
+        public void CMConnectRelaysRequestFilesAndTheWatcherTakesTheAnswers()
+        {
+            using (var addin = new LoadedAddin())
+            {
+                addin.SignIn(paid: true);
+                addin.Module.GenerateEmailSessionKey();
+                Assert.True(Pump(() => addin.Module.newEmailSessionKeys.Count > 0), "no session key arrived");
+                Assert.Contains(addin.Module.newEmailSessionKeys[0], addin.Backend.EmailSessionKeys.Select(k => k.Session));
+                Assert.Empty(Directory.GetFiles(TestEnvironment.SettingsFolder, "CMConnect_*.xml"));
+                Assert.Empty(Directory.GetFiles(TestEnvironment.SettingsFolder, "ESK_*.txt"));
+
+                string first = addin.Module.newEmailSessionKeys[0];
+                Assert.Equal(first, addin.Module.GetEmailSessionKeyFromList());
+                Assert.True(Pump(() => addin.Module.newEmailSessionKeys.Count > 0), "the next key was not asked for");
+                Assert.DoesNotContain(first, addin.Module.newEmailSessionKeys);
+
+                addin.Backend.Stop();
+                addin.Module.GenerateEmailSessionKey();
+                Assert.True(Pump(() => addin.Module.CMConnectWatcherInstance.NetworkErrorsDetected), "no network error marked");
+                Assert.NotEmpty(addin.Module.newEmailSessionKeys);
             }
         }
     }
