@@ -377,13 +377,18 @@ namespace TorneLin
                         // never overwrite each other. Whoever reads these files has to pick them
                         // up and delete them.
                         string filename = "ESK_" + Guid.NewGuid().ToString() + ".txt";
-                        using (FileStream fileStream = File.Open(this.folderPath + filename, FileMode.Create))
+                        // The answer is written under a name the reader does not watch and given
+                        // its .txt name once closed; its new write time tells the reader. A reader
+                        // woken by the write itself finds the file still open and deletes it.
+                        using (FileStream fileStream = File.Open(this.folderPath + filename + ".tmp", FileMode.Create))
                         {
                             using (StreamWriter om = new StreamWriter(fileStream))
                             {
                                 om.Write(result);
                             }
                         }
+                        File.Move(this.folderPath + filename + ".tmp", this.folderPath + filename);
+                        File.SetLastWriteTime(this.folderPath + filename, DateTime.Now);
                         Log.DebugFormat("Session key added to file '{0}'", this.folderPath + filename);
                     } 
                     else 
