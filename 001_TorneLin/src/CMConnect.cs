@@ -71,7 +71,9 @@ namespace TorneLin
                 try
                 {
                     Log.DebugFormat("Watching '{0}'", this.folderPath);
-                    this.watcher.Path = this.folderPath;
+                    // The watcher gets the path in the platform's separators: MONO_IOMAP maps the
+                    // backslashes for file access but not for the watcher.
+                    this.watcher.Path = this.folderPath.Replace('\\', Path.DirectorySeparatorChar);
                     this.watcher.IncludeSubdirectories = false;
                     // LastWrite and Attributes can each raise an event for the same file.
                     // Duplicates are removed only while a path is still waiting in the list. A
@@ -264,6 +266,8 @@ namespace TorneLin
                                         {
                                             if (NodeExit.InnerText == "true")
                                             {
+                                                // Exit ends the relay: no later request file is read.
+                                                this.watcher.EnableRaisingEvents = false;
                                                 this.OnCompleted();
                                             }
                                         }
@@ -373,13 +377,18 @@ namespace TorneLin
                         // never overwrite each other. Whoever reads these files has to pick them
                         // up and delete them.
                         string filename = "ESK_" + Guid.NewGuid().ToString() + ".txt";
-                        using (FileStream fileStream = File.Open(this.folderPath + filename, FileMode.Create))
+                        // The answer is written under a name the reader does not watch and given
+                        // its .txt name once closed; its new write time tells the reader. A reader
+                        // woken by the write itself finds the file still open and deletes it.
+                        using (FileStream fileStream = File.Open(this.folderPath + filename + ".tmp", FileMode.Create))
                         {
                             using (StreamWriter om = new StreamWriter(fileStream))
                             {
                                 om.Write(result);
                             }
                         }
+                        File.Move(this.folderPath + filename + ".tmp", this.folderPath + filename);
+                        File.SetLastWriteTime(this.folderPath + filename, DateTime.Now);
                         Log.DebugFormat("Session key added to file '{0}'", this.folderPath + filename);
                     } 
                     else 

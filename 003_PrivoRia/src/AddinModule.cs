@@ -214,6 +214,9 @@ namespace PrivoRia
         {
             Log.DebugFormat("AddinModule", "AddinModule_AddinBeginShutdown...");
 
+            // Queued sent-email records are saved and CMConnect is told to exit.
+            EmailTrackingHelper?.CleanUp();
+
             try
             {
                 // The events object is created only during startup, and not when calendar sync is
@@ -341,6 +344,9 @@ namespace PrivoRia
                     RedemptionUtils.RedemptionSession = RedemptionSession;
 
                     InitializeSolution();
+
+                    // The explorer Outlook starts with raises no NewExplorer, so it is wrapped here.
+                    GetActiveExplorerWrapper();
 
                     // This flag is set only if Redemption loaded and the solution initialized. Any
                     // exception above leaves it false while startup continues.
@@ -818,6 +824,20 @@ namespace PrivoRia
 
         private void adxOutlookEvents_ItemSend(object sender, AddinExpress.MSO.ADXOlItemSendEventArgs e)
         {
+            using (Log.DebugCall())
+            {
+                try
+                {
+                    if (e.Item is Microsoft.Office.Interop.Outlook.MailItem mailItem)
+                    {
+                        TellUserAboutSendingItem(ProcessSendingItemForTracking(mailItem));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex);
+                }
+            }
         }
 
         private void adxOutlookEvents_NewExplorer(object sender, object explorer)
