@@ -342,6 +342,10 @@ namespace PrivoRia
 
                     InitializeSolution();
 
+                    // Outlook raises NewExplorer only for explorers opened later; the explorer it
+                    // starts with is wrapped here.
+                    GetActiveExplorerWrapper();
+
                     // This flag is set only if Redemption loaded and the solution initialized. Any
                     // exception above leaves it false while startup continues.
                     this.AddinStartupCompleted = true;

@@ -98,6 +98,19 @@ namespace PrivoRia
         }
 
         /// <summary>
+        /// The Dashboard button is shared by all explorers and its click handler checks no
+        /// context, so the click is handed to it only by the wrapper of the window clicked in;
+        /// otherwise every open explorer would open the page.
+        /// </summary>
+        private void adxRBExplorerDashboard_OnClickInOwnWindow(object sender, AddinExpress.MSO.IRibbonControl control, bool pressed)
+        {
+            if (DoesExplorerContextMatch(control.Context))
+            {
+                adxRBExplorerDashboard_OnClick(sender, control, pressed);
+            }
+        }
+
+        /// <summary>
         /// Adds (true) or removes (false) this wrapper's handlers on the shared ribbon controls
         /// and command bar buttons. The module itself handles the Enabled state of the Dashboard,
         /// Hide Sidebar, IC and mail merge controls and the IC click, so only the wrapper's own
@@ -110,7 +123,7 @@ namespace PrivoRia
             {
                 adxCommandBarButtonBarSidebar.Click += adxCommandBarButtonBarSidebar_Click;
                 adxCommandBarButtonSidebar.Click += adxCommandBarButtonSidebar_Click;
-                adxRBExplorerDashboard.OnClick += adxRBExplorerDashboard_OnClick;
+                adxRBExplorerDashboard.OnClick += adxRBExplorerDashboard_OnClickInOwnWindow;
                 adxRBExplorerDashboard.PropertyChanging += adxRBExplorerDashboard_PropertyChanging;
                 adxRBExplorerHideSidebar.OnClick += adxRBExplorerHideSidebar_OnClick;
                 adxRBExplorerHideSidebar.PropertyChanging += adxRBExplorerHideSidebar_PropertyChanging;
@@ -129,7 +142,7 @@ namespace PrivoRia
             {
                 adxCommandBarButtonBarSidebar.Click -= adxCommandBarButtonBarSidebar_Click;
                 adxCommandBarButtonSidebar.Click -= adxCommandBarButtonSidebar_Click;
-                adxRBExplorerDashboard.OnClick -= adxRBExplorerDashboard_OnClick;
+                adxRBExplorerDashboard.OnClick -= adxRBExplorerDashboard_OnClickInOwnWindow;
                 adxRBExplorerDashboard.PropertyChanging -= adxRBExplorerDashboard_PropertyChanging;
                 adxRBExplorerHideSidebar.OnClick -= adxRBExplorerHideSidebar_OnClick;
                 adxRBExplorerHideSidebar.PropertyChanging -= adxRBExplorerHideSidebar_PropertyChanging;

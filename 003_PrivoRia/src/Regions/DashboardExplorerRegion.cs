@@ -208,6 +208,16 @@ namespace PrivoRia.Regions
                     AddinModule.CurrentInstance.HasExplorerRegionCompletedFirstLoad = true;
 
                     LoadForm();
+
+                    // The wrapper of this region's explorer takes the region and loads the
+                    // sidebar; its selection changes are ignored until then.
+                    AddinModule addin = AddinModule.CurrentInstance;
+                    ExplorerWrapper wrapper;
+                    if (addin.wrappedExplorers.TryGetValue(addin.GetExplorerIdByMatchingExplorer((Microsoft.Office.Interop.Outlook.Explorer)ExplorerObj), out wrapper))
+                    {
+                        explorerWrapper = wrapper;
+                        explorerWrapper.InitializeRegion();
+                    }
                 }
                 catch (Exception ex)
                 {
