@@ -104,6 +104,7 @@ namespace AddinExpress.OL
         internal void RaiseAfterShow() => ADXAfterFormShow?.Invoke();
         internal void RaiseFolderSwitch() => ADXFolderSwitch?.Invoke(this, new ADXFolderSwitchEventArgs());
         internal void RaiseInspectorActivate() => ADXInspectorActivate?.Invoke(this, new ADXInspectorActivateEventArgs());
+        internal void RaiseActivated() => OnActivated(EventArgs.Empty); // an embedded region form gets no window activation of its own
         internal void RaiseCloseButtonClick() => ADXCloseButtonClick?.Invoke(this, new ADXCloseButtonClickEventArgs());
     }
 
@@ -349,7 +350,7 @@ namespace AddinExpress.OL
             Outlook.InspectorEvents_10_ActivateEventHandler activate = () => AdxErrors.Run(() =>
             {
                 EnsureForms(i);
-                foreach (var f in FormsOf(i)) f.RaiseInspectorActivate();
+                foreach (var f in FormsOf(i)) { f.RaiseInspectorActivate(); f.RaiseActivated(); }
             });
             Action remove = null;
             Outlook.InspectorEvents_10_CloseEventHandler close = () => { remove(); unhook.Remove(remove); AdxErrors.Run(() => DropWindow(i)); };

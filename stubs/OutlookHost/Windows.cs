@@ -23,6 +23,7 @@ namespace OutlookHost
             Text = caption; Size = new Size(1200, 800); StartPosition = FormStartPosition.WindowsDefaultLocation;
             Controls.Add(Body);
             Controls.Add(ribbon);
+            Shown += (s, e) => RefreshRibbon(); // Office asks the ribbon again once the window is on screen
         }
 
         protected abstract object Context { get; }
