@@ -1,10 +1,13 @@
 // Stands in for the product backend's browser pages (survey §4.6): sign-in (auth/index issues the
-// session cookie, then outlook_login_complete), dashboard, stats, templates, campaign verify and
-// the Salesforce add-email form. Plain minimal HTML built from the stored data.
+// session cookie, then outlook_login_complete), dashboard, stats, templates, campaign verify, the
+// sidebar's contacts/leads of an item's addresses and the Salesforce add-email form. Plain minimal
+// HTML built from the stored data.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
+using Newtonsoft.Json.Linq;
 
 namespace Backend
 {
@@ -29,14 +32,16 @@ namespace Backend
             if (p == "auth/index") return SignInPage(q);
             if (p == "outlook_login_complete" || p == "azure_login_complete")
                 return HtmlPage("Signed in", u == null ? "<p>Not signed in.</p>" : "<p id=\"email\">" + H(u.Email) + "</p><p>You can close this window.</p>");
-            if (u == null && (p.StartsWith("dashboard") || p.StartsWith("stats") || p.StartsWith("templates") || p.StartsWith("teams")))
+            if (u == null && (p.StartsWith("dashboard") || p.StartsWith("stats") || p.StartsWith("templates") || p.StartsWith("teams") || p.StartsWith("salesforce")))
                 return new Reply { Status = 302, Location = BaseUrl + "auth/index", ContentType = "text/plain" };
             if (p == "dashboard" || p == "dashboard/stats")
                 return HtmlPage("Dashboard",
                     "<p id=\"email\">" + H(u.Email) + "</p><p id=\"account-type\">" + (u.Paid ? "paid" : "unpaid") + "</p>" +
                     "<p>Tracked e-mails: <span id=\"emails\">" + Emails.Count(e => e.Owner == u.Email) + "</span>; opens: <span id=\"opens\">" +
                     TrackerHits.Count(h => h.Kind == "open" && Emails.Any(e => e.Session == h.Session && e.Owner == u.Email)) + "</span></p>" +
-                    "<p><a href=\"" + BaseUrl + "stats/campaigns\">Campaigns</a> <a href=\"" + BaseUrl + "templates\">Templates</a></p>");
+                    "<p><a href=\"" + BaseUrl + "stats/campaigns\">Campaigns</a> <a href=\"" + BaseUrl + "templates\">Templates</a></p>" +
+                    "<input type=\"hidden\" id=\"sf_signed_in\" value=\"" + (u.SfUserId != null ? "true" : "false") + "\">");
+            if (p == "salesforce/contacts_leads") return ContactsLeadsPage(q);
             if (p == "stats/campaigns")
                 return HtmlPage("Campaigns", "<table><tr><th>Id</th><th>Subject</th><th>Send at</th><th>Recipients</th></tr>" +
                     string.Concat(Campaigns.Where(c => c.Owner == u.Email).Select(c => "<tr><td>" + H(c.Id) + "</td><td>" + H(c.Fields.TryGetValue("subject", out var s) ? s : "") +
@@ -61,6 +66,23 @@ namespace Backend
             }
             if (p == "dashboard/add-email/new") return AddEmailPage(q);
             return null;
+        }
+
+        // The sidebar's Salesforce view of an item (mode read/compose/appointment): each address of
+        // email[] with the stored Contact and Lead records of that e-mail address.
+        Reply ContactsLeadsPage(Req q)
+        {
+            var mails = q.Query.TryGetValue("email[]", out var l) ? l : new List<string>();
+            string Records(string m)
+            {
+                lock (gate)
+                    return string.Concat(new[] { "Contact", "Lead" }.SelectMany(t => (sfRecords.TryGetValue(t, out var r) ? r : new List<JObject>())
+                        .Where(x => string.Equals((string)x["Email"], m, StringComparison.OrdinalIgnoreCase))
+                        .Select(x => " <span class=\"" + t.ToLowerInvariant() + "\">" + H(x["Name"] ?? x["Id"]) + "</span>")));
+            }
+            return HtmlPage("Contacts and leads", "<p id=\"mode\">" + H(q.Q("mode")) + "</p><ul>" +
+                string.Concat(mails.Select(m => "<li><span class=\"email\">" + H(m) + "</span>" + Records(m) + "</li>")) + "</ul>" +
+                "<button id=\"salesforce-quick-add\">Quick add</button> <button id=\"salesforce-add-email\">Add email</button>");
         }
 
         // GET without email: the form. GET/POST with email: session cookie, then outlook_login_complete.
