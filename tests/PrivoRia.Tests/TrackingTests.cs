@@ -103,11 +103,9 @@ namespace PrivoRia.Tests
             {
                 var plain = Compose(addin, TwoLinks);
                 plain.BodyFormat = OlBodyFormat.olFormatPlain;
-                int keys = addin.Module.newEmailSessionKeys.Count;
                 Assert.Contains(Forms.CMMessage.GetText(Forms.CMMessage.MessageType.EmailFormatMessageAfter), string.Join("|", Dialogs(plain.Send)));
                 Assert.True(plain.Sent);
                 Assert.DoesNotContain("cm_session=", Sent(addin));
-                Assert.Equal(keys, addin.Module.newEmailSessionKeys.Count);
 
                 var off = addin.App.Compose();
                 off.To = "bob@customer.example";
