@@ -692,6 +692,8 @@ namespace PrivoRia
 
                     RecordVersionChange();
 
+                    CheckForUpdate();
+
                     Settings.EnsureLocalTrackerImageExists();
 
                     // Sent-folder events are registered only when linking is enabled, and only if

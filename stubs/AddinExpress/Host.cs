@@ -274,7 +274,7 @@ namespace AddinExpress.Host
             return Module.DeliveredMessages - before;
         }
 
-        // Outlook's exit: AddinBeginShutdown, regions closed, events released, the module disposed.
+        // Outlook's exit: AddinBeginShutdown, regions closed, events released, the module disposed, its timers stopped.
         public void Shutdown()
         {
             if (shutDown) return;
@@ -291,6 +291,9 @@ namespace AddinExpress.Host
             foreach (var a in unhook) a();
             unhook.Clear();
             Guard(Module.Dispose);
+            // The loader unloads the add-in's AppDomain at exit, which ends the module's timers too.
+            foreach (var f in Module.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                if (f.GetValue(Module) is Timer timer) timer.Dispose();
         }
 
         public void Dispose() => Shutdown();

@@ -417,14 +417,14 @@ namespace Backend
             return new Reply { ContentType = "image/gif", Body = Gif };
         }
 
-        // Update check: the version document (release notes as <title>/<bullet>) and its installer URL.
+        // Update check: the version document, the latest version and its release notes as <title>/<bullet>
+        // (the add-in downloads the installer from the fixed Outlook/PrivoRia.exe).
         Reply VersionDocument()
         {
             XElement doc;
             lock (gate)
                 doc = new XElement("update",
                     new XElement("version", updateVersion),
-                    new XElement("url", installer == null ? "" : BaseUrl + "Outlook/PrivoRia.exe"),
                     new XElement("releasenotes", new XElement("title", "PrivoRia " + updateVersion), updateNotes.Select(n => new XElement("bullet", n))));
             return Text(200, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" + doc, "text/xml; charset=utf-8");
         }

@@ -52,6 +52,7 @@ namespace Backend
 
         public void Start()
         {
+            EmptyBodies.Install();
             listener.Start();
             thread = new Thread(() =>
             {
@@ -296,5 +297,31 @@ namespace Backend
         static Reply Fail(int status, string message) => Json(new { status = "failure", message }, status);
 
         static string FileNameOf(string path) => path?.Split('\\', '/').Last();
+    }
+
+    /// <summary>
+    /// Mono's HttpListener answers 411 to a PUT or POST with neither Content-Length nor a chunked
+    /// body, which is what Mono's HttpWebRequest sends for a PUT without a body. HTTP/1.1 reads
+    /// such a request as having an empty body, and so does this listener once this is installed.
+    /// </summary>
+    static class EmptyBodies
+    {
+        static bool installed;
+
+        internal static void Install()
+        {
+            lock (typeof(EmptyBodies))
+            {
+                var m = typeof(HttpListenerRequest).GetMethod("FinishInitialization", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                if (installed || m == null || typeof(HttpListenerRequest).GetField("cl_set", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) == null) return;
+                new HarmonyLib.Harmony("stand-in.backend.empty-body").Patch(m, prefix: new HarmonyLib.HarmonyMethod(typeof(EmptyBodies), nameof(Prefix)));
+                installed = true;
+            }
+        }
+
+        static void Prefix(HttpListenerRequest __instance, ref bool ___cl_set)
+        {
+            if (__instance.Headers["Transfer-Encoding"] == null) ___cl_set = true;
+        }
     }
 }

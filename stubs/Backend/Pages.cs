@@ -1,4 +1,4 @@
-// Stands in for the product backend's browser pages (survey §4.6): sign-in (auth/index issues the
+// Stands in for the product backend's browser pages (survey §4.6): welcome, sign-in (auth/index issues the
 // session cookie, then outlook_login_complete), dashboard, stats, templates, campaign verify and
 // the Salesforce add-email form. Plain minimal HTML built from the stored data.
 using System;
@@ -60,6 +60,7 @@ namespace Backend
                     "<dl>" + string.Concat(q.Query.Where(k => k.Key.StartsWith("mail_merge_campaign[")).Select(k => "<dt>" + H(k.Key.Substring(20).TrimEnd(']')) + "</dt><dd>" + H(k.Value[0]) + "</dd>")) + "</dl>");
             }
             if (p == "dashboard/add-email/new") return AddEmailPage(q);
+            if (p == "welcome") return HtmlPage("Welcome to PrivoRia", "<p>Track your e-mails, file them to Salesforce and send mail merges from Outlook.</p>");
             return null;
         }
 
