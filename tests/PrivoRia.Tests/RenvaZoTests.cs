@@ -127,5 +127,38 @@ namespace PrivoRia.Tests
             Assert.Equal(CMRecipient.DisplayTypes.DynamicDistributionGroup, members[1].DisplayType);
             Assert.Null(EWSHelper.ExpandDistributionLists("nobody@corp.example", false)?.FirstOrDefault());
         }
+
+        [Fact]
+        public void SendFromTakesOnlyAResolvedSenderAndPicksOneFromTheAddressBook()
+        {
+            var app = StandIn.Outlook("Ann Lee", "ann@corp.example");
+            app.Profile.AddExchangeUser("Dana Keller", "dana@corp.example");
+
+            using (var dialog = new RenvaZo.Dialogs.SendFrom())
+            {
+                System.Windows.Forms.DialogResult result = System.Windows.Forms.DialogResult.None;
+                var seen = Dialogs.Answer(() => result = dialog.ShowDialog(),
+                    sendFrom =>
+                    {
+                        Dialogs.Find<System.Windows.Forms.TextBox>(sendFrom, "txtFrom").Text = "Nobody Known";
+                        Dialogs.Find<System.Windows.Forms.Button>(sendFrom, "txtValidate").PerformClick();
+                    },
+                    invalid => { Dialogs.Click(invalid, "OK"); Dialogs.ClickLater(invalid, dialog, "OK"); },
+                    notValidated => { Dialogs.Click(notValidated, "OK"); Dialogs.ClickLater(notValidated, dialog, "From..."); },
+                    names =>
+                    {
+                        var list = names.Controls.OfType<System.Windows.Forms.ListBox>().Single();
+                        list.SelectedIndex = list.Items.Cast<string>().ToList().FindIndex(n => n.StartsWith("Dana Keller"));
+                        Dialogs.Click(names, "OK");
+                        Dialogs.ClickLater(names, dialog, "OK");
+                    });
+
+                Assert.StartsWith("Invalid User: The mailbox could not be resolved.", seen[1]);
+                Assert.StartsWith("Invalid Sender: You must first validate", seen[2]);
+                Assert.Equal(System.Windows.Forms.DialogResult.OK, result);
+                Assert.Equal("dana@corp.example", dialog.SendOnBehalfOf.SMTPAddress);
+                Assert.Equal("Dana Keller", Dialogs.Find<System.Windows.Forms.TextBox>(dialog, "txtFrom").Text);
+            }
+        }
     }
 }

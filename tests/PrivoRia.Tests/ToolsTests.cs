@@ -250,8 +250,7 @@ namespace PrivoRia.Tests
                     known.Add(f);
                     seen.Add(f.Text + ": " + f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(f));
                     int next = seen.Count - 1;
-                    // posted, so the answer runs from the message loop and not inside this tick
-                    f.BeginInvoke(new System.Action(() => { if (next < answers.Length) answers[next](f); else f.Close(); }));
+                    Soon(() => { if (next < answers.Length) answers[next](f); else f.Close(); });
                 };
                 timer.Start();
                 action();
@@ -265,6 +264,19 @@ namespace PrivoRia.Tests
 
         internal static void Click(Form form, string text) =>
             All(form).OfType<Button>().Single(b => b.Visible && b.Text.Replace("&", "") == text).PerformClick();
+
+        // once the window being answered has closed
+        internal static void ClickLater(Form answered, Form form, string text) =>
+            Soon(() => { if (answered.Visible) ClickLater(answered, form, text); else Click(form, text); });
+
+        // From a timer of its own: a timer doesn't tick again while its handler runs (here, often
+        // a modal window's loop), so the watching timer stays free.
+        static void Soon(System.Action action)
+        {
+            var once = new Timer { Interval = 10 };
+            once.Tick += (s, e) => { once.Dispose(); action(); };
+            once.Start();
+        }
 
         static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
     }

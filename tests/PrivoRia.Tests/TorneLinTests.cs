@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
 using TorneLin;
 using TorneLin.JSONObjects;
 using TorneLin.ViewModel;
@@ -52,6 +54,28 @@ namespace PrivoRia.Tests
             Assert.Equal(new[] { "a@mail.example", "b@mail.example", "c@mail.example" },
                 model.EmailRecipients.ConvertAll(r => r.recipient_email));
             Assert.Equal("7", model.EmailRecipients[1].id);
+        }
+
+        [Fact]
+        public void StatsViewModelsLabelTheActionsAndPutGlobalListsByAction()
+        {
+            var stats = JsonConvert.DeserializeObject<EmailStats>(
+                "{\"recipients\":[\"a@mail.example\"],\"basic_info\":{\"subject\":\"Hi\"}," +
+                "\"clicks\":[{\"useragent\":\"x\"}],\"opens\":[{\"useragent\":\"y\"},{\"useragent\":\"z\"}]}");
+            var email = new EmailStatsViewModel(stats);
+
+            Assert.Equal(new[] { "a@mail.example" }, email.Recipients);
+            Assert.Equal("Hi", email.BasicEmailInfo.subject);
+            Assert.Equal(new[] { "Clicks", "Opens", "Opens" }, email.CurrentEmailActions.Select(a => a.action));
+
+            var global = new StatsInfoViewModel();
+            global.AddToTimeInfoCollection("OPENS", new[] { new TimeInfo { action = "open" } }, true);
+            global.AddToTimeInfoCollection("visits", new[] { new TimeInfo() }, true);
+            global.AddToTimeInfoCollection("visits", new TimeInfo[0], false);
+
+            Assert.Single(global.CurrentOpensTimeInfo);
+            Assert.Null(global.CurrentClicksTimeInfo);
+            Assert.Empty(global.CurrentTimeInfo);
         }
     }
 }
