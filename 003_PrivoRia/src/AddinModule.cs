@@ -334,6 +334,7 @@ namespace PrivoRia
                     // logging on separately.
                     var mapiObject = mapi.GetType().InvokeMember("MAPIOBJECT", BindingFlags.Public | BindingFlags.GetField | BindingFlags.GetProperty, null, mapi, null);
                     RedemptionSession.MAPIOBJECT = mapiObject;
+                    ConnectedToOutlook = true;
 
                     Log.Info("Redemption loaded (version " + RedemptionSession.Version + ")");
                     // The session is shared through RedemptionUtils before InitializeSolution

@@ -469,7 +469,8 @@ namespace PrivoRia
                 {
                     Log.Debug("Link tracking");
                     string html = RedemptionUtils.ConvertHtmlLinks2(e.ApiUrl, e.CustomApiUrl, e.HtmlBodyUpdater.ModifiedHtmlBody, e.Recipient.SessionID, e.Recipient.Links, e.IsImportedHtml, campaignStatUuid: e.HtmlBodyUpdater.CampaignStatUuid, htmlBodyDataObject: e.HtmlBodyUpdater);
-                    e.HtmlBodyUpdater.ModifiedHtmlBody = html;
+                    if (!string.IsNullOrEmpty(html))
+                        e.HtmlBodyUpdater.ModifiedHtmlBody = html;
                 }
                 // Errors from updating social reactions and events do not stop the send; they are
                 // only passed back through e.ErrorMessage, and the later one overwrites the
