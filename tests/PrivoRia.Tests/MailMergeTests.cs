@@ -1,0 +1,148 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using AddinExpress.Host;
+using Microsoft.Office.Interop.Outlook;
+using OfficeStandIn;
+using PrivoRia.Regions;
+using Xunit;
+
+namespace PrivoRia.Tests
+{
+    public class MailMergeTests
+    {
+        /// <summary>Answers the next modal window titled title (file dialog or message box) as the user would.</summary>
+        static void Answer(string title, Action<Form> answer)
+        {
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                var form = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Text == title);
+                if (form == null) return;
+                timer.Stop();
+                answer(form);
+            };
+            timer.Start();
+        }
+
+        static void Press(string title, string button) =>
+            Answer(title, f => f.Controls.OfType<Button>().Single(b => b.Text == button).PerformClick());
+
+        static void ChooseFile(string title, string path) => Answer(title, f =>
+        {
+            f.Controls.OfType<ComboBox>().Single(c => c.Text == "").Text = path;
+            f.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+        });
+
+        /// <summary>Delivers the add-in's posted messages and runs the UI loop until done() or about five seconds pass.</summary>
+        static void Pump(LoadedAddin addin, Func<bool> done = null)
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                addin.Host.DeliverPendingMessages();
+                if (done == null ? i > 2 : done()) return;
+                System.Threading.Thread.Sleep(100);
+            }
+        }
+
+        static OutlookMailItem[] Sent(LoadedAddin addin) =>
+            addin.App.GetFolder(OlDefaultFolders.olFolderSentMail).Items.Cast<OutlookMailItem>().ToArray();
+
+        /// <summary>Explorer menu → template → CSV → fields and a link → Preview → Send, as the user does it.</summary>
+        [Fact]
+        public void DesktopMergeOfThreeCsvRecipientsPreviewsAndSendsTheTwoValidOnes()
+        {
+            using (var addin = new LoadedAddin())
+            {
+                addin.SignIn(paid: true);
+                Pump(addin);
+                Assert.True(addin.Host.Click(addin.Host.FindControl(HostRibbon.Explorer, "Mail Merge on the Desktop"), addin.Explorer));
+                Pump(addin);
+                var inspector = addin.App.ActiveInspector();
+                var template = (OutlookMailItem)inspector.CurrentItem;
+                addin.Host.OpenInspector(template);
+                Pump(addin);
+
+                string csv = Path.Combine(Path.GetTempPath(), "staff-" + Guid.NewGuid().ToString("N") + ".csv");
+                File.WriteAllText(csv, "FirstName,Email\nBo,bo@x.example\nCy,bad-address\nDi,di@x.example\n");
+                ChooseFile("Import a CSV File", csv);
+                Assert.True(addin.Host.Click(addin.Host.FindControl(HostRibbon.MailCompose, "Upload CSV"), inspector));
+                Pump(addin);
+                var validation = addin.Host.GetRegions(inspector).Select(r => r.Form).OfType<DesktopMailMergeValidationRegion>().Single();
+                Assert.Equal("Invalid Email: bad-address", validation.ValidationErrors.Single().Description);
+                Assert.Contains("Number of recipients: 3", validation.Controls[0].Text);
+
+                template.Subject = "Hello {{FirstName}}";
+                template.HTMLBody = "<html><body><p>Dear {{FirstName}}, see <a href=\"https://news.example/a\">news</a></p></body></html>";
+
+                Assert.True(addin.Host.Click(addin.Host.FindControl(HostRibbon.MailCompose, "Preview"), inspector));
+                Pump(addin, () => Sent(addin).Length == 1);
+                var preview = Sent(addin).Single();
+                Assert.Equal("Ann Lee", preview.To); // the user, resolved from the address book
+                Assert.Equal("Hello Bo", preview.Subject);
+                Assert.Contains("Dear Bo", preview.HTMLBody);
+
+                Press("Confirm Desktop Mail Merge", "Yes");
+                Press("", "OK");
+                template.Send();
+                Pump(addin, () => addin.Backend.SendStatuses.Count == 2);
+
+                var merged = Sent(addin).Skip(1).ToArray();
+                Assert.Equal(new[] { "bo@x.example", "di@x.example" }, merged.Select(m => m.To).OrderBy(t => t));
+                var bo = merged.Single(m => m.To == "bo@x.example");
+                var di = merged.Single(m => m.To == "di@x.example");
+                Assert.Equal("Hello Bo", bo.Subject);
+                Assert.Contains("Dear Di", di.HTMLBody);
+                string Session(OutlookMailItem m) => System.Text.RegularExpressions.Regex.Match(m.HTMLBody, "cm_session=([0-9a-f-]+)&cm_type=open").Groups[1].Value;
+                Assert.NotEqual("", Session(bo));
+                Assert.NotEqual(Session(bo), Session(di));
+                Assert.Contains("cm_session=" + Session(bo) + "&cm_type=link", bo.HTMLBody);
+
+                var status = addin.Backend.SendStatuses.Last();
+                Assert.Equal("failure", status.Status);
+                Assert.StartsWith("2 of 3 emails were sent", status.ErrorMessage);
+                Assert.NotEmpty(addin.App.Profile.SendAndReceiveCalls);
+                Assert.Empty(addin.Host.Errors);
+            }
+        }
+
+        /// <summary>The cloud item shows once the add-in is connected to Outlook; on Send the draft's recipients and campaign reach the backend and the draft closes.</summary>
+        [Fact]
+        public void CloudMergeUploadsTheRecipientsAndSubmitsTheCampaign()
+        {
+            using (var addin = new LoadedAddin())
+            {
+                addin.SignIn(paid: true);
+                Pump(addin);
+                Assert.True(addin.Module.ConnectedToOutlook);
+                Assert.True(addin.Host.Click(addin.Host.FindControl(HostRibbon.Explorer, "Mail Merge with Office 365"), addin.Explorer));
+                var inspector = addin.App.ActiveInspector();
+                var draft = (OutlookMailItem)inspector.CurrentItem;
+                Assert.Equal("CMM", draft.BillingInformation);
+                addin.Host.OpenInspector(draft);
+                Pump(addin);
+                Assert.Contains(addin.Host.GetRegions(inspector), r => r.Form is CloudMailMergeRegion);
+
+                draft.Recipients.Add("bo@x.example");
+                draft.Recipients.Add("di@x.example");
+                draft.Subject = "Hi {{FirstName}}";
+                draft.HTMLBody = "<html><body>Dear {{FirstName}}</body></html>";
+                Press("Confirm Cloud Mail Merge", "Yes");
+                Press("Cloud Mail Merge Complete!", "OK");
+                draft.Send();
+                Pump(addin, () => addin.App.Inspectors.Count == 0);
+
+                var campaign = addin.Backend.Campaigns.Single();
+                Assert.Equal("Hi {{FirstName}}", campaign.Fields["subject"]);
+                Assert.Equal("2", campaign.Fields["mail_merge_email_count"]);
+                var list = addin.Backend.RecipientLists.Single(l => l.Id == campaign.RecipientListId);
+                Assert.Equal(new[] { "bo@x.example", "di@x.example" }, list.Rows.Select(r => r[0]));
+                Assert.Equal(0, addin.App.Inspectors.Count);
+                Assert.Empty(Sent(addin));
+                Assert.Empty(addin.Host.Errors);
+            }
+        }
+    }
+}
