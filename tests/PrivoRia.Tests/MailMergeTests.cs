@@ -144,5 +144,35 @@ namespace PrivoRia.Tests
                 Assert.Empty(addin.Host.Errors);
             }
         }
+
+        static System.Collections.Generic.IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(All(k)));
+
+        /// <summary>Internal communications: the beta template shows the account's newest ten server templates; Insert HTML puts one into the body.</summary>
+        [Fact]
+        public void DesktopV2ListsTheNewestTenTemplatesAndInsertsOne()
+        {
+            using (var addin = new LoadedAddin())
+            {
+                addin.Backend.GetUser(addin.Email).InternalCommunication = true;
+                for (int i = 1; i <= 12; i++)
+                    addin.Backend.AddTemplate("News " + i, addin.Email, "<html><body><p>Issue " + i + "</p></body></html>", new DateTime(2024, 1, i));
+                addin.SignIn(paid: true);
+                Pump(addin);
+                Assert.True(addin.Host.Click(addin.Host.FindControl(HostRibbon.Explorer, "Mail Merge on the Desktop (beta)"), addin.Explorer));
+                var inspector = addin.App.ActiveInspector();
+                var template = (OutlookMailItem)inspector.CurrentItem;
+                addin.Host.OpenInspector(template);
+                Pump(addin);
+                var region = addin.Host.GetRegions(inspector).Select(r => r.Form).OfType<DesktopMailMergeRegion2>().Single();
+                var cards = All(region).OfType<RenvaZo.Controls.DMMTemplateControl>().ToList();
+                Assert.Equal(10, cards.Count);
+                var newest = cards.First();
+                Assert.Contains(All(newest), c => c.Text.Contains("News 12"));
+                All(newest).OfType<Button>().Single(b => b.Name == "simpleButtonInsertHTML").PerformClick();
+                Pump(addin);
+                Assert.Contains("Issue 12", template.HTMLBody);
+                Assert.Empty(addin.Host.Errors);
+            }
+        }
     }
 }
