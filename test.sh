@@ -6,8 +6,11 @@ cd "$(dirname "$0")"
 RUNNER=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 export XDG_CONFIG_HOME=$(mktemp -d)
 export MONO_IOMAP=all
+# Mono's file dialogs start on the desktop folder and stop at a message box when it is missing.
+export XDG_DESKTOP_DIR="$XDG_CONFIG_HOME/Desktop"
+mkdir -p "$XDG_DESKTOP_DIR"
 trap 'rm -rf "$XDG_CONFIG_HOME"' EXIT
-RUN=(xvfb-run -a mono "$RUNNER" tests/PrivoRia.Tests/bin/Release/net48/PrivoRia.Tests.dll -noshadow -parallel none)
+RUN=(timeout 1800 xvfb-run -a mono "$RUNNER" tests/PrivoRia.Tests/bin/Release/net48/PrivoRia.Tests.dll -noshadow -parallel none)
 # The tests start the backend replacement on the staging address 127.0.0.1:5080. In a network
 # namespace of their own (when this user may make one) a running ./start.sh can't be in the way.
 LOG="$XDG_CONFIG_HOME/xunit.log"
