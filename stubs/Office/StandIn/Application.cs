@@ -199,6 +199,14 @@ namespace OfficeStandIn
             GlobalAddressList.Add(e);
             return e;
         }
+        /// <summary>An Exchange dynamic distribution group; its members (names or addresses) are known to the directory only.</summary>
+        public OutlookAddressEntry AddDynamicGroup(string name, string smtpAddress, params string[] members)
+        {
+            var e = new OutlookAddressEntry(this, name, smtpAddress, OlAddressEntryUserType.olExchangeAgentAddressEntry);
+            foreach (var m in members) e.members.Add(Resolve(m) ?? OutlookAddressEntry.OneOff(this, m));
+            GlobalAddressList.Add(e);
+            return e;
+        }
         public IEnumerable<object> AllItems() => stores.SelectMany(s => s.Root.AllFolders()).SelectMany(f => f.items.list);
 
         /// <summary>Resolves a name or address ("Name", "a@b.c", "Name &lt;a@b.c&gt;") against the GAL, then contacts and personal lists, then as an SMTP address.</summary>
