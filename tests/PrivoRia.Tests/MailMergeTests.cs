@@ -12,28 +12,34 @@ namespace PrivoRia.Tests
 {
     public class MailMergeTests
     {
-        /// <summary>Answers the next modal window titled title (file dialog or message box) as the user would.</summary>
-        static void Answer(string title, Action<Form> answer)
+        /// <summary>Answers the next modal window(s) titled title (file dialog or message box) as the user would.</summary>
+        static void Answer(string title, Action<Form> answer, int times = 1)
         {
             var timer = new Timer { Interval = 100 };
+            Form last = null;
             timer.Tick += (s, e) =>
             {
                 var form = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Text == title);
-                if (form == null) return;
-                timer.Stop();
-                answer(form);
+                if (form == null || form == last) return;
+                if (--times == 0) timer.Stop();
+                answer(last = form);
             };
             timer.Start();
         }
 
-        static void Press(string title, string button) =>
-            Answer(title, f => f.Controls.OfType<Button>().Single(b => b.Text == button).PerformClick());
+        static void Press(string title, string button, int times = 1) =>
+            Answer(title, f => f.Controls.OfType<Button>().Single(b => b.Text == button).PerformClick(), times);
 
-        static void ChooseFile(string title, string path) => Answer(title, f =>
+        static void ChooseFile(string title, string path)
         {
-            f.Controls.OfType<ComboBox>().Single(c => c.Text == "").Text = path;
-            f.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
-        });
+            // Mono's file dialog opens on the desktop folder and stops on a message when it is missing (a fresh machine)
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
+            Answer(title, f =>
+            {
+                f.Controls.OfType<ComboBox>().Single(c => c.Text == "").Text = path;
+                f.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+            });
+        }
 
         /// <summary>Delivers the add-in's posted messages and runs the UI loop until done() or about five seconds pass.</summary>
         static void Pump(LoadedAddin addin, Func<bool> done = null)
@@ -108,27 +114,32 @@ namespace PrivoRia.Tests
             }
         }
 
+        /// <summary>Signs in paid and opens the cloud merge draft from the explorer menu, as the user does.</summary>
+        static OutlookMailItem OpenCloudDraft(LoadedAddin addin)
+        {
+            addin.SignIn(paid: true);
+            Pump(addin);
+            Assert.True(addin.Module.ConnectedToOutlook);
+            Assert.True(addin.Host.Click(addin.Host.FindControl(HostRibbon.Explorer, "Mail Merge with Office 365"), addin.Explorer));
+            var draft = (OutlookMailItem)addin.App.ActiveInspector().CurrentItem;
+            Assert.Equal("CMM", draft.BillingInformation);
+            addin.Host.OpenInspector(draft);
+            Pump(addin);
+            Assert.Contains(addin.Host.GetRegions(addin.App.ActiveInspector()), r => r.Form is CloudMailMergeRegion);
+            draft.Subject = "Hi {{FirstName}}";
+            draft.HTMLBody = "<html><body>Dear {{FirstName}}</body></html>";
+            return draft;
+        }
+
         /// <summary>The cloud item shows once the add-in is connected to Outlook; on Send the draft's recipients and campaign reach the backend and the draft closes.</summary>
         [Fact]
         public void CloudMergeUploadsTheRecipientsAndSubmitsTheCampaign()
         {
             using (var addin = new LoadedAddin())
             {
-                addin.SignIn(paid: true);
-                Pump(addin);
-                Assert.True(addin.Module.ConnectedToOutlook);
-                Assert.True(addin.Host.Click(addin.Host.FindControl(HostRibbon.Explorer, "Mail Merge with Office 365"), addin.Explorer));
-                var inspector = addin.App.ActiveInspector();
-                var draft = (OutlookMailItem)inspector.CurrentItem;
-                Assert.Equal("CMM", draft.BillingInformation);
-                addin.Host.OpenInspector(draft);
-                Pump(addin);
-                Assert.Contains(addin.Host.GetRegions(inspector), r => r.Form is CloudMailMergeRegion);
-
+                var draft = OpenCloudDraft(addin);
                 draft.Recipients.Add("bo@x.example");
                 draft.Recipients.Add("di@x.example");
-                draft.Subject = "Hi {{FirstName}}";
-                draft.HTMLBody = "<html><body>Dear {{FirstName}}</body></html>";
                 Press("Confirm Cloud Mail Merge", "Yes");
                 Press("Cloud Mail Merge Complete!", "OK");
                 draft.Send();
@@ -141,6 +152,91 @@ namespace PrivoRia.Tests
                 Assert.Equal(new[] { "bo@x.example", "di@x.example" }, list.Rows.Select(r => r[0]));
                 Assert.Equal(0, addin.App.Inspectors.Count);
                 Assert.Empty(Sent(addin));
+                Assert.Empty(addin.Host.Errors);
+            }
+        }
+
+        /// <summary>Send Later submits the campaign at the chosen time and keeps the draft, marked with the campaign, in Drafts.</summary>
+        [Fact]
+        public void CloudMergeSendLaterSubmitsTheChosenTimeAndKeepsTheDraft()
+        {
+            using (var addin = new LoadedAddin())
+            {
+                var draft = OpenCloudDraft(addin);
+                draft.Recipients.Add("bo@x.example");
+                var at = DateTime.Today.AddDays(2).AddHours(15.5);
+                Answer("Send Later", f =>
+                {
+                    ((PrivoRia.Forms.RenvaZoSendLater)f).dateNavigator1.EditValue = at;
+                    ((PrivoRia.Forms.RenvaZoSendLater)f).cmdOK.PerformClick();
+                });
+                Press("Cloud Mail Merge Complete!", "OK");
+                Assert.True(addin.Host.Click(addin.Host.FindControl(HostRibbon.MailCompose, "Send Later"), addin.App.ActiveInspector()));
+                Pump(addin, () => addin.App.Inspectors.Count == 0);
+
+                var campaign = addin.Backend.Campaigns.Single();
+                Assert.Equal(at.ToString("yyyy-MM-dd") + " 03:30 PM", campaign.Fields["send_at"]);
+                Assert.Same(draft, addin.App.GetFolder(OlDefaultFolders.olFolderDrafts).Items.Cast<object>().Single());
+                Assert.Equal(campaign.Id, draft.UserProperties.Find(CloudMailMergeRegion.CMMMCampaignID).Value);
+                Assert.Equal(at, (DateTime)draft.UserProperties.Find(CloudMailMergeRegion.CMMMSendLaterDateTime).Value);
+                Assert.Empty(Sent(addin));
+                Assert.Empty(addin.Host.Errors);
+            }
+        }
+
+        /// <summary>With access to dynamic groups on, Exchange refuses the stored credential and takes the one the user types again;
+        /// an Exchange list (a nested list and a dynamic group inside) and a contact group reach the backend as their members.</summary>
+        [Fact]
+        public void CloudMergeExpandsExchangeListsDynamicGroupsAndContactGroups()
+        {
+            using (var addin = new LoadedAddin())
+            {
+                RenvaZo.Objects.RedemptionUtils.SendingAccounts = null; // a fresh Outlook process has none loaded
+                RenvaZo.Objects.RedemptionUtils.Senders = null;
+                RenvaZo.Objects.RedemptionUtils.ExchangeAccounts = null;
+                OutlookUtility.ExchangeAccountsLoaded = false;
+                var profile = addin.App.Profile;
+                var account = (OutlookAccount)profile.Accounts[1];
+                account.AutoDiscoverXml = account.AutoDiscoverXml.Replace("https://mail.corp.example", "https://outlook.office365.com");
+                Microsoft.Exchange.WebServices.Autodiscover.ExchangeDirectory.Session = profile;
+                Microsoft.Exchange.WebServices.Autodiscover.ExchangeDirectory.Passwords[addin.Email] = "secret";
+                var credential = new CredentialManagement.Credential(addin.Email, "old", "PrivoRiaOutlookAddIn-" + addin.Email, CredentialManagement.CredentialType.Generic);
+                credential.Save(); // stored before the password changed
+                foreach (var u in new[] { "Bo Ames", "Cy Dale", "Di Fry" })
+                    profile.AddExchangeUser(u, u.Substring(0, 2).ToLower() + "@corp.example");
+                profile.AddExchangeList("Inner", "inner@corp.example", "cy@corp.example");
+                profile.AddDynamicGroup("Everyone", "everyone@corp.example", "di@corp.example", "inner@corp.example");
+                profile.AddExchangeList("Team", "team@corp.example", "bo@corp.example", "inner@corp.example", "everyone@corp.example");
+                addin.App.AddContact("Lee Brandt", "lee@home.example");
+                addin.App.AddDistributionList("Friends", "Lee Brandt");
+
+                // "Enable access to Dynamic Distribution Groups" sits in a menu this build keeps hidden; the draft reads its shared toggle
+                addin.Module.adxRBInspectorComposeMMDDGsEnabled.Pressed = true;
+                var draft = OpenCloudDraft(addin);
+                draft.Recipients.Add("Team");
+                draft.Recipients.Add("Friends");
+                draft.Recipients.ResolveAll();
+                Press("Authenticating", "OK", 2);
+                Press("Authentication Error", "Ignore");
+                Answer("PrivoRia Office 365/Exchange Online Authorization", f =>
+                {
+                    f.Controls.Find("txtPassword", false).Single().Text = "secret";
+                    f.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                });
+                Press("Authentication Complete", "OK");
+                Press("Confirm Cloud Mail Merge", "Yes");
+                Press("Cloud Mail Merge Complete!", "OK");
+                draft.Send();
+                Pump(addin, () => addin.App.Inspectors.Count == 0);
+
+                var campaign = addin.Backend.Campaigns.Single();
+                var list = addin.Backend.RecipientLists.Single(l => l.Id == campaign.RecipientListId);
+                // the dynamic group's nested list is checked through Exchange, then kept as one entry
+                Assert.Equal(new[] { "bo@corp.example", "cy@corp.example", "di@corp.example", "inner@corp.example", "lee@home.example" },
+                    list.Rows.Select(r => r[0]).OrderBy(a => a));
+                Assert.Equal("5", campaign.Fields["mail_merge_email_count"]);
+                Assert.Contains("team@corp.example", campaign.Fields["list_names"].Split(','));
+                Assert.True(credential.Load() && credential.Password == "secret");
                 Assert.Empty(addin.Host.Errors);
             }
         }
