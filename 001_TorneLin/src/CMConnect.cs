@@ -71,9 +71,7 @@ namespace TorneLin
                 try
                 {
                     Log.DebugFormat("Watching '{0}'", this.folderPath);
-                    // The watcher gets the path in the platform's separators: MONO_IOMAP maps the
-                    // backslashes for file access but not for the watcher.
-                    this.watcher.Path = this.folderPath.Replace('\\', Path.DirectorySeparatorChar);
+                    this.watcher.Path = this.folderPath;
                     this.watcher.IncludeSubdirectories = false;
                     // LastWrite and Attributes can each raise an event for the same file.
                     // Duplicates are removed only while a path is still waiting in the list. A

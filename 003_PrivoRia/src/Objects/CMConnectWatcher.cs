@@ -272,9 +272,7 @@ namespace PrivoRia.Objects
                // run are never queued.
                CleanUpMissedFiles(path);
 
-               // The watcher gets the path in the platform's separators: MONO_IOMAP maps the
-               // backslashes for file access but not for the watcher.
-               Watcher.Path = path.Replace('\\', Path.DirectorySeparatorChar);
+               Watcher.Path = path;
                // Events fire on attribute and last-write changes only; Created is also hooked so
                // new reply files are caught.
                Watcher.NotifyFilter = NotifyFilters.Attributes | NotifyFilters.LastWrite;

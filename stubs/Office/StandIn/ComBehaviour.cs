@@ -30,10 +30,14 @@ namespace OfficeStandIn
                     .First(m => m.Name == "InvokeMember" && m.DeclaringType == rt && m.GetParameters().Length == 8);
                 h.Patch(invoke, prefix: new HarmonyMethod(typeof(ComBehaviour).GetMethod(nameof(InvokePrefix), BindingFlags.Static | BindingFlags.NonPublic)));
                 // Windows paths: MONO_IOMAP maps them for managed file IO, but Image.Save hands the
-                // path to libgdiplus as it is, so the same mapping is applied there.
+                // path to libgdiplus as it is and FileSystemWatcher watches it as it is, so the
+                // same mapping is applied there.
                 if (Environment.GetEnvironmentVariable("MONO_IOMAP") != null)
-                    h.Patch(typeof(System.Drawing.Image).GetMethod(nameof(System.Drawing.Image.Save), new[] { typeof(string) }),
-                        prefix: new HarmonyMethod(typeof(ComBehaviour).GetMethod(nameof(SavePrefix), BindingFlags.Static | BindingFlags.NonPublic)));
+                {
+                    var toPlatformPath = new HarmonyMethod(typeof(ComBehaviour).GetMethod(nameof(PathPrefix), BindingFlags.Static | BindingFlags.NonPublic));
+                    h.Patch(typeof(System.Drawing.Image).GetMethod(nameof(System.Drawing.Image.Save), new[] { typeof(string) }), prefix: toPlatformPath);
+                    h.Patch(typeof(System.IO.FileSystemWatcher).GetProperty(nameof(System.IO.FileSystemWatcher.Path)).GetSetMethod(), prefix: toPlatformPath);
+                }
                 Installed = true;
             }
         }
@@ -45,7 +49,7 @@ namespace OfficeStandIn
             return false;
         }
 
-        static void SavePrefix(ref string __0)
+        static void PathPrefix(ref string __0)
         {
             if (System.IO.Path.DirectorySeparatorChar == '/') __0 = __0.Replace('\\', '/');
         }
