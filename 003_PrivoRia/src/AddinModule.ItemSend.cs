@@ -59,6 +59,7 @@ namespace PrivoRia
                     {
                         Log.DebugFormat("Adding Salesforce Bcc address {0}", SalesForceUserInfo.salesforce_bcc_email);
                         mailItem.BCC = string.IsNullOrEmpty(mailItem.BCC) ? SalesForceUserInfo.salesforce_bcc_email : mailItem.BCC + "; " + SalesForceUserInfo.salesforce_bcc_email;
+                        mailItem.Recipients.ResolveAll();
                         OutlookUtility.AssignCategoryToMailItem(mailItem, outlookCategoryAddedToSalesForce);
                     }
 

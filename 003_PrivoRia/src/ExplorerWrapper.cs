@@ -1505,7 +1505,7 @@ namespace PrivoRia
                 try
                 {
                     // Are account stats unavailable? or the status is kFree;  LoggedIntoMC = true
-                    if (AddinModule.CurrentInstance.AccountStatus != TorneLin.CMAccountStatus.Disconnected)
+                    if (AddinModule.CurrentInstance.AccountStatus != TorneLin.CMAccountStatus.Active)
                     {
                         LoggedIntoPrivoRia = false;
                     }

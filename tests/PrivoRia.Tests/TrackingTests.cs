@@ -133,12 +133,19 @@ namespace PrivoRia.Tests
             using (var addin = new LoadedAddin())
             {
                 var mail = Compose(addin, TwoLinks, bcc: false);
+                mail.BCC = "me@own.example";
                 Assert.True(addin.Host.Click(addin.Host.FindControl(HostRibbon.MailCompose, "Bcc to Salesforce"), mail.GetInspector));
+                string session = addin.Module.newEmailSessionKeys[0];
 
                 mail.Send();
 
-                Assert.Contains(addin.Module.SalesForceUserInfo.salesforce_bcc_email, mail.BCC);
+                string salesforce = addin.Module.SalesForceUserInfo.salesforce_bcc_email;
+                Assert.Contains(salesforce, mail.BCC);
                 Assert.Contains(AddinModule.outlookCategoryAddedToSalesForce, mail.Categories);
+                Assert.True(Pump(() => addin.Backend.Emails.Any(e => e.Session == session)), "no record stored");
+                string bcc = addin.Backend.Emails.Single(e => e.Session == session).Fields["cm_bcc"];
+                Assert.Contains("me@own.example", bcc);
+                Assert.Contains(salesforce, bcc);
             }
         }
 
@@ -162,12 +169,16 @@ namespace PrivoRia.Tests
                 var ribbon = addin.Host.GetRibbon(HostRibbon.Explorer, explorer);
                 Assert.True(ribbon.Single(c => c.Control == addin.Module.adxRBInlineTrackEmail).Pressed);
                 Assert.False(ribbon.Single(c => c.Control == addin.Module.adxRBInlineTrackHyperlinks).Pressed);
+                Assert.True(ribbon.Single(c => c.Control == addin.Module.adxRGInlineReply).Visible);
+                Assert.True(addin.Host.Click(addin.Module.adxRBInlineTrackHyperlinks, explorer));
                 Assert.True(Pump(() => addin.Module.newEmailSessionKeys.Count > 0), "no session key arrived");
                 string session = addin.Module.newEmailSessionKeys[0];
 
+                reply.HTMLBody = TwoLinks.Replace("</p>", " <a href=\"https://new.example/x\">new</a></p>");
                 reply.Send();
                 Assert.Contains("cm_session=" + session + "&cm_type=open", Sent(addin));
-                Assert.Contains("href=\"" + LinkA + "\"", Sent(addin));
+                Assert.Contains("href=\"" + LinkA + "\"", Sent(addin)); // quoted when the reply opened
+                Assert.Contains("&cm_destination=https://new.example/x\"", Sent(addin));
 
                 explorer.EndInlineResponse();
                 Assert.Null(wrapper.ActiveInlineResponse);
