@@ -1086,29 +1086,9 @@ namespace PrivoRia
                     if (!string.IsNullOrEmpty(subject))
                     {
 
-                        string newSubject = "";
-                        MailMergeField field = new MailMergeField(subject);
-
-                        // Only first, last and full name placeholders in the subject get a
-                        // recipient value; any other field type keeps whatever substitution value
-                        // the parser gave it.
-                        switch (field.FieldType)
-                        {
-                            case MailMergeField.FieldTypes.FirstName:
-                                field.SubstitutionValue = TemplateRecipient.FirstName;
-                                
-                                break;
-                            case MailMergeField.FieldTypes.LastName:
-                                field.SubstitutionValue = TemplateRecipient.LastName;
-                                
-                                break;
-                            case MailMergeField.FieldTypes.FullName:
-                                field.SubstitutionValue = TemplateRecipient.DisplayName;
-                               
-                                break;
-                        }
-
-                        newSubject = EmailTemplateParser.ParseHTMLForField(field, subject);
+                        string newSubject = EmailTemplateParser.ParseHTMLForField(fields[0], subject);
+                        newSubject = EmailTemplateParser.ParseHTMLForField(fields[1], newSubject);
+                        newSubject = EmailTemplateParser.ParseHTMLForField(fields[2], newSubject);
 
                         Item.Subject = newSubject;
                     }

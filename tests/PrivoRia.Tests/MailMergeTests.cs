@@ -72,7 +72,7 @@ namespace PrivoRia.Tests
                 Pump(addin);
 
                 string csv = Path.Combine(Path.GetTempPath(), "staff-" + Guid.NewGuid().ToString("N") + ".csv");
-                File.WriteAllText(csv, "FirstName,Email\nBo,bo@x.example\nCy,bad-address\nDi,di@x.example\n");
+                File.WriteAllText(csv, "FirstName,Email,City,Title\nBo,bo@x.example,Oslo,Dr\nCy,bad-address,Rome,Mr\nDi,di@x.example,,\n");
                 ChooseFile("Import a CSV File", csv);
                 Assert.True(addin.Host.Click(addin.Host.FindControl(HostRibbon.MailCompose, "Upload CSV"), inspector));
                 Pump(addin);
@@ -81,14 +81,14 @@ namespace PrivoRia.Tests
                 Assert.Contains("Number of recipients: 3", validation.Controls[0].Text);
 
                 template.Subject = "Hello {{FirstName}}";
-                template.HTMLBody = "<html><body><p>Dear {{FirstName}}, see <a href=\"https://news.example/a\">news</a></p></body></html>";
+                template.HTMLBody = "<html><body><p>Dear {{Title::friend}} {{FirstName}} of {{City}}, see <a href=\"https://news.example/a\">news</a></p></body></html>";
 
                 Assert.True(addin.Host.Click(addin.Host.FindControl(HostRibbon.MailCompose, "Preview"), inspector));
                 Pump(addin, () => Sent(addin).Length == 1);
                 var preview = Sent(addin).Single();
                 Assert.Equal("Ann Lee", preview.To); // the user, resolved from the address book
                 Assert.Equal("Hello Bo", preview.Subject);
-                Assert.Contains("Dear Bo", preview.HTMLBody);
+                Assert.Contains("Dear Dr Bo of Oslo", preview.HTMLBody);
 
                 Press("Confirm Desktop Mail Merge", "Yes");
                 Press("", "OK");
@@ -100,7 +100,10 @@ namespace PrivoRia.Tests
                 var bo = merged.Single(m => m.To == "bo@x.example");
                 var di = merged.Single(m => m.To == "di@x.example");
                 Assert.Equal("Hello Bo", bo.Subject);
-                Assert.Contains("Dear Di", di.HTMLBody);
+                Assert.Contains(" Di of ,", di.HTMLBody);
+                // Title has a default, City has none: only City is missing data in Di's row.
+                Assert.Equal(new[] { "Invalid Email: bad-address", "No data for field 'City'" }, validation.ValidationErrors.Select(e => e.Description));
+                Assert.Equal(3, validation.ValidationErrors.Last().RowNumber);
                 string Session(OutlookMailItem m) => System.Text.RegularExpressions.Regex.Match(m.HTMLBody, "cm_session=([0-9a-f-]+)&cm_type=open").Groups[1].Value;
                 Assert.NotEqual("", Session(bo));
                 Assert.NotEqual(Session(bo), Session(di));

@@ -75,9 +75,11 @@ namespace PrivoRia.Tests
                 wrapper.GoToEmailTemplatesPage();
                 Assert.Contains("templates/sidebar?container=inspector&email=bob%40corp.example", wrapper.DashboardRegionForm.DashboardHelper.RequestedUrl);
 
-                Assert.True(wrapper.ApplyEmailTemplate("<p>Dear {{first_name}} {{last_name}},</p>", "{{first_name}}", true));
-                Assert.Equal("Bob", mail.Subject);
+                Assert.True(wrapper.ApplyEmailTemplate("<p>Dear {{first_name}} {{last_name}},</p>", "Welcome aboard, {{first_name}}", true));
+                Assert.Equal("Welcome aboard, Bob", mail.Subject);
                 Assert.Contains("<p>Dear Bob Stone,</p>", mail.HTMLBody);
+                Assert.True(wrapper.ApplyEmailTemplate("<p>Summary</p>", "Service summary", true));
+                Assert.Equal("Service summary", mail.Subject);
             }
         }
 

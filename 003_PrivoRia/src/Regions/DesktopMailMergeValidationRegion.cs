@@ -833,9 +833,9 @@ namespace PrivoRia.Regions
 				if (field.FieldName.ToLower() == lookingFor)
 				{
 					defaultValue = field.DefaultValue;
-					// The result is IsNullOrEmpty of the default. Body fields are checked before
-					// subject fields, and field names are compared case-insensitively.
-					return string.IsNullOrEmpty(defaultValue);
+					// Body fields are checked before subject fields, and field names are compared
+					// case-insensitively.
+					return !string.IsNullOrEmpty(defaultValue);
 				}
 			}
 
@@ -844,7 +844,7 @@ namespace PrivoRia.Regions
 				if (field.FieldName.ToLower() == lookingFor)
 				{
 					defaultValue = field.DefaultValue;
-					return string.IsNullOrEmpty(defaultValue);
+					return !string.IsNullOrEmpty(defaultValue);
 				}
 			}
 
