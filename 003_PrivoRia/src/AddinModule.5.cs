@@ -52,6 +52,7 @@ namespace PrivoRia
             this.adxRMInspectorComposeMore = new AddinExpress.MSO.ADXRibbonMenu(this.components);
             this.adxRBInspectorComposeBCCToSF = new AddinExpress.MSO.ADXRibbonButton(this.components);
             this.adxRBInspectorComposeSFTemplates = new AddinExpress.MSO.ADXRibbonButton(this.components);
+            this.adxRBInspectorComposeEmailTemplates = new AddinExpress.MSO.ADXRibbonButton(this.components);
             this.adxRMInspectorComposeMMDDG = new AddinExpress.MSO.ADXRibbonMenu(this.components);
             this.adxRBInspectorComposeMMDDGsEnabled = new AddinExpress.MSO.ADXRibbonButton(this.components);
             this.adxRBInspectorComposeMMDDGFullContactDetails = new AddinExpress.MSO.ADXRibbonButton(this.components);
@@ -468,6 +469,7 @@ namespace PrivoRia
             this.adxRMInspectorComposeMore.Caption = "More";
             this.adxRMInspectorComposeMore.Controls.Add(this.adxRBInspectorComposeBCCToSF);
             this.adxRMInspectorComposeMore.Controls.Add(this.adxRBInspectorComposeSFTemplates);
+            this.adxRMInspectorComposeMore.Controls.Add(this.adxRBInspectorComposeEmailTemplates);
             this.adxRMInspectorComposeMore.Controls.Add(this.adxRMInspectorComposeMMDDG);
             this.adxRMInspectorComposeMore.Id = "adxRibbonMenu_a1f67f042ce4451dbe8fe681046d1b1c";
             this.adxRMInspectorComposeMore.ImageTransparentColor = System.Drawing.Color.Transparent;
@@ -497,6 +499,17 @@ namespace PrivoRia
             this.adxRBInspectorComposeSFTemplates.ScreenTip = "PrivoRia";
             this.adxRBInspectorComposeSFTemplates.SuperTip = "Insert email templates from Salesforce";
             this.adxRBInspectorComposeSFTemplates.Tag = 5;
+            // 
+            //adxRBInspectorComposeEmailTemplates
+            // 
+            this.adxRBInspectorComposeEmailTemplates.Caption = "Email Templates";
+            this.adxRBInspectorComposeEmailTemplates.Id = "adxRibbonButton_7f5f9237e5bb4e2c8a83d2924cc50e53";
+            this.adxRBInspectorComposeEmailTemplates.Image = 7;
+            this.adxRBInspectorComposeEmailTemplates.ImageList = this.imageList32;
+            this.adxRBInspectorComposeEmailTemplates.ImageTransparentColor = System.Drawing.Color.Transparent;
+            this.adxRBInspectorComposeEmailTemplates.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookMailCompose;
+            this.adxRBInspectorComposeEmailTemplates.ScreenTip = "PrivoRia";
+            this.adxRBInspectorComposeEmailTemplates.SuperTip = "Insert your PrivoRia email templates";
             // 
             //adxRMInspectorComposeMMDDG
             // 

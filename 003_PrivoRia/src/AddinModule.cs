@@ -137,6 +137,7 @@ namespace PrivoRia
         internal ADXRibbonButton adxRBInspectorComposeTrackHyperlinks;
         internal ADXRibbonButton adxRBInspectorComposeBCCToSF;
         internal ADXRibbonButton adxRBInspectorComposeSFTemplates;
+        internal ADXRibbonButton adxRBInspectorComposeEmailTemplates;
         internal ADXRibbonButton adxRBInspectorComposeMMDesignHTML;
         private ADXOLSolutionModule adxolSolutionModule1;
         private ADXRibbonButton adxRBExplorerMailMergeDesktop2;

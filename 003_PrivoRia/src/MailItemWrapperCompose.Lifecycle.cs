@@ -51,6 +51,7 @@ namespace PrivoRia
                         adxRBInspectorComposeHideSidebar.OnClick -= adxRBInspectorComposeHideSidebar_OnClick;
                         adxRBInspectorComposeSFTemplates.PropertyChanging -= adxRBInspectorComposeSFTemplates_PropertyChanging;
                         adxRBInspectorComposeSFTemplates.OnClick -= adxRBInspectorComposeSFTemplates_OnClick;
+                        adxRBInspectorComposeEmailTemplates.OnClick -= adxRBInspectorComposeEmailTemplates_OnClick;
                         adxRBInspectorComposeTrackEmail.OnClick -= adxRBInspectorComposeTrackEmail_OnClick;
                         adxRBInspectorComposeTrackEmail.PropertyChanging -= adxRBInspectorComposeTrackEmail_PropertyChanging;
                         adxRBInspectorComposeTrackHyperlinks.OnClick -= adxRBInspectorComposeTrackHyperlinks_OnClick;

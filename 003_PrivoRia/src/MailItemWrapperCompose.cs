@@ -45,6 +45,7 @@ namespace PrivoRia
         AddinExpress.MSO.ADXRibbonButton adxRBInspectorComposeMMUseAggregateRecips;
         internal AddinExpress.MSO.ADXRibbonButton adxRBInspectorComposeBCCToSF;
         internal AddinExpress.MSO.ADXRibbonButton adxRBInspectorComposeSFTemplates;
+        internal AddinExpress.MSO.ADXRibbonButton adxRBInspectorComposeEmailTemplates;
         internal AddinExpress.MSO.ADXRibbonButton adxRBInspectorComposeTrackEmail;
         internal AddinExpress.MSO.ADXRibbonButton adxRBInspectorComposeTrackHyperlinks;
         private bool _isCloudMailMergeDraft;
@@ -1455,6 +1456,8 @@ namespace PrivoRia
                     adxRBInspectorComposeSFTemplates = AddinModule.CurrentInstance.adxRBInspectorComposeSFTemplates;
                     adxRBInspectorComposeSFTemplates.PropertyChanging += new AddinExpress.MSO.ADXRibbonPropertyChanging_EventHandler(this.adxRBInspectorComposeSFTemplates_PropertyChanging);
                     adxRBInspectorComposeSFTemplates.OnClick += new AddinExpress.MSO.ADXRibbonOnAction_EventHandler(this.adxRBInspectorComposeSFTemplates_OnClick);
+                    adxRBInspectorComposeEmailTemplates = AddinModule.CurrentInstance.adxRBInspectorComposeEmailTemplates;
+                    adxRBInspectorComposeEmailTemplates.OnClick += new AddinExpress.MSO.ADXRibbonOnAction_EventHandler(this.adxRBInspectorComposeEmailTemplates_OnClick);
                     adxRBInspectorComposeTrackEmail = AddinModule.CurrentInstance.adxRBInspectorComposeTrackEmail;
                     adxRBInspectorComposeTrackEmail.OnClick += new AddinExpress.MSO.ADXRibbonOnAction_EventHandler(this.adxRBInspectorComposeTrackEmail_OnClick);
                     adxRBInspectorComposeTrackEmail.PropertyChanging += new AddinExpress.MSO.ADXRibbonPropertyChanging_EventHandler(this.adxRBInspectorComposeTrackEmail_PropertyChanging);

@@ -112,11 +112,11 @@ namespace Backend
             return CookieName + "=" + token;
         }
 
-        public Template AddTemplate(string name, string owner, string html, DateTime? updatedAt = null)
+        public Template AddTemplate(string name, string owner, string html, DateTime? updatedAt = null, string subject = null)
         {
             lock (gate)
             {
-                var t = new Template { Id = nextTemplate++, Name = name, Owner = owner, Html = html, UpdatedAt = updatedAt ?? DateTime.UtcNow };
+                var t = new Template { Id = nextTemplate++, Name = name, Owner = owner, Html = html, UpdatedAt = updatedAt ?? DateTime.UtcNow, Subject = subject };
                 templates.Add(t);
                 return t;
             }

@@ -1,7 +1,7 @@
 // Stands in for the product backend's browser pages (survey §4.6): welcome, sign-in (auth/index issues
 // the session cookie, then outlook_login_complete), dashboard, stats, templates, campaign verify, the
-// sidebar's contacts/leads of an item's addresses and the Salesforce add-email form. Plain minimal
-// HTML built from the stored data.
+// sidebar's contacts/leads of an item's addresses, its Salesforce and e-mail templates and the
+// Salesforce add-email form. Plain minimal HTML built from the stored data.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,6 +42,8 @@ namespace Backend
                     "<p><a href=\"" + BaseUrl + "stats/campaigns\">Campaigns</a> <a href=\"" + BaseUrl + "templates\">Templates</a></p>" +
                     "<input type=\"hidden\" id=\"sf_signed_in\" value=\"" + (u.SfUserId != null ? "true" : "false") + "\">");
             if (p == "salesforce/contacts_leads") return ContactsLeadsPage(q);
+            if (p == "salesforce/templates") return SalesforceTemplatesPage(q);
+            if (p == "templates/sidebar") return EmailTemplatesPage(q);
             if (p == "stats/campaigns")
                 return HtmlPage("Campaigns", "<table><tr><th>Id</th><th>Subject</th><th>Send at</th><th>Recipients</th></tr>" +
                     string.Concat(Campaigns.Where(c => c.Owner == u.Email).Select(c => "<tr><td>" + H(c.Id) + "</td><td>" + H(c.Fields.TryGetValue("subject", out var s) ? s : "") +
@@ -64,7 +66,7 @@ namespace Backend
                     "<p>Recipients: <span id=\"recipients\">" + l.Rows.Count + "</span></p><p>Merge fields: " + H(string.Join(", ", l.MergeFields.Values)) + "</p>") +
                     "<dl>" + string.Concat(q.Query.Where(k => k.Key.StartsWith("mail_merge_campaign[")).Select(k => "<dt>" + H(k.Key.Substring(20).TrimEnd(']')) + "</dt><dd>" + H(k.Value[0]) + "</dd>")) + "</dl>");
             }
-            if (p == "dashboard/add-email/new") return AddEmailPage(q);
+            if (p == "dashboard/add-email/new" || p == "dashboard/add-email") return AddEmailPage(q);
             if (p == "welcome") return HtmlPage("Welcome to PrivoRia", "<p>Track your e-mails, file them to Salesforce and send mail merges from Outlook.</p>");
             return null;
         }
@@ -74,16 +76,55 @@ namespace Backend
         Reply ContactsLeadsPage(Req q)
         {
             var mails = q.Query.TryGetValue("email[]", out var l) ? l : new List<string>();
-            string Records(string m)
-            {
-                lock (gate)
-                    return string.Concat(new[] { "Contact", "Lead" }.SelectMany(t => (sfRecords.TryGetValue(t, out var r) ? r : new List<JObject>())
-                        .Where(x => string.Equals((string)x["Email"], m, StringComparison.OrdinalIgnoreCase))
-                        .Select(x => " <span class=\"" + t.ToLowerInvariant() + "\">" + H(x["Name"] ?? x["Id"]) + "</span>")));
-            }
+            var shown = mails.Select(m => People(m).ToList()).ToList();
             return HtmlPage("Contacts and leads", "<p id=\"mode\">" + H(q.Q("mode")) + "</p><ul>" +
-                string.Concat(mails.Select(m => "<li><span class=\"email\">" + H(m) + "</span>" + Records(m) + "</li>")) + "</ul>" +
+                string.Concat(mails.Select((m, i) => "<li><span class=\"email\">" + H(m) + "</span>" +
+                    string.Concat(shown[i].Select(x => " <span class=\"" + ((string)x["attributes"]["type"]).ToLowerInvariant() + "\">" + H(x["Name"] ?? x["Id"]) + "</span>")) + "</li>")) + "</ul>" +
+                "<input type=\"hidden\" id=\"quick_add_sobjects\" value=\"" + H(string.Join(",", shown.SelectMany(x => x).Select(x => (string)x["Id"]))) + "\">" +
                 "<button id=\"salesforce-quick-add\">Quick add</button> <button id=\"salesforce-add-email\">Add email</button>");
+        }
+
+        List<JObject> SfRecords(string type) { lock (gate) return sfRecords.TryGetValue(type, out var r) ? r.ToList() : new List<JObject>(); }
+
+        /// <summary>The stored Contact and Lead records of an e-mail address.</summary>
+        IEnumerable<JObject> People(string email) => new[] { "Contact", "Lead" }.SelectMany(SfRecords)
+            .Where(x => string.Equals((string)x["Email"], email, StringComparison.OrdinalIgnoreCase));
+
+        /// <summary>A list of links to the same page with ?template_id= (and the email it was opened for).</summary>
+        string TemplateLinks(string path, string email, IEnumerable<(string Id, string Name)> templates) =>
+            "<ul>" + string.Concat(templates.Select(t => "<li><a href=\"" + H(BaseUrl + path + "?template_id=" + Uri.EscapeDataString(t.Id) +
+                (email == null ? "" : "&email=" + Uri.EscapeDataString(email))) + "\">" + H(t.Name) + "</a></li>")) + "</ul>";
+
+        // The sidebar's Salesforce templates (EmailTemplate records): ?email= lists them; ?template_id=
+        // shows one for the insert button, and opened for an address it also hands the template, for
+        // that address's Contact or Lead, to the add-in in email-content.
+        Reply SalesforceTemplatesPage(Req q)
+        {
+            var email = q.Q("email");
+            var templates = SfRecords("EmailTemplate");
+            if (q.Q("template_id") == null)
+                return HtmlPage("Salesforce templates", TemplateLinks("salesforce/templates", email, templates.Select(x => ((string)x["Id"], (string)x["Name"]))));
+            var t = templates.FirstOrDefault(x => (string)x["Id"] == q.Q("template_id"));
+            if (t == null) return Text(404, "Template not found", "text/plain");
+            bool html = !string.IsNullOrEmpty((string)t["HtmlValue"]);
+            string body = html ? (string)t["HtmlValue"] : (string)t["Body"];
+            return HtmlPage((string)t["Name"],
+                "<div id=\"email-template-body\" data-id=\"" + H(t["Id"]) + "\" email-template-subject=\"" + H(t["Subject"]) + "\">" + H(body) + "</div>" +
+                "<button id=\"insert-salesforce-template\">Insert</button>" +
+                "<div id=\"email-content\" data-person-id=\"" + H(email == null ? null : People(email).FirstOrDefault()?["Id"]) + "\" data-email-format-type=\"" + (html ? "html" : "text") +
+                "\" data-template-name=\"" + H(t["Name"]) + "\" data-email-subject=\"" + H(t["Subject"]) + "\">" + (email == null ? "" : H(body)) + "</div>");
+        }
+
+        // The sidebar's e-mail templates (the stored templates): ?email= lists them; ?template_id= shows
+        // one with its subject for the insert button.
+        Reply EmailTemplatesPage(Req q)
+        {
+            if (q.Q("template_id") == null)
+                return HtmlPage("Email templates", TemplateLinks("templates/sidebar", q.Q("email"), Templates.OrderByDescending(x => x.UpdatedAt).Select(x => (x.Id.ToString(), x.Name))));
+            var t = Templates.FirstOrDefault(x => x.Id.ToString() == q.Q("template_id"));
+            if (t == null) return Text(404, "Template not found", "text/plain");
+            return HtmlPage(t.Name, "<span id=\"email-template-subject\" title=\"" + H(t.Subject) + "\">" + H(t.Subject) + "</span>" +
+                "<div id=\"email-template-body\" data-id=\"" + t.Id + "\">" + H(t.Html) + "</div><button id=\"insert-email-template\">Insert</button>");
         }
 
         // GET without email: the form. GET/POST with email: session cookie, then outlook_login_complete.
@@ -103,7 +144,7 @@ namespace Backend
         // the record and shows the hidden fields and flash message the add-in reads.
         Reply AddEmailPage(Req q)
         {
-            string hidden(string n, string v) => "<input type=\"hidden\" name=\"" + n + "\" value=\"" + H(v) + "\">";
+            string hidden(string n, string v) => "<input type=\"hidden\" id=\"" + H(n) + "\" name=\"" + H(n) + "\" value=\"" + H(v) + "\">";
             if (q.Method == "POST")
             {
                 var f = Form(q.Text);
@@ -113,8 +154,9 @@ namespace Backend
                     hidden("force_redirect_to_save_and_send_complete", "true") + hidden("who_id", V("who_id")) + hidden("task_ids", string.Join(",", r.TaskIds)) +
                     hidden("selected_attachments", string.Join(",", f.Keys.Where(k => k.StartsWith("available_attachments[")).Select(k => k.Substring(22).TrimEnd(']')))));
             }
-            var fields = string.Concat(q.Query.Select(k => hidden(k.Key, k.Value[0])));
-            return HtmlPage("Add email", "<form method=\"post\">" + fields + "<p>Subject: " + H(q.Q("subject")) +
+            var fields = string.Concat(q.Query.Select(k => k.Key.StartsWith("available_attachments[") ? "<label><input type=\"checkbox\" name=\"" + H(k.Key) +
+                "\" value=\"" + H(k.Value[0]) + "\" checked>" + H(k.Value[0]) + "</label>" : hidden(k.Key, k.Value[0])));
+            return HtmlPage("Add email", "<form method=\"post\" action=\"" + BaseUrl + "dashboard/add-email\">" + fields + "<p>Subject: " + H(q.Q("subject")) +
                 "</p><textarea name=\"body\" id=\"email_body\"></textarea><div id=\"upload_progress\"></div><input type=\"text\" name=\"to\"><button type=\"submit\">Add</button></form>");
         }
 

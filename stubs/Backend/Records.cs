@@ -100,7 +100,7 @@ namespace Backend
     public class Template
     {
         public int Id;
-        public string Name, Owner, Html;
+        public string Name, Owner, Html, Subject;
         public DateTime UpdatedAt;
     }
 

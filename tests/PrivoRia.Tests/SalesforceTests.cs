@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using AddinExpress.Host;
 using Microsoft.Office.Interop.Outlook;
 using OfficeStandIn;
@@ -32,29 +34,43 @@ namespace PrivoRia.Tests
             return mail;
         }
 
+        // The page's links (a templates list).
+        static List<string> Links(string html) =>
+            Regex.Matches(html, "href=\"([^\"]*)\"").Cast<Match>().Select(m => WebUtility.HtmlDecode(m.Groups[1].Value)).ToList();
+
         [Fact]
-        public void SalesforceTemplatesButtonListsTheRecipientsTemplatesAndTheChosenOneIsInserted()
+        public void SalesforceTemplatesButtonListsTheTemplatesAndTheirPagesHandThemOver()
         {
             using (var addin = new LoadedAddin())
             {
                 addin.SignIn(paid: true);
+                addin.Backend.AddSalesforceRecord("Contact", new { Id = "003A", Name = "Bob Ray", Email = "bob@client.example" });
+                addin.Backend.AddSalesforceRecord("EmailTemplate", new { Id = "00X1", Name = "Call", Subject = "Our call", HtmlValue = "<p>Thanks for your time</p>", Body = "" });
+                addin.Backend.AddSalesforceRecord("EmailTemplate", new { Id = "00X2", Name = "Note", Subject = "", HtmlValue = "", Body = "line 1\nline 2" });
                 var mail = ComposeTo(addin, "bob@client.example");
                 var wrapper = Wrapper<MailItemWrapperCompose>(mail.Inspector);
 
                 Assert.True(addin.Host.Click(addin.Host.FindControl(HostRibbon.MailCompose, "Salesforce Templates"), mail.Inspector));
                 var helper = wrapper.DashboardRegionForm.DashboardHelper;
                 Assert.Contains("salesforce/templates?container=inspector&email=bob%40client.example", helper.RequestedUrl);
+                var links = Links(addin.Browse(helper));
+                Assert.Equal(2, links.Count);
 
                 // Behind the page: its insert button hands over the template it shows.
-                typeof(MailItemWrapperCompose).GetMethod("InsertTemplate", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(wrapper, new object[] { "<p>Thanks for your time</p>", "Our call", true });
-
+                string call = addin.Browse(helper, links[0]);
+                Assert.Contains("id=\"insert-salesforce-template\"", call);
+                typeof(MailItemWrapperCompose).GetMethod("InsertTemplate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(wrapper,
+                    new object[] { LoadedAddin.Element(call, "email-template-body"), LoadedAddin.Element(call, "email-template-body", "email-template-subject"), true });
                 Assert.Equal("Our call", mail.Subject);
                 Assert.Matches("<body[^>]*><p>Thanks for your time</p>", mail.HTMLBody);
                 Assert.True(mail.Saved);
 
-                // A plain-text Salesforce template keeps its lines inside <pre>.
-                wrapper.ApplySalesForceTemplate("Note", "line 1\nline 2", "", false, "003A");
+                // Behind the page: the template it hands over in email-content for the recipient's contact;
+                // a plain-text one keeps its lines inside <pre>.
+                string note = addin.Browse(helper, links[1]);
+                string Content(string attr) => LoadedAddin.Element(note, "email-content", attr);
+                Assert.Equal("003A", Content("data-person-id"));
+                wrapper.ApplySalesForceTemplate(Content("data-template-name"), Content(null), Content("data-email-subject"), Content("data-email-format-type") == "html", Content("data-person-id"));
                 Assert.Contains("<pre>line 1\nline 2</pre><p>Thanks", mail.HTMLBody);
                 Assert.Equal("Our call", mail.Subject);
             }
@@ -66,16 +82,21 @@ namespace PrivoRia.Tests
             using (var addin = new LoadedAddin())
             {
                 addin.SignIn(paid: true);
+                addin.Backend.AddTemplate("Welcome", addin.Email, "<p>Dear {{first_name}} {{last_name}},</p>", subject: "Welcome aboard, {{first_name}}");
                 addin.App.Profile.AddExchangeUser("Bob Stone", "bob@corp.example");
                 var mail = ComposeTo(addin, "Bob Stone");
                 var wrapper = Wrapper<MailItemWrapperCompose>(mail.Inspector);
 
                 Assert.False(wrapper.ApplyEmailTemplate("<p>x</p>", "x", true)); // no recipient taken for templates yet
 
-                wrapper.GoToEmailTemplatesPage();
-                Assert.Contains("templates/sidebar?container=inspector&email=bob%40corp.example", wrapper.DashboardRegionForm.DashboardHelper.RequestedUrl);
+                Assert.True(addin.Host.Click(addin.Host.FindControl(HostRibbon.MailCompose, "Email Templates"), mail.Inspector));
+                var helper = wrapper.DashboardRegionForm.DashboardHelper;
+                Assert.Contains("templates/sidebar?container=inspector&email=bob%40corp.example", helper.RequestedUrl);
+                string page = addin.Browse(helper, Links(addin.Browse(helper)).Single());
+                Assert.Contains("id=\"insert-email-template\"", page);
 
-                Assert.True(wrapper.ApplyEmailTemplate("<p>Dear {{first_name}} {{last_name}},</p>", "Welcome aboard, {{first_name}}", true));
+                // Behind the page: what its insert button hands over.
+                Assert.True(wrapper.ApplyEmailTemplate(LoadedAddin.Element(page, "email-template-body"), LoadedAddin.Element(page, "email-template-subject", "title"), true));
                 Assert.Equal("Welcome aboard, Bob", mail.Subject);
                 Assert.Contains("<p>Dear Bob Stone,</p>", mail.HTMLBody);
                 Assert.True(wrapper.ApplyEmailTemplate("<p>Summary</p>", "Service summary", true));
@@ -84,20 +105,28 @@ namespace PrivoRia.Tests
         }
 
         [Fact]
-        public void MailIsFiledAgainstTheChosenObjectsWithItsAttachments()
+        public void QuickAddFilesTheMailAgainstThePagesRecordsWithItsAttachments()
         {
             using (var addin = new LoadedAddin())
             {
                 addin.SignIn(paid: true);
+                addin.Backend.AddSalesforceRecord("Contact", new { Id = "003A", Name = "Bob Ray", Email = "bob@client.example" });
+                addin.Backend.AddSalesforceRecord("Lead", new { Id = "00QB", Name = "Cy Lu", Email = "cy@client.example" });
+                var mail = addin.App.ReceiveMail("Bob", "bob@client.example", "Quote", "<p>See attached</p>", addin.Email, "cy@client.example");
                 var helper = addin.ExplorerRegion.DashboardHelper;
+                addin.Module.GetActiveExplorerWrapper().InitializeRegion(); // as the sidebar is shown
+                helper.LoadSalesForceContactLeadsInSidebarForReadItem(mail);
+                string sobjects = LoadedAddin.Element(addin.Browse(helper), "quick_add_sobjects", "value");
+                Assert.Equal("003A,00QB", sobjects);
+
                 string file = Path.Combine(Path.GetTempPath(), "quote-" + Guid.NewGuid().ToString("N") + ".txt");
                 File.WriteAllText(file, "price list");
                 try
                 {
-                    // Behind the page: the objects chosen on it and the mail's saved attachment.
+                    // Behind the page: the quick add with the records the page shows and the mail's saved attachment.
                     Assert.True(helper.AddToSalesforceHelper.AddEmailToSalesForceWithAttachmentViaV2API("bob@client.example",
                         new List<string> { addin.Email }, new List<string> { "cy@client.example" }, "Quote", "See attached",
-                        "003A,006B", "mail-1", new List<string> { file }));
+                        sobjects, "mail-1", new List<string> { file }));
                 }
                 finally
                 {
@@ -105,7 +134,7 @@ namespace PrivoRia.Tests
                 }
 
                 var record = Assert.Single(addin.Backend.AddToSfRecords);
-                Assert.Equal(("003A,006B", "bob@client.example", "Quote", addin.Email), (record.Sobjects, record.From, record.Subject, record.Owner));
+                Assert.Equal(("003A,00QB", "bob@client.example", "Quote", addin.Email), (record.Sobjects, record.From, record.Subject, record.Owner));
                 Assert.Equal(new[] { addin.Email, "cy@client.example" }, record.To.Concat(record.Cc));
                 var attachment = Assert.Single(addin.Backend.Attachments);
                 Assert.Equal(string.Join(",", record.TaskIds), attachment.TaskIds);
@@ -114,24 +143,55 @@ namespace PrivoRia.Tests
         }
 
         [Fact]
-        public void QuickAddInTheExplorerFilesNothingWhenNoObjectIsChosen()
+        public void QuickAddFilesNothingWithoutRecordsAndTheAddEmailFormUploadsTheAttachments()
         {
             using (var addin = new LoadedAddin())
             {
                 addin.SignIn(paid: true);
                 var mail = addin.App.ReceiveMail("Bob", "bob@client.example", "Offer", "<p>hi</p>", addin.Email);
+                string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(dir);
+                foreach (var name in new[] { "offer.txt", "terms.txt" })
+                {
+                    File.WriteAllText(Path.Combine(dir, name), name + " content");
+                    mail.Attachments.Add(Path.Combine(dir, name));
+                }
+                Directory.Delete(dir, true);
                 var helper = addin.ExplorerRegion.DashboardHelper;
                 addin.Module.GetActiveExplorerWrapper().InitializeRegion(); // as the sidebar is shown
                 helper.LoadSalesForceContactLeadsInSidebarForReadItem(mail); // the selected mail's contacts page
                 Assert.Contains("salesforce/contacts_leads?container=explorer&mode=read&email[]=bob%40client.example", helper.RequestedUrl);
-                helper.OnPageCompleted(new Uri(helper.RequestedUrl), null);
+                string contacts = addin.Browse(helper);
+                Assert.Equal("", LoadedAddin.Element(contacts, "quick_add_sobjects", "value"));
 
                 var quickAdd = PageEvent(helper, "SalesforceQuickAddClicked");
                 Assert.IsType<ExplorerWrapper>(Assert.Single(quickAdd.GetInvocationList()).Target);
                 quickAdd(helper, EventArgs.Empty);
-
                 Assert.Empty(addin.Backend.AddToSfRecords);
                 Assert.DoesNotContain("Salesforce", mail.Categories);
+
+                // Behind the page: its Add email button opens the form; the form is submitted as it stands.
+                Assert.Contains("id=\"salesforce-add-email\"", contacts);
+                typeof(DashboardHelper).GetMethod("OpenAddToSalesforceForm", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(helper, null);
+                string form = addin.Browse(helper);
+                Assert.Equal(DashboardHelper.CMPageTypes.AddToSalesforcePage, helper.PageType);
+                string fields = string.Join("&", Regex.Matches(form, "<input [^>]*name=\"([^\"]*)\" value=\"([^\"]*)\"").Cast<Match>()
+                    .Select(m => Uri.EscapeDataString(WebUtility.HtmlDecode(m.Groups[1].Value)) + "=" + Uri.EscapeDataString(WebUtility.HtmlDecode(m.Groups[2].Value))));
+                string action = WebUtility.HtmlDecode(Regex.Match(form, "<form [^>]*action=\"([^\"]*)\"").Groups[1].Value);
+                string result = addin.Browse(helper, action, fields + "&to=" + Uri.EscapeDataString(addin.Email), complete: false);
+                Assert.Equal(DashboardHelper.CMPageTypes.AddToSalesforceResultPage, DashboardHelper.GetPageType(new Uri(action)));
+
+                // Behind the result page: the task ids and chosen attachments it shows, then the upload.
+                var add = helper.AddToSalesforceHelper;
+                add.TaskIDs = LoadedAddin.Element(result, "task_ids", "value");
+                add.SelectedAttachmentIDs = LoadedAddin.Element(result, "selected_attachments", "value").Split(',').ToList();
+                Assert.True(add.CheckSelectedAttachmentSizes());
+                Assert.True(add.UploadAttachments());
+
+                var record = Assert.Single(addin.Backend.AddToSfRecords);
+                Assert.Equal("Offer", record.Subject);
+                Assert.Equal(new[] { "offer.txt content", "terms.txt content" }, addin.Backend.Attachments
+                    .Where(a => a.TaskIds == string.Join(",", record.TaskIds)).Select(a => System.Text.Encoding.UTF8.GetString(a.Content)).OrderBy(x => x));
             }
         }
 

@@ -344,6 +344,7 @@ namespace Microsoft.Office.Interop.Outlook
         string To { get; set; }
         string CC { get; set; }
         string BCC { get; set; }
+        string SentOnBehalfOfName { get; set; }
         string Categories { get; set; }
         string BillingInformation { get; set; }
         string SenderName { get; }

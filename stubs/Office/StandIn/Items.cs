@@ -104,7 +104,8 @@ namespace OfficeStandIn
         internal readonly List<OutlookAttachment> list = new List<OutlookAttachment>();
         internal OutlookAttachments(OutlookItem item) { this.item = item; }
         public int Count => list.Count;
-        public Attachment this[object Index] => list[Convert.ToInt32(Index) - 1];
+        /// <summary>By number (from 1) or, as Outlook's Item does, by file name.</summary>
+        public Attachment this[object Index] => Index is string s ? list.FirstOrDefault(a => a.FileName == s) : list[Convert.ToInt32(Index) - 1];
         /// <summary>Source is a file path (read now, or linked when Type is olByReference) or another item (attached as .msg-like copy).</summary>
         public Attachment Add(object Source, object Type = null, object Position = null, object DisplayName = null)
         {
@@ -315,6 +316,7 @@ namespace OfficeStandIn
         public string SenderName { get; private set; } = "";
         public string SenderEmailAddress { get; private set; } = "";
         public string SenderEmailType { get; private set; } = "";
+        public string SentOnBehalfOfName { get; set; } = "";
         public Account SendUsingAccount { get; set; }
         public bool Sent { get; private set; }
         public bool Submitted { get; private set; }
