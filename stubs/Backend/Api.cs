@@ -278,8 +278,7 @@ namespace Backend
         Reply SfTable(Req q)
         {
             if (q.User == null) return Json(new object[0]);
-            lock (gate)
-                return Json(sfRecords.TryGetValue(q.Q("table"), out var l) ? new JArray(l) : new JArray());
+            return Json(new JArray(SfRecords(q.Q("table"))));
         }
 
         // E15: ends the session of the cookie sent.

@@ -141,6 +141,7 @@ namespace Backend
         }
 
         List<T> Snap<T>(IEnumerable<T> x) { lock (gate) return x.ToList(); }
+        List<Newtonsoft.Json.Linq.JObject> SfRecords(string type) { lock (gate) return sfRecords.TryGetValue(type, out var r) ? r.ToList() : new List<Newtonsoft.Json.Linq.JObject>(); }
         public List<User> Users => Snap(users.Values);
         public Dictionary<string, string> Sessions { get { lock (gate) return new Dictionary<string, string>(sessions); } }
         public List<SfEvent> Events => Snap(events);

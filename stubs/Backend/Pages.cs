@@ -84,8 +84,6 @@ namespace Backend
                 "<button id=\"salesforce-quick-add\">Quick add</button> <button id=\"salesforce-add-email\">Add email</button>");
         }
 
-        List<JObject> SfRecords(string type) { lock (gate) return sfRecords.TryGetValue(type, out var r) ? r.ToList() : new List<JObject>(); }
-
         /// <summary>The stored Contact and Lead records of an e-mail address.</summary>
         IEnumerable<JObject> People(string email) => new[] { "Contact", "Lead" }.SelectMany(SfRecords)
             .Where(x => string.Equals((string)x["Email"], email, StringComparison.OrdinalIgnoreCase));

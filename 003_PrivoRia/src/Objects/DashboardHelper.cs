@@ -243,20 +243,8 @@ namespace PrivoRia.Objects
         }
 
         /// <summary>Back to the e-mail templates page showing the given template (after an insert).</summary>
-        public void NavigateToEmailTemplatesPage(string templateId)
-        {
-            using (Log.VerboseCall())
-            {
-                try
-                {
-                    Navigate(BuildUrl(PathEmailTemplates, TemplatesQuery(templateId, AddinModule.CurrentInstance.SalesForceUserInfo != null)));
-                }
-                catch (Exception ex)
-                {
-                    Log.Error(ex);
-                }
-            }
-        }
+        public void NavigateToEmailTemplatesPage(string templateId) =>
+            NavigateToEmailTemplatesPage(templateId, AddinModule.CurrentInstance.SalesForceUserInfo != null, IsCloudMailMerge);
 
         public void NavigateToEmailTemplatesPage(string email, bool hasSalesforceUser, bool isCloudMailMerge)
         {
