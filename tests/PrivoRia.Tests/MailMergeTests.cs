@@ -100,7 +100,7 @@ namespace PrivoRia.Tests
                 var bo = merged.Single(m => m.To == "bo@x.example");
                 var di = merged.Single(m => m.To == "di@x.example");
                 Assert.Equal("Hello Bo", bo.Subject);
-                Assert.Contains(" Di of ,", di.HTMLBody);
+                Assert.Contains("Dear friend Di of ,", di.HTMLBody);
                 // Title has a default, City has none: only City is missing data in Di's row.
                 Assert.Equal(new[] { "Invalid Email: bad-address", "No data for field 'City'" }, validation.ValidationErrors.Select(e => e.Description));
                 Assert.Equal(3, validation.ValidationErrors.Last().RowNumber);

@@ -71,8 +71,8 @@ namespace DevExpress.DataAccess.Excel
         static object Convert(string text, Type type, CultureInfo culture)
         {
             if (text == null) return null;
-            if (type == null || type == typeof(string) || type == typeof(object)) return text;
             if (text.Trim().Length == 0) return null;
+            if (type == null || type == typeof(string) || type == typeof(object)) return text;
             try { return System.Convert.ChangeType(text.Trim(), Nullable.GetUnderlyingType(type) ?? type, culture); }
             catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException) { return null; }
         }
