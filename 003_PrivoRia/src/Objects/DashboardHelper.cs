@@ -226,34 +226,24 @@ namespace PrivoRia.Objects
         }
 
         /// <param name="emailOrTemplateId">The recipient to list templates for, or (no "@") the id of a template to show.</param>
-        public void NavigateToSFTemplatesPage(string emailOrTemplateId, bool hasSalesforceUser, bool isCloudMailMerge)
-        {
-            using (Log.VerboseCall())
-            {
-                try
-                {
-                    IsCloudMailMerge = isCloudMailMerge;
-                    Navigate(BuildUrl(PathSalesforceTemplates, TemplatesQuery(emailOrTemplateId, hasSalesforceUser)));
-                }
-                catch (Exception ex)
-                {
-                    Log.Error(ex);
-                }
-            }
-        }
+        public void NavigateToSFTemplatesPage(string emailOrTemplateId, bool hasSalesforceUser, bool isCloudMailMerge) =>
+            NavigateToTemplatesPage(PathSalesforceTemplates, emailOrTemplateId, hasSalesforceUser, isCloudMailMerge);
 
         /// <summary>Back to the e-mail templates page showing the given template (after an insert).</summary>
         public void NavigateToEmailTemplatesPage(string templateId) =>
             NavigateToEmailTemplatesPage(templateId, AddinModule.CurrentInstance.SalesForceUserInfo != null, IsCloudMailMerge);
 
-        public void NavigateToEmailTemplatesPage(string email, bool hasSalesforceUser, bool isCloudMailMerge)
+        public void NavigateToEmailTemplatesPage(string email, bool hasSalesforceUser, bool isCloudMailMerge) =>
+            NavigateToTemplatesPage(PathEmailTemplates, email, hasSalesforceUser, isCloudMailMerge);
+
+        private void NavigateToTemplatesPage(string path, string emailOrTemplateId, bool hasSalesforceUser, bool isCloudMailMerge)
         {
             using (Log.VerboseCall())
             {
                 try
                 {
                     IsCloudMailMerge = isCloudMailMerge;
-                    Navigate(BuildUrl(PathEmailTemplates, TemplatesQuery(email, hasSalesforceUser)));
+                    Navigate(BuildUrl(path, TemplatesQuery(emailOrTemplateId, hasSalesforceUser)));
                 }
                 catch (Exception ex)
                 {
