@@ -20,9 +20,13 @@ namespace TorneLin
         private FileSystemWatcher watcher = new FileSystemWatcher();
         /// <summary>
         /// Paths queued by watcher events. Watcher callbacks and BeginProcessFiles read and change
-        /// this list without a lock.
+        /// this list under a lock on the list itself.
         /// </summary>
         private List<string> listFilestoProcess = new List<string>();
+        /// <summary>
+        /// Held while a batch is processed, so two tasks never work on the same file at once.
+        /// </summary>
+        private readonly object processFilesLock = new object();
         private string folderPath = "";
 
         public CMConnect()
@@ -53,8 +57,12 @@ namespace TorneLin
                     // The queue is copied and then cleared so the next watcher event starts a new
                     // batch. The copied paths are handled on a thread-pool task, so the watcher
                     // thread is not held up by the web call.
-                    string[] filesToProcess = this.listFilestoProcess.ToArray();
-                    this.listFilestoProcess.Clear();
+                    string[] filesToProcess;
+                    lock (this.listFilestoProcess)
+                    {
+                        filesToProcess = this.listFilestoProcess.ToArray();
+                        this.listFilestoProcess.Clear();
+                    }
                     Task.Factory.StartNew(() => this.ProcessFiles(filesToProcess));
                 }
                 catch (Exception ex)
@@ -75,8 +83,9 @@ namespace TorneLin
                     this.watcher.IncludeSubdirectories = false;
                     // LastWrite and Attributes can each raise an event for the same file.
                     // Duplicates are removed only while a path is still waiting in the list. A
-                    // path that has already been handed to a task can be processed again, and the
-                    // second run then logs that the file does not exist.
+                    // path that has already been handed to a task can be queued again; batches run
+                    // one at a time, so the later run reads the file whole or logs that it no
+                    // longer exists.
                     this.watcher.NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.Attributes;
                     this.watcher.Filter = "CMConnect_*.xml";
                     this.watcher.Changed += new FileSystemEventHandler(watcher_Changed);
@@ -110,6 +119,7 @@ namespace TorneLin
                 try
                 {
                     Log.DebugFormat("Processing {0} files", filesToProcess.Length);
+                    lock (this.processFilesLock)
                     foreach (string fileToProcess in filesToProcess)
                     {
                         try
@@ -532,6 +542,8 @@ namespace TorneLin
             {
                 try
                 {
+                    lock (this.listFilestoProcess)
+                    {
                     Log.VerboseFormat("New file: {2} (ChangeType: {3}; Path: {1}); listFilestoProcess contains {0} files", this.listFilestoProcess.Count, e.FullPath, e.Name, e.ChangeType);
                     // A path already waiting is not queued twice, but processing is started again
                     // anyway. That later batch can be empty.
@@ -539,6 +551,7 @@ namespace TorneLin
                     {
                         this.listFilestoProcess.Add(e.FullPath);
                         Log.DebugFormat("File {0} added to list of {1}", e.Name, this.listFilestoProcess.Count);
+                    }
                     }
 
                     this.BeginProcessFiles();
