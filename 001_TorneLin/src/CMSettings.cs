@@ -203,7 +203,11 @@ namespace TorneLin
             {
                 try
                 {
-                    // The built-in defaults are applied on every call, before the file is checked.
+                    // A settings file not written since the last load leaves the current values.
+                    if (File.Exists(SettingsFilePath) &&
+                        _lastLoaded.CompareTo(File.GetLastWriteTime(SettingsFilePath)) > 0) return;
+
+                    // Otherwise the built-in defaults are applied before the file is read.
                     // Values absent from the file keep these.
                     TrackEmailByDefaultMM = true;
                     TrackHyperlinksByDefaultMM = true;
@@ -256,7 +260,7 @@ namespace TorneLin
                     if (File.Exists(SettingsFilePath))
                     {
                         // If the file has not been written since the last load, the method returns
-                        // here. By this point the defaults above have already been assigned.
+                        // here. This repeats the check made before the defaults were assigned.
                         if (_lastLoaded.CompareTo(File.GetLastWriteTime(SettingsFilePath)) > 0) return;
 
                         // While _loading is true the property setters do not raise HasChanged, so
