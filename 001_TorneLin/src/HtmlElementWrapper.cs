@@ -23,7 +23,7 @@ namespace TorneLin
         {
             // Only INPUT elements are accepted here; any other tag throws, so callers watching a
             // div must use the other constructor.
-            if (htmlElementInput.TagName.ToLower() == "input")
+            if (string.Equals(htmlElementInput.TagName, "input", StringComparison.OrdinalIgnoreCase))
             {
                 ElementMode = ElementModes.InputElement;
                 Element = htmlElementInput;
