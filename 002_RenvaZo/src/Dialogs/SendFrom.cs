@@ -118,11 +118,11 @@ namespace RenvaZo.Dialogs
             if (e.KeyCode == Keys.Enter || (e.KeyCode == Keys.K && e.Control))
             {
                 ValidateSender();
+                e.Handled = true;
             }
 
-            // Every key is marked handled, not just Enter and Ctrl+K, so keep this in mind before
-            // adding other shortcuts.
-            e.Handled = true;
+            // Only Enter and Ctrl+K are marked handled; other keys keep their normal editing
+            // behaviour, so keep this in mind before adding other shortcuts.
         }
 
         /// <summary>
@@ -132,11 +132,15 @@ namespace RenvaZo.Dialogs
         private void txtFrom_EditValueChanged(object sender, EventArgs e)
         {
             // Someone changed the txt, erase the cache of the resolved user
-            if (this.DialogResult == DialogResult.OK)
+            if (this.SendOnBehalfOf != null && this.txtFrom.Text != this.SendOnBehalfOf.Name)
             {
-                // This reset runs only while DialogResult is OK; in every other state an edit
-                // leaves SendOnBehalfOf and the underline as they were.
-                this.DialogResult = DialogResult.Cancel; // Only enable cmdOK when the user resolves.
+                // This reset runs whenever the text no longer matches the resolved sender; an edit
+                // that leaves the resolved name in place keeps SendOnBehalfOf and the underline.
+                if (this.DialogResult == DialogResult.OK)
+                {
+                    this.DialogResult = DialogResult.Cancel; // Only enable cmdOK when the user resolves.
+                }
+
                 this.SendOnBehalfOf = null;
 
                 var newFont = new System.Drawing.Font(this.txtFrom.Font, System.Drawing.FontStyle.Regular);
