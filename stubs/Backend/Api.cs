@@ -170,7 +170,7 @@ namespace Backend
         // E8: one session id per recipient and one tracker per sent link, in the order sent (§4.3.1).
         Reply BulkTrackers(Req q)
         {
-            var f = Form(Encoding.ASCII.GetString(q.Body), "[id]", "to_addresses", "bcc_addresses", "sent_from");
+            var f = Form(Encoding.ASCII.GetString(q.Body), "[id]");
             string V(string k) => f.TryGetValue("mail_merge_campaign[" + k + "]", out var l) ? l[0] : "";
             List<string> L(string k) => f.TryGetValue("mail_merge_campaign[" + k + "][]", out var l) ? l.ToList() : new List<string>();
             var r = new TrackerRequest

@@ -49,13 +49,35 @@ namespace RenvaZo.Objects
                 webRequest.Headers.Add("Cookie", mailMergeSender.Cookie);
                 webRequest.Timeout = 150000; //2:30, sending the generated tracker urls takes log sometimes
 
+                try
+                {
+                    // UseProxy is a static flag shared by all calls. Once any call has seen a 407
+                    // proxy error, every later request goes through a default WebProxy that uses
+                    // the Windows credentials.
+                    if (UseProxy) //you BECAME AUTHENTICATED
+                    {
+                        Log.Verbose("UseProxy");
+
+                        var proxy = new WebProxy()
+                        {
+                            UseDefaultCredentials = true
+                        };
+
+                        webRequest.Proxy = proxy;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex);
+                }
+
                 Log.Verbose("prepare request");
                 // ASCII is used both to encode the body and to read the reply. Any non-ASCII
-                // character that is not URL encoded becomes '?', and status, CampaignID and the
-                // addresses elsewhere are not encoded.
+                // character that is not URL encoded becomes '?', and status and CampaignID are
+                // not encoded.
                 ASCIIEncoding encoding = new ASCIIEncoding();
-                // GetRequestStream is opened before the ContentType is set and before the proxy is
-                // chosen. This works only because the headers go out lazily.
+                // GetRequestStream is opened before the ContentType is set. This works only
+                // because the headers go out lazily.
                 using (var postStream = webRequest.GetRequestStream())
                 {
                     webRequest.ContentType = "application/x-www-form-urlencoded";
@@ -87,28 +109,6 @@ namespace RenvaZo.Objects
                 }
 
                 Log.Verbose("The 'retry' label");
-
-                try
-                {
-                    // UseProxy is a static flag shared by all calls. Once any call has seen a 407
-                    // proxy error, every later request goes through a default WebProxy that uses
-                    // the Windows credentials.
-                    if (UseProxy) //you BECAME AUTHENTICATED
-                    {
-                        Log.Verbose("UseProxy");
-
-                        var proxy = new WebProxy()
-                        {
-                            UseDefaultCredentials = true
-                        };
-
-                        webRequest.Proxy = proxy;
-                    }
-                }
-                catch (Exception ex)
-                {
-                    Log.Error(ex);
-                }
 
 
                 try
@@ -170,7 +170,7 @@ namespace RenvaZo.Objects
         /// <summary>
         /// Asks the server to generate per-recipient open and link trackers, plus social-reaction
         /// and event trackers, for the campaign. Returns null for an empty address list, when the
-        /// server reports "failure", or on any web error other than a proxy error.
+        /// server reports "failure", or on any web error other than a first proxy error.
         /// </summary>
         internal static BulkTrackerData GetTrackers(MailMergeSender mailMergeSender, List<string> emailAddresses, int mail_merge_email_count, string listNamesJoined, Dictionary<string, string> socialReactions, Dictionary<string, string> events, string sent_from, bool isAggregated = false, string importedHtml = null)
         {
@@ -210,6 +210,23 @@ namespace RenvaZo.Objects
                     webRequest.Headers.Add("Cookie", mailMergeSender.Cookie);                    
                     webRequest.Timeout = 150000; //2:30, sending the generated tracker urls takes log sometimes
 
+                    try
+                    {
+                        if (UseProxy) //you BECAME AUTHENTICATED
+                        {
+                            var proxy = new WebProxy()
+                            {
+                                UseDefaultCredentials = true
+                            };
+
+                            webRequest.Proxy = proxy;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error(ex);
+                    }
+
                     Log.Verbose("prepare request");
                     ASCIIEncoding encoding = new ASCIIEncoding();
                     using (var postStream = webRequest.GetRequestStream())
@@ -235,19 +252,19 @@ namespace RenvaZo.Objects
                                     // The "&" separator depends on i, not on whether an earlier
                                     // element was written. If element 0 is empty, the first real
                                     // address gets a leading "&", and a later empty at index 0 can
-                                    // make the string lose its start. Addresses are not URL
-                                    // encoded, unlike the links.
+                                    // make the string lose its start. Addresses are URL encoded,
+                                    // like the links.
                                     if (i == 0)
                                     {
                                         // The repeated "[]" key makes the server read the values
                                         // as an array. For example, two addresses become
                                         // to_addresses[]=a&to_addresses[]=b.
-                                        addresses = string.Format("mail_merge_campaign[to_addresses][]={0}", em);
+                                        addresses = string.Format("mail_merge_campaign[to_addresses][]={0}", HttpUtility.UrlEncode(em));
                                     }
                                         
                                     else
                                     {
-                                        addresses += "&" + string.Format("mail_merge_campaign[to_addresses][]={0}", em);
+                                        addresses += "&" + string.Format("mail_merge_campaign[to_addresses][]={0}", HttpUtility.UrlEncode(em));
                                     }   
                                 }
                                 else
@@ -269,11 +286,11 @@ namespace RenvaZo.Objects
                                     { 
                                         if (i == 0)
                                         {
-                                            bccAddresses = string.Format("mail_merge_campaign[bcc_addresses][]={0}", em);
+                                            bccAddresses = string.Format("mail_merge_campaign[bcc_addresses][]={0}", HttpUtility.UrlEncode(em));
                                         }
                                         else
                                         {
-                                            bccAddresses += "&" + string.Format("mail_merge_campaign[bcc_addresses][]={0}", em);
+                                            bccAddresses += "&" + string.Format("mail_merge_campaign[bcc_addresses][]={0}", HttpUtility.UrlEncode(em));
                                         }
                                     }
                                     else
@@ -374,7 +391,7 @@ namespace RenvaZo.Objects
 
                             Log.Verbose("prepare request 2");
 
-                            listNamesJoined = HttpUtility.UrlEncode(listNamesJoined);
+                            var listNamesEnc = HttpUtility.UrlEncode(listNamesJoined);
 
                             string importedHtmlEnc = "";
                             
@@ -386,7 +403,7 @@ namespace RenvaZo.Objects
 
                             // Placeholders {3}, {4}, {9} and {11} carry their own leading "&" only
                             // when they are non-empty, so that empty sections leave no stray
-                            // separators. sent_from is inserted without URL encoding.
+                            // separators.
                             postData = string.Format("mail_merge_campaign[id]={0}&mail_merge_campaign[subject]={1}&{2}{3}{4}&mail_merge_campaign[aggregate]={5}&mail_merge_campaign[mail_merge_email_count]={6}&mail_merge_campaign[list_names]={7}&mail_merge_campaign[sent_from]={8}{9}&mail_merge_campaign[email_template]={10}{11}",
                                 mailMergeSender.CampaignID,
                                 HttpUtility.UrlEncode(mailMergeSender.Subject),
@@ -395,8 +412,8 @@ namespace RenvaZo.Objects
                                 string.IsNullOrEmpty(linkAddresses) ? "" : "&" + linkAddresses,
                                 isAggregated ? "true" : "false",
                                 mail_merge_email_count,
-                                listNamesJoined,
-                                sent_from,
+                                listNamesEnc,
+                                HttpUtility.UrlEncode(sent_from),
                                 string.IsNullOrEmpty(socials) ? "" : "&" + socials,
                                 importedHtmlEnc,
                                 string.IsNullOrEmpty(evs) ? "" : "&" + evs
@@ -417,31 +434,10 @@ namespace RenvaZo.Objects
                         postStream.Write(postArray, 0, postArray.Length);
                     }
 
-                    // This loop exists for a single retry after a 407. The first pass sets
-                    // UseProxy and loops, and the second pass sends through the default-credential
-                    // proxy.
+                    // After a 407 the first pass sets UseProxy, and the call is made again with a
+                    // new request that is sent through the default-credential proxy.
                     while (true)
                     {
-                        try
-                        {
-                            if (UseProxy) //you BECAME AUTHENTICATED
-                            {
-                                var proxy = new WebProxy()
-                                {
-                                    UseDefaultCredentials = true
-                                };
-
-                                // Retrying calls GetResponse again on the same HttpWebRequest
-                                // after its body has already been written and sent.
-                                webRequest.Proxy = proxy;
-                            }
-                        }
-                        catch (Exception ex)
-                        {
-                            Log.Error(ex);
-                        }
-
-
                         try
                         {
                             Log.Verbose("Getting response");
@@ -587,10 +583,11 @@ namespace RenvaZo.Objects
 
                             // A proxy error is recognised only by the English text of the
                             // exception message, not by the HTTP status code.
-                            if (webException.Message.ToLower().Contains("proxy authentication required"))
+                            if (webException.Message.ToLower().Contains("proxy authentication required") && !UseProxy)
                             {
                                 Log.Warn("Proxy Authentication Required, Default Credentials Used; resending POST command");
                                 UseProxy = true;
+                                return GetTrackers(mailMergeSender, emailAddresses, mail_merge_email_count, listNamesJoined, socialReactions, events, sent_from, isAggregated, importedHtml);
                             }
                             else
                             {
@@ -611,7 +608,7 @@ namespace RenvaZo.Objects
 
         /// <summary>
         /// Reads the signed-in user's custom API URL and email from the server. Returns null on a
-        /// server "failure", on a non-proxy web error, or when the reply has no data.
+        /// server "failure", on a web error other than a first proxy error, or when the reply has no data.
         /// </summary>
         internal static UserInfo GetUserInfo(MailMergeSender mailMergeSender)
         {
@@ -648,8 +645,8 @@ namespace RenvaZo.Objects
 
                     ASCIIEncoding encoding = new ASCIIEncoding();
 
-                    // As in GetTrackers, a 407 sets UseProxy and the same request object is tried
-                    // again once.
+                    // As in GetTrackers, a 407 sets UseProxy and the call is made again once with a
+                    // new request object.
                     while (true) //allows a repeat if the response was 407
                     {
                         try
@@ -739,10 +736,11 @@ namespace RenvaZo.Objects
                             Log.Error(String.Format("Status: {0} (Source: {1})", webException.Status, webException.Source));
                             Log.Error(String.Format("Response: {0}", webException.Response));
 
-                            if (webException.Message.ToLower().Contains("proxy authentication required"))
+                            if (webException.Message.ToLower().Contains("proxy authentication required") && !UseProxy)
                             {
                                 Log.Warn("Proxy Authentication Required, Default Credentials Used; resending Get command");
                                 UseProxy = true;
+                                return GetUserInfo(mailMergeSender);
                             }
                             else
                             {
