@@ -104,9 +104,9 @@ namespace RenvaZo.Objects
             {
                 // A column also matches a field written as "name::default", because of the "::"
                 // suffix test. The column name is stored as MappedCSVFieldName.
-                var fld = this.SingleOrDefault(fields => fields.SourceFieldName.ToLower() == column.ToLower() || fields.SourceFieldName.ToLower().Contains(column.ToLower() + "::") || fields.AliasFieldName.ToLower() == column.ToLower() || fields.AliasFieldName.ToLower().Contains(column.ToLower() + "::"));
-
-                if (fld != null)
+                // Every field for the column is mapped, so {{name}} and {{name::default}} can both
+                // stand in one text.
+                foreach (var fld in this.Where(fields => fields.SourceFieldName.ToLower() == column.ToLower() || fields.SourceFieldName.ToLower().StartsWith(column.ToLower() + "::", StringComparison.Ordinal) || fields.AliasFieldName.ToLower() == column.ToLower() || fields.AliasFieldName.ToLower().StartsWith(column.ToLower() + "::", StringComparison.Ordinal)))
                 {
                     fld.MappedCSVFieldName = column;
                 }
