@@ -29,6 +29,8 @@ namespace RenvaZo.Objects
         private const string NAMESPACE = "PrivoRiaOutlookAddIn";
         private const string ewsO365URL = "https://outlook.office365.com/EWS/Exchange.asmx";
         private static ExchangeService service;
+        [ThreadStatic]
+        private static HashSet<string> expandingGroups;
 
         public enum AccessTypes { NotSet, Office365, OnPremExchange }
 
@@ -78,10 +80,17 @@ namespace RenvaZo.Objects
 
                 Log.DebugFormat("Using context {0}", service.Url);
                 var ewsMembers = new List<CMRecipient>();
+                if (expandingGroups == null)
+                    expandingGroups = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                if (!expandingGroups.Add(dlSMTPAddress))
+                {
+                    Log.WarnFormat("Group {0} is already being expanded", dlSMTPAddress);
+                    return ewsMembers;
+                }
                 try
                 {
-                    // Nested groups are expanded recursively below, so a group that contains
-                    // itself would recurse without end.
+                    // Nested groups are expanded recursively below; a group already being
+                    // expanded higher up the chain returns an empty list.
                     var expandGroupResults = service.ExpandGroup(dlSMTPAddress);
                     foreach (var member in expandGroupResults.Members)
                     {
@@ -142,15 +151,18 @@ namespace RenvaZo.Objects
                 {
                     Log.Error(ex);
                 }
+                finally
+                {
+                    expandingGroups.Remove(dlSMTPAddress);
+                }
 
                 return ewsMembers;
             }
         }
 
         /// <summary>
-        /// Looks the name up in the directory only. On any exception it still returns a recipient
-        /// holding just the name, with no email address; it returns null only when EWS returns no
-        /// resolution set.
+        /// Looks the name up in the directory only. It returns null on any exception, when EWS
+        /// returns no resolution set, or when no single mailbox matches.
         /// </summary>
         private static CMRecipient GetContactDetails(string name)
         {
@@ -172,8 +184,10 @@ namespace RenvaZo.Objects
                     Log.VerboseFormat("Checking {0} names", nameResolutions?.Count);
 
                     // SingleOrDefault throws when more than one mailbox matches the name; the
-                    // catch below then yields the name-only recipient.
+                    // catch below then yields null.
                     var entry = nameResolutions.SingleOrDefault(names => names.Mailbox.MailboxType == MailboxType.Mailbox);
+                    if (entry == null)
+                        return null;
                     if (entry != null)
                     {
                         ewsMember.FirstName = entry.Contact.GivenName;
@@ -188,6 +202,7 @@ namespace RenvaZo.Objects
                 catch (Exception ex)
                 {
                     Log.Error(ex);
+                    return null;
                 }
 
                 return ewsMember;
