@@ -1640,7 +1640,7 @@ namespace RenvaZo.Objects
 
         /// <summary>
         /// Swaps each stored reaction block for the server's version, in place on ModifiedHtmlBody.
-        /// Counts must match, and the i-th received block must carry the i-th generated id.
+        /// Counts must match, and the i-th received block must carry the i-th stored block's id.
         /// errorMessage is never set to anything but null; failures only go to the log.
         /// </summary>
         public static void UpdateSocialReactions(HtmlBodyDataObject parseHtmlResult, out string errorMessage)
@@ -1671,10 +1671,9 @@ namespace RenvaZo.Objects
 
                     foreach (var sr in parseHtmlResult.SocialReactions)
                     {
-                        // The check uses the generated id for position i even when a block kept
-                        // its own id, so a block with an author-set id fails the check and aborts
-                        // the whole update.
-                        string newString = "id=\"" + HtmlBodyDataObject.SocialReactionIdNameConstantPart + socialReactionCounter.ToString() + "\"";
+                        // The check uses the block's key, which is either its own id or the
+                        // generated id for position i.
+                        string newString = "id=\"" + sr.Key + "\"";
 
                         if (sr.Value.Contains(newString) && parseHtmlResult.SocialReactionsReceived[socialReactionCounter].Contains(newString))
                         {
