@@ -131,9 +131,9 @@ namespace PrivoRia
             {
                 try
                 {
-                    // This handler acts only when the value is already false, and it only sets it
-                    // to false again. An enabled value passes through unchanged.
-                    if (!(bool)e.Value)
+                    // The enabled value is vetoed only when Office is about to enable the button.
+                    // Non-IC users always see this button disabled.
+                    if ((bool)e.Value)
                     {
                         if (!IsICUser)
                         {
