@@ -286,8 +286,8 @@ namespace PrivoRia
                             return;
                         }
 
-                        // Creating the timer does not start it. Starting happens on a following
-                        // attendee change while Tag is null.
+                        // The timer is created once. It is started on any attendee change while
+                        // Tag is null.
                         if (recipientChangeTimer == null)
                         {
                             Log.VerboseFormat("Initializing timer... (Prop changed: {0})", propertyName);
@@ -298,7 +298,7 @@ namespace PrivoRia
                             // starts one tick, about 1000 ms after the first change.
                             recipientChangeTimer.Interval = 1000;
                         }
-                        else if (recipientChangeTimer.Tag == null)
+                        if (recipientChangeTimer.Tag == null)
                         {
                             Log.VerboseFormat("Starting timer... (Prop changed: {0})", propertyName);
                             // Tag marks a pending refresh. Further changes while it is set do not
