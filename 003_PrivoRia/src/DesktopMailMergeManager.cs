@@ -646,6 +646,13 @@ namespace PrivoRia
                     catch (Exception ex)
                     {
                         Log.ErrorFormat("Message: {0}. Exception: {1}", fname, ex);
+                        if (e.Message == WM_StartMailSender)
+                        {
+                            MessageBox.Show("A fatal error occurred while preparing to send out your emails. Please contact technical support.");
+                            MailMergeSender failedSender;
+                            if (MailMergeSenders.TryGetValue((int)e.WParam, out failedSender))
+                                SendResultToServer("failure", failedSender, ex.Message);
+                        }
                     }
 
                     Log.Debug("Complteted: " + fname);
@@ -787,7 +794,7 @@ namespace PrivoRia
                     stage = 7;
 
 
-                    string newId = new Guid().ToString();
+                    string newId = Guid.NewGuid().ToString();
                     olUserProperty.Value = newId;
 
 
