@@ -321,7 +321,7 @@ namespace PrivoRia
             {
                 foreach (var aSubjectField in subjectFields)
                 {
-                    var existingField = subjectFields.SingleOrDefault(fields => fields.SourceFieldName == aSubjectField.SourceFieldName);
+                    var existingField = this.SFTemplateFieldsInSubject.SingleOrDefault(fields => fields.SourceFieldName == aSubjectField.SourceFieldName);
                     if (existingField == null)
                         this.SFTemplateFieldsInSubject.Add(aSubjectField);
                 }
