@@ -50,7 +50,7 @@ namespace PrivoRia.Forms
                 this.layoutControlGroupGeneral.Visibility = (AddinModule.CurrentInstance.CMUserInfo != null && AddinModule.CurrentInstance.CMUserInfo.data.is_internal_communication) ? DevExpress.XtraLayout.Utils.LayoutVisibility.Never : DevExpress.XtraLayout.Utils.LayoutVisibility.Always;
                 this.layoutControlGroupMailMerge.Text = (AddinModule.CurrentInstance.CMUserInfo != null && AddinModule.CurrentInstance.CMUserInfo.data.is_internal_communication) ? "Internal Communications" : "Mail Merge";
 
-                if (settings.UseCustomFeatures() && settings.FeatureOverride.Features.DisableSalesForcePreferences)
+                if (settings.UseCustomFeatures() && settings.FeatureOverride != null && settings.FeatureOverride.Features.DisableSalesForcePreferences)
                 {
                     // Shrinks the dialog by 100 pixels to take up the space left by the hidden
                     // Salesforce rows.
