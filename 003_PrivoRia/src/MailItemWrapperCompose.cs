@@ -761,14 +761,16 @@ namespace PrivoRia
                         Log.Error(ex);
                     }
 
-                    // The first to/cc/bcc change only creates the timer and returns without
-                    // starting it. Later changes start it, giving a one-second debounce.
+                    // The first to/cc/bcc change creates and starts the timer. Later changes
+                    // start it again once it has ticked, giving a one-second debounce.
                     if (recipientChangeTimer == null)
                     {
                         Log.Verbose("Initializing timer...");
                         recipientChangeTimer = new System.Windows.Forms.Timer();
                         recipientChangeTimer.Tick += new System.EventHandler(recipientChangeTimer_Tick);
                         recipientChangeTimer.Interval = 1000;
+                        recipientChangeTimer.Tag = "running";
+                        recipientChangeTimer.Start();
                         return;
                     }
                     else
@@ -2114,6 +2116,20 @@ namespace PrivoRia
 
         protected virtual void adxRBInspectorComposeEmailTemplates_OnClick(object sender, IRibbonControl control, bool pressed)
         {
+            object objItem = control.Context;   //  Context Items are the windows - Explorer and Inspector
+            bool isMatch = DoesInspectorContextMatch(objItem);
+
+            if (objItem != null)
+            {
+                Marshal.ReleaseComObject(objItem);
+            }
+
+            objItem = null;
+
+            if (!isMatch)
+            {
+                return;
+            }
             this.GoToEmailTemplatesPage();
         }
 
@@ -2520,6 +2536,20 @@ namespace PrivoRia
         protected virtual void adxRBInspectorComposeSFTemplates_OnClick(object sender, IRibbonControl control, bool pressed)
         {
             Log.Verbose("AdxRBInspectorComposeSFTemplates_OnClick");
+            object objItem = control.Context;   //  Context Items are the windows - Explorer and Inspector
+            bool isMatch = DoesInspectorContextMatch(objItem);
+
+            if (objItem != null)
+            {
+                Marshal.ReleaseComObject(objItem);
+            }
+
+            objItem = null;
+
+            if (!isMatch)
+            {
+                return;
+            }
             this.GoToSFTemplatesPage();
         }
 
