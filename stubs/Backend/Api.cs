@@ -133,10 +133,10 @@ namespace Backend
             });
         }
 
-        // E6: ASCII form; sobjects and addresses are sent raw.
+        // E6: ASCII form; sobjects and email_id are sent raw.
         Reply AddToSfV2(Req q)
         {
-            var f = Form(Encoding.ASCII.GetString(q.Body), "sobjects", "email_id", "from_address", "to_address", "cc_address");
+            var f = Form(Encoding.ASCII.GetString(q.Body), "sobjects", "email_id");
             string V(string k) => f.TryGetValue(k, out var l) ? l[0] : "";
             List<string> A(string k) => V(k).Split(',').Select(x => x.Trim()).Where(x => x.Length > 0).ToList();
             return StoreAddToSf(new AddToSfRecord

@@ -87,6 +87,8 @@ namespace PrivoRia.Objects
 
         private string baseQueryString;
 
+        private IWebProxy uploadProxy;
+
         internal AddToSalesforceHelper(WebBrowser webBrowser, string dashBoardURL, AddModes addMode, bool forSendAndAdd)
         {
             DashboardURL = dashBoardURL;
@@ -248,9 +250,9 @@ namespace PrivoRia.Objects
                         sObjects,
                         emailId,
                         subject,
-                        fromAddresses,
-                        toAddresses,
-                        ccAddresses,
+                        TorneLin.CMUtility.HttpUtilityUrlEncode(fromAddresses),
+                        TorneLin.CMUtility.HttpUtilityUrlEncode(toAddresses),
+                        TorneLin.CMUtility.HttpUtilityUrlEncode(ccAddresses),
                         emailBody);
 
                     Log.InfoFormat("Sending ASCII encoded POST data to {0}: {1}{2}", uri, System.Environment.NewLine,
@@ -953,6 +955,8 @@ namespace PrivoRia.Objects
                 Uri uri = new Uri(AddinModule.CurrentInstance.PrivoRiaURL + "api/v2/salesforce/attachment");
 
                 HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(uri);
+                if (uploadProxy != null)
+                    webRequest.Proxy = uploadProxy;
                 webRequest.Method = "POST";
                 string fileContentType = "multipart/form-data; boundary=" + boundary;
                 webRequest.ContentType = fileContentType;
@@ -1024,14 +1028,14 @@ namespace PrivoRia.Objects
                             Log.Error(string.Format("Status: {0} (Source: {1})", xWebRequest.Status, xWebRequest.Source));
                             Log.Error(string.Format("Response: {0}", xWebRequest.Response));
 
-                            if (xWebRequest.Message.ToLower().Contains("proxy authentication required"))
+                            if (uploadProxy == null && xWebRequest.Message.ToLower().Contains("proxy authentication required"))
                             {
                                 Log.Warn("Proxy Authentication Required, Default Credentials Used; resending POST command");
                                 WebProxy proxy = new WebProxy();
                                 proxy.UseDefaultCredentials = true;
-                                webRequest.Proxy = proxy;
+                                uploadProxy = proxy;
 
-                                continue;
+                                return UploadAttachmentViaV2API(fileName, filePath, taskIds);
                             }
                             else
                             {
@@ -1062,6 +1066,8 @@ namespace PrivoRia.Objects
                 Uri uri = new Uri(string.Format("{0}api/v2/salesforce/attachment", AddinModule.CurrentInstance.PrivoRiaURL));
 
                 HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(uri);
+                if (uploadProxy != null)
+                    webRequest.Proxy = uploadProxy;
 
                 try
                 {
@@ -1136,14 +1142,14 @@ namespace PrivoRia.Objects
                                 Log.Error(string.Format("Status: {0} (Source: {1})", xWebRequest.Status, xWebRequest.Source));
                                 Log.Error(string.Format("Response: {0}", xWebRequest.Response));
 
-                                if (xWebRequest.Message.ToLower().Contains("proxy authentication required"))
+                                if (uploadProxy == null && xWebRequest.Message.ToLower().Contains("proxy authentication required"))
                                 {
                                     Log.Warn("Proxy Authentication Required, Default Credentials Used; resending POST command");
                                     WebProxy proxy = new WebProxy();
                                     proxy.UseDefaultCredentials = true;
-                                    webRequest.Proxy = proxy;
+                                    uploadProxy = proxy;
 
-                                    continue;
+                                    return UploadAttachmentViaV2API(fileName, filePath);
                                 }
                                 else
                                 {
