@@ -172,8 +172,8 @@ namespace PrivoRia.Objects
                            else
                            {
                               // If ConvertJsonToEmailSession returned null, this dereference
-                              // throws and control goes to the outer catch, which deletes the
-                              // file.
+                              // throws and control goes to the outer catch, which keeps the
+                              // file for a later change event.
                               if (!emailsession.user_email.Equals(AddinModule.CurrentInstance.Settings.EmailAddress, StringComparison.CurrentCultureIgnoreCase))
                               {
                                  Log.ErrorFormat("PrivoRia email address does not match Outlook email address (CMEmail = {0}, OLEmail = {1})", emailsession.user_email, AddinModule.CurrentInstance.Settings.EmailAddress);
@@ -196,9 +196,14 @@ namespace PrivoRia.Objects
             catch (Exception error)
             {
                Log.Error(error);
+               // A reply may still be being written; clearing the path lets the next change
+               // event for it read the file again.
+               PreviousWatcherFilePath = null;
+               if (e.Name.StartsWith("ESK_"))
+                  return;
                try
                {
-                  // After any failure the file is deleted as well, so a bad file cannot trigger
+                  // After any other failure the file is deleted as well, so a bad file cannot trigger
                   // the same error on every later change event.
                   File.Delete(e.FullPath);
                }
