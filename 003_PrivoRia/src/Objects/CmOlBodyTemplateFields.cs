@@ -83,14 +83,14 @@ namespace PrivoRia.Objects
                 var matchStr1 = "{{" + column.ToLower() + "}}";
                 var matchStr2 = "{{" + column.ToLower() + "::";
 
-                // Find the matching template field
-                CmOlBodyTemplateField field = this.SingleOrDefault(f =>
+                // Find the matching template fields
+                List<CmOlBodyTemplateField> matches = this.Where(f =>
                     ("{{" + f.SourceFieldName.ToLower() + "}}" == matchStr1)
                     || ("{{" + f.SourceFieldName).ToLower().StartsWith(matchStr2)
-                    ) as CmOlBodyTemplateField;
+                    ).OfType<CmOlBodyTemplateField>().ToList();
 
                 // If found, update the mapping
-                if (field != null)
+                foreach (CmOlBodyTemplateField field in matches)
                 {
                     field.MappedCSVFieldName = column;
                 }
