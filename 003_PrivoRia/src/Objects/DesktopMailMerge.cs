@@ -96,7 +96,7 @@ namespace PrivoRia.Objects
                 // Exchange senders have no plain SMTP sender address, so the SMTP address comes
                 // from the sender's address entry, or from the account's current user when that
                 // entry is null.
-                if (type.ToLower() == "ex")
+                if (type != null && type.ToLower() == "ex")
                 {
                     RDOAddressEntry addressEntry = null;
                     try
