@@ -55,16 +55,16 @@ namespace PrivoRia.Objects
                 case FullName:
                     return MailMergeField.FieldTypes.FullName;
                 default:
-                    if (field.Contains(FirstName))
+                    if (field.Contains(FirstName) || field.Contains(FirstName.TrimEnd('}') + DefaultValueDelimiter))
                         return MailMergeField.FieldTypes.FirstName;
                     break;
 
             }
 
-            if (field.Contains(LastName))
+            if (field.Contains(LastName) || field.Contains(LastName.TrimEnd('}') + DefaultValueDelimiter))
                 return MailMergeField.FieldTypes.LastName;
 
-            if (field.Contains(FullName))
+            if (field.Contains(FullName) || field.Contains(FullName.TrimEnd('}') + DefaultValueDelimiter))
                 return MailMergeField.FieldTypes.FullName;
 
             return MailMergeField.FieldTypes.Unknown;
