@@ -369,15 +369,15 @@ namespace PrivoRia.Objects {
 
                                  // type 10, displayType 0
                                  //Exchange maps LDAP type 6 exchange mail users to the SMPT object, however rdo maps smtp to 0 so I included this in the SMTP call as well
-                                 if (displayType == 10 || addressType == "SMTP" || string.IsNullOrEmpty(addressType)) {
+                                 if (displayType == 10 || addressType == "SMTP" || string.IsNullOrEmpty(addressType) || fromRDODistList) {
                                     // In distlist mode this replaces any earlier recipient; the
                                     // name, address and type are filled from the address entry
                                     // after it is fetched.
                                     if (fromRDODistList)
                                        cmRecip = new CMRecipient(displayName, CMRecipient.DataTypes.Contact);
 
-                                    // For a non-SMTP user in distlist mode nothing was built
-                                    // above, so cmRecip can still be null here.
+                                    // cmRecip is built above or on the line before, so this
+                                    // check is only a safeguard.
                                     if (cmRecip == null) {
                                        Log.Error("Null CMRecipient - investigate!");
                                        recordSet.MoveNext();
@@ -418,17 +418,22 @@ namespace PrivoRia.Objects {
                                           rdoContact = ProcessContact(childRDOAE, cmRecip);
                                           if (rdoContact == null) {
                                              object processResult = ProcessAddressEntry(childRDOAE, sourceRecipientType, false);
+                                             childRDOAE = null;
                                              if (processResult != null)
                                                 return processResult;
+                                             recordSet.MoveNext();
+                                             continue;
                                           }
                                        } catch (Exception ex) {
                                           Log.Error(ex);
                                        }
                                     } finally {
-                                       // Both COM objects are released here, but childRDOAE is not
-                                       // set to null, so the outer finally releases it again.
-                                       if (childRDOAE != null)
+                                       // Both COM objects are released here, and childRDOAE is
+                                       // set to null so the outer finally does not release it again.
+                                       if (childRDOAE != null) {
                                           System.Runtime.InteropServices.Marshal.ReleaseComObject(childRDOAE);
+                                          childRDOAE = null;
+                                       }
 
                                        if (rdoContact != null)
                                           System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoContact);
@@ -781,8 +786,8 @@ namespace PrivoRia.Objects {
                            }
                            if (ExpandDDGs && ddgCredentialsChecked) {
                               // Expand if true.
-                              TopLevelGroup.AddMembers(EWSHelper.ExpandDistributionLists(rdoAE.SMTPAddress, GetFullDDGContactDetails));
-                              CreateGroupFromDDG(TopLevelGroup, rdoAE, GetFullDDGContactDetails, isRecipientLevel);
+                              if (CreateGroupFromDDG(TopLevelGroup, rdoAE, GetFullDDGContactDetails, isRecipientLevel) == null)
+                                 TopLevelGroup.AddMembers(EWSHelper.ExpandDistributionLists(rdoAE.SMTPAddress, GetFullDDGContactDetails));
                            }
                            else {
                               // Expansion was refused, or validation failed: the flag is set for
