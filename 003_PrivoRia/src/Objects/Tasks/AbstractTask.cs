@@ -483,7 +483,7 @@ namespace PrivoRia.Objects.Tasks {
                         Log.WarnFormat("Exception calling TaskStatusBeforeChange:\n{0}", ex);
                         OnError(ex);
                         OnTaskStopping(TaskResult.Failed);
-                        ret = false;
+                        return false;
                     }
                     // A handler refuses the change by setting CancelTask.
                     if (e.CancelTask)
@@ -503,7 +503,8 @@ namespace PrivoRia.Objects.Tasks {
         }
 
         /// <summary>
-        /// A throwing handler stops the task as Failed, which is a nested status change to Stopped.
+        /// A throwing handler stops the task as Failed, which is a nested status change to Stopped,
+        /// unless the task is already Stopped.
         /// </summary>
         protected virtual bool OnTaskStatusChanged()
         {
@@ -522,7 +523,8 @@ namespace PrivoRia.Objects.Tasks {
                     {
                         Log.WarnFormat("Exception calling TaskStatusChanged:\n{0}", ex);
                         OnError(ex);
-                        OnTaskStopping(TaskResult.Failed);
+                        if (this.TaskStatus != TaskStatus.Stopped)
+                            OnTaskStopping(TaskResult.Failed);
                         ret = false;
                     }
                 }
