@@ -585,9 +585,9 @@ namespace PrivoRia.Objects.Tasks
         }
 
         /// <summary>
-        /// Recurses through subtasks by way of ElevateTask. Async subtasks and subtasks already
-        /// elevated are skipped when elevating. When de-elevating, a subtask not elevated with
-        /// IsElevated false is skipped as well.
+        /// Recurses through subtasks, by way of ElevateTask when elevating. Async subtasks and
+        /// subtasks already elevated are skipped when elevating. When de-elevating, a subtask not
+        /// elevated with IsElevated false is skipped as well.
         /// </summary>
         private void OnElevateTask(AbstractTask task,bool elevate)
         {
@@ -597,7 +597,14 @@ namespace PrivoRia.Objects.Tasks
 
             foreach (var subtask in task.Subtasks)
             {
-                ElevateTask(subtask);
+                if (elevate)
+                {
+                    ElevateTask(subtask);
+                }
+                else if (subtask.IsElevated)
+                {
+                    OnElevateTask(subtask, false);
+                }
             }
         }
     }
