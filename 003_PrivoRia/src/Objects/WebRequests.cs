@@ -24,7 +24,7 @@ namespace PrivoRia.Objects
         {
             var responseResult = "";
             string url;
-            url = AddinModule.CurrentInstance.Settings.PrivoRiaBaseURL + "api/v1/templates/obtain_bee_template?templates%5Btemplate_id%5D=" + templateId + "&templates%5Btemplate_name%5D=" + templateId;
+            url = AddinModule.CurrentInstance.Settings.PrivoRiaBaseURL + "api/v1/templates/obtain_bee_template?templates%5Btemplate_id%5D=" + templateId + "&templates%5Btemplate_name%5D=" + TorneLin.CMUtility.HttpUtilityUrlEncode(templateName);
             // The Uri is built outside the try block, so a malformed base URL throws to the
             // caller.
             Uri uri = new Uri(url);
