@@ -2342,7 +2342,7 @@ namespace PrivoRia
                                         finally
                                         {
                                             if (lpSPropValue != IntPtr.Zero)
-                                                System.Runtime.InteropServices.Marshal.Release(lpSPropValue);
+                                                MAPI.MAPIFreeBuffer(lpSPropValue);
                                             if (objEntry != IntPtr.Zero)
                                                 System.Runtime.InteropServices.Marshal.Release(objEntry);
                                         }
