@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -505,6 +506,7 @@ namespace PrivoRia.Regions
         {
             using (Log.VerboseCall())
             {
+                bool runCleanup = true;
                 try
                 {
                     if (composeWrapper != null)
@@ -522,6 +524,7 @@ namespace PrivoRia.Regions
                     {
                         Log.Verbose(
                             "User closing - email not saved; prompt to save, discard or cancel will be shown");
+                        runCleanup = false;
                         return;
                     }
 
@@ -591,7 +594,10 @@ namespace PrivoRia.Regions
                 }
                 finally
                 {
-                    Cleanup();
+                    // A draft that may stay open keeps its state; one closed after the prompt is
+                    // released when the region is disposed.
+                    if (runCleanup && !Cancel)
+                        Cleanup();
                 }
             }
         }
@@ -875,7 +881,7 @@ namespace PrivoRia.Regions
 
                     process.StartInfo.FileName = uri.ToString();
                     process.Start();
-                    process.WaitForExit();
+                    process.Dispose();
                 }
                 catch (Exception exception)
                 {
@@ -1775,7 +1781,7 @@ namespace PrivoRia.Regions
 
                     process.StartInfo.FileName = uri.ToString();
                     process.Start();
-                    process.WaitForExit();
+                    process.Dispose();
                 }
                 catch (Exception exception)
                 {
@@ -2310,11 +2316,11 @@ namespace PrivoRia.Regions
 
                                 if (SendLaterDateTime == DateTime.MinValue)
                                 {
-                                    cloudMailMerge.SendAt = DateTime.Now.ToString("yyyy-MM-dd hh:mm tt");
+                                    cloudMailMerge.SendAt = DateTime.Now.ToString("yyyy-MM-dd hh:mm tt", CultureInfo.InvariantCulture);
                                 }
                                 else
                                 {
-                                    cloudMailMerge.SendAt = SendLaterDateTime.ToString("yyyy-MM-dd hh:mm tt");
+                                    cloudMailMerge.SendAt = SendLaterDateTime.ToString("yyyy-MM-dd hh:mm tt", CultureInfo.InvariantCulture);
                                 }
 
                                 try
@@ -2475,6 +2481,8 @@ namespace PrivoRia.Regions
                         Marshal.ReleaseComObject(rdoMail);
                         rdoMail = null;
                     }
+
+                    submitting = false;
                 }
             }
         }
@@ -2517,6 +2525,20 @@ namespace PrivoRia.Regions
                     request.UseDefaultCredentials = true;
                     request.Headers.Add("Cookie", AddinModule.CurrentInstance.Cookie);
                     request.Timeout = 150000;
+
+                    try
+                    {
+                        if (useProxy)
+                        {
+                            var webProxy = new WebProxy {UseDefaultCredentials = true};
+
+                            request.Proxy = webProxy;
+                        }
+                    }
+                    catch (Exception exception)
+                    {
+                        Log.Error(exception);
+                    }
 
                     using (Stream dataStream = request.GetRequestStream())
                     {
@@ -2604,20 +2626,6 @@ namespace PrivoRia.Regions
                         {
                             try
                             {
-                                if (useProxy)
-                                {
-                                    var webProxy = new WebProxy {UseDefaultCredentials = true};
-
-                                    request.Proxy = webProxy;
-                                }
-                            }
-                            catch (Exception exception)
-                            {
-                                Log.Error(exception);
-                            }
-
-                            try
-                            {
                                 using (WebResponse response = request.GetResponse())
                                 {
                                     try
@@ -2669,12 +2677,12 @@ namespace PrivoRia.Regions
                                                          exception.Source));
                                 Log.Error(string.Format("Response: {0}", exception.Response));
 
-                                if (exception.Message.ToLower().Contains("proxy authentication required"))
+                                if (exception.Message.ToLower().Contains("proxy authentication required") && !useProxy)
                                 {
                                     Log.Warn(
                                         "Proxy Authentication Required, Default Credentials Used; resending POST command");
                                     useProxy = true;
-                                    continue;
+                                    return SubmitDraft(cloudMailMerge, updateOnly);
                                 }
 
                                 Log.Error("Unknown exception; leaving");
@@ -2926,6 +2934,20 @@ namespace PrivoRia.Regions
                     request.Headers.Add("Cookie", AddinModule.CurrentInstance.Cookie);
                     request.Timeout = 150000;
 
+                    try
+                    {
+                        if (useProxy)
+                        {
+                            var webProxy = new WebProxy {UseDefaultCredentials = true};
+
+                            request.Proxy = webProxy;
+                        }
+                    }
+                    catch (Exception exception)
+                    {
+                        Log.Error(exception);
+                    }
+
                     using (Stream requestStream = request.GetRequestStream())
                     {
                         request.ContentType = "multipart/form-data; boundary=" + boundary;
@@ -3011,20 +3033,6 @@ namespace PrivoRia.Regions
                         {
                             try
                             {
-                                if (useProxy)
-                                {
-                                    var webProxy = new WebProxy {UseDefaultCredentials = true};
-
-                                    request.Proxy = webProxy;
-                                }
-                            }
-                            catch (Exception exception)
-                            {
-                                Log.Error(exception);
-                            }
-
-                            try
-                            {
                                 using (WebResponse response = request.GetResponse())
                                 {
                                     try
@@ -3106,12 +3114,12 @@ namespace PrivoRia.Regions
                                                          exception.Source));
                                 Log.Error(string.Format("Response: {0}", exception.Response));
 
-                                if (exception.Message.ToLower().Contains("proxy authentication required"))
+                                if (exception.Message.ToLower().Contains("proxy authentication required") && !useProxy)
                                 {
                                     Log.Warn(
                                         "Proxy Authentication Required, Default Credentials Used; resending POST command");
                                     useProxy = true;
-                                    continue;
+                                    return UploadData(csvFilePath, mailMergeRecipientListID, showErrorDialog);
                                 }
 
                                 Log.Error("Unknown exception; leaving");
@@ -3156,6 +3164,9 @@ namespace PrivoRia.Regions
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+                Cleanup();
+
             if (disposing && components != null)
             {
                 components.Dispose();
