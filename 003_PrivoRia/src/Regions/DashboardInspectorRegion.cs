@@ -570,9 +570,9 @@ namespace PrivoRia.Regions
 #pragma warning restore IDE0019 // Use pattern matching
                 if (insp != null)
                 {
-                    // The as cast gives null unless the new wrapper is a
-                    // DesktopMailMergeTemplateWrapper, and that case is logged as not created.
-                    this.inspectorWrapper = InspectorWrapper.CreateWrapperFor(insp, AddinModule.CurrentInstance.Settings, false) as DesktopMailMergeTemplateWrapper;
+                    // Any wrapper type returned for the inspector is kept; a null result is logged
+                    // as not created.
+                    this.inspectorWrapper = InspectorWrapper.CreateWrapperFor(insp, AddinModule.CurrentInstance.Settings, false);
                 }
                 else
                 {
