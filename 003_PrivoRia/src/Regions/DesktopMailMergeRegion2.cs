@@ -368,6 +368,7 @@ namespace PrivoRia.Regions
     {
       using (Log.VerboseCall())
       {
+        bool runCleanup = true;
         try
         {
           if (composeWrapper != null)
@@ -376,10 +377,11 @@ namespace PrivoRia.Regions
           }
 
           // An unsaved item still shows Outlook's save, discard or cancel prompt, which may keep
-          // it open, so the state is left alone. Cleanup in finally still runs on this path.
+          // it open, so the state is left alone. Cleanup is skipped on this path.
           if (MailItem != null && !MailItem.Saved)
           {
             Log.Verbose("User closing - email not saved; prompt to save, discard or cancel will be shown");
+            runCleanup = false;
             return;
           }
 
@@ -392,7 +394,8 @@ namespace PrivoRia.Regions
         }
         finally
         {
-          Cleanup();
+          if (runCleanup)
+            Cleanup();
         }
       }
     }
@@ -417,13 +420,6 @@ namespace PrivoRia.Regions
             Cancel = false;
             return;
           }
-          if (!composeWrapper.LoggedIntoPrivoRia)
-          {
-            Log.Warn("Use not signed into CM");
-            MessageBox.Show("Your Desktop Mail Merge cannot be sent while you are signed out of PrivoRia. Please sign in and try again.", "PrivoRia", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-            Cancel = true;
-            return;
-          }
           mailMergeProp = userProperties.Find("CmDmmId2", true);
           if (mailMergeProp == null)
           {
@@ -431,6 +427,13 @@ namespace PrivoRia.Regions
             // An item without the CmDmmId2 property is not a merge item, so Outlook sends it
             // normally.
             Cancel = false;
+            return;
+          }
+          if (!composeWrapper.LoggedIntoPrivoRia)
+          {
+            Log.Warn("Use not signed into CM");
+            MessageBox.Show("Your Desktop Mail Merge cannot be sent while you are signed out of PrivoRia. Please sign in and try again.", "PrivoRia", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            Cancel = true;
             return;
           }
           if (AddinModule.CurrentInstance.EmailTrackingHelper.NetworkErrorsDetected)
@@ -669,8 +672,8 @@ namespace PrivoRia.Regions
         proc.StartInfo.FileName = url.ToString();
         proc.Start();
 
-        // Blocks the UI thread until the launched process exits.
-        proc.WaitForExit();
+        // The Process object is released; the browser keeps running on its own.
+        proc.Dispose();
       }
     }
 
@@ -1113,6 +1116,10 @@ namespace PrivoRia.Regions
 
     protected override void Dispose(bool disposing)
     {
+      // A draft closed after the save prompt skipped Cleanup, so it is released here.
+      if (disposing)
+        ReleaseMailItem();
+
       if (disposing && (components != null))
       {
         components.Dispose();
