@@ -140,6 +140,9 @@ namespace PrivoRia.Tests
                 var seen = Dialogs.Answer(() => result = dialog.ShowDialog(),
                     sendFrom =>
                     {
+                        // a resolved sender is dropped once the name is edited away from it
+                        Dialogs.Find<System.Windows.Forms.TextBox>(sendFrom, "txtFrom").Text = "Dana Keller";
+                        Dialogs.Find<System.Windows.Forms.Button>(sendFrom, "txtValidate").PerformClick();
                         Dialogs.Find<System.Windows.Forms.TextBox>(sendFrom, "txtFrom").Text = "Nobody Known";
                         Dialogs.Find<System.Windows.Forms.Button>(sendFrom, "txtValidate").PerformClick();
                     },
