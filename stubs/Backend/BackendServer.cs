@@ -34,6 +34,7 @@ namespace Backend
         readonly List<Campaign> campaigns = new List<Campaign>();
         readonly List<SendStatus> statuses = new List<SendStatus>();
         readonly List<Template> templates = new List<Template>();
+        readonly HashSet<string> proxyRefusals = new HashSet<string>();
         readonly Dictionary<string, List<Newtonsoft.Json.Linq.JObject>> sfRecords = new Dictionary<string, List<Newtonsoft.Json.Linq.JObject>>(StringComparer.OrdinalIgnoreCase);
         string updateVersion = "0.0.0.0";
         List<string> updateNotes = new List<string>();
@@ -102,6 +103,9 @@ namespace Backend
         }
 
         public void SetPaid(string email, bool paid) { lock (gate) GetUser(email).Paid = paid; }
+
+        /// <summary>The next request for the path is answered 407, as an authenticating proxy on the way would.</summary>
+        public void RequireProxyAuthenticationOnce(string path) { lock (gate) proxyRefusals.Add(path); }
 
         /// <summary>Starts a session for the address and returns the Cookie header value ("name=token").</summary>
         public string SignIn(string email)
@@ -199,7 +203,9 @@ namespace Backend
                 q.Query = Form(q.RawQuery);
                 q.Token = TokenOf(c.Request.Headers["Cookie"]);
                 lock (gate) q.User = q.Token != null && sessions.TryGetValue(q.Token, out var em) ? users[em] : null;
-                r = Route(q);
+                bool refused;
+                lock (gate) refused = proxyRefusals.Remove(q.Path);
+                r = refused ? Text(407, "Proxy Authentication Required", "text/plain") : Route(q);
             }
             catch (Exception ex)
             {

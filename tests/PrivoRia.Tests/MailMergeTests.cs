@@ -72,7 +72,7 @@ namespace PrivoRia.Tests
                 Pump(addin);
 
                 string csv = Path.Combine(Path.GetTempPath(), "staff-" + Guid.NewGuid().ToString("N") + ".csv");
-                File.WriteAllText(csv, "FirstName,Email,City,Title\nBo,bo@x.example,Oslo,Dr\nCy,bad-address,Rome,Mr\nDi,di@x.example,,\n");
+                File.WriteAllText(csv, "FirstName,Email,City,Title\nBo,bo@x.example,Oslo,Dr\nCy,bad-address,Rome,Mr\nDi,di+news@x.example,,\n");
                 ChooseFile("Import a CSV File", csv);
                 Assert.True(addin.Host.Click(addin.Host.FindControl(HostRibbon.MailCompose, "Upload CSV"), inspector));
                 Pump(addin);
@@ -81,7 +81,7 @@ namespace PrivoRia.Tests
                 Assert.Contains("Number of recipients: 3", validation.Controls[0].Text);
 
                 template.Subject = "Hello {{FirstName}}";
-                template.HTMLBody = "<html><body><p>Dear {{Title::friend}} {{FirstName}} of {{City}}, see <a href=\"https://news.example/a\">news</a></p></body></html>";
+                template.HTMLBody = "<html><body><p>Dear {{Title::friend}} {{FirstName}} of {{City}}, see <a href=\"https://news.example/a\">news</a></p><p>Bye {{FirstName::there}}</p></body></html>";
 
                 Assert.True(addin.Host.Click(addin.Host.FindControl(HostRibbon.MailCompose, "Preview"), inspector));
                 Pump(addin, () => Sent(addin).Length == 1);
@@ -89,16 +89,18 @@ namespace PrivoRia.Tests
                 Assert.Equal("Ann Lee", preview.To); // the user, resolved from the address book
                 Assert.Equal("Hello Bo", preview.Subject);
                 Assert.Contains("Dear Dr Bo of Oslo", preview.HTMLBody);
+                Assert.Contains("Bye Bo", preview.HTMLBody); // {{FirstName}} and {{FirstName::there}} both map to the column
 
                 Press("Confirm Desktop Mail Merge", "Yes");
                 Press("", "OK");
+                addin.Backend.RequireProxyAuthenticationOnce("api/v1/mail_merge_campaigns/bulk_generate_trackers"); // sent again through the proxy
                 template.Send();
                 Pump(addin, () => addin.Backend.SendStatuses.Count == 2);
 
                 var merged = Sent(addin).Skip(1).ToArray();
-                Assert.Equal(new[] { "bo@x.example", "di@x.example" }, merged.Select(m => m.To).OrderBy(t => t));
+                Assert.Equal(new[] { "bo@x.example", "di+news@x.example" }, merged.Select(m => m.To).OrderBy(t => t));
                 var bo = merged.Single(m => m.To == "bo@x.example");
-                var di = merged.Single(m => m.To == "di@x.example");
+                var di = merged.Single(m => m.To == "di+news@x.example");
                 Assert.Equal("Hello Bo", bo.Subject);
                 Assert.Contains("Dear friend Di of ,", di.HTMLBody);
                 // Title has a default, City has none: only City is missing data in Di's row.
@@ -107,6 +109,8 @@ namespace PrivoRia.Tests
                 string Session(OutlookMailItem m) => System.Text.RegularExpressions.Regex.Match(m.HTMLBody, "cm_session=([0-9a-f-]+)&cm_type=open").Groups[1].Value;
                 Assert.NotEqual("", Session(bo));
                 Assert.NotEqual(Session(bo), Session(di));
+                // the server files Di's trackers under her address, plus sign and all
+                Assert.Equal(Session(di), addin.Backend.TrackerRequests.Last().SessionByRecipient["di+news@x.example"]);
                 Assert.Contains("cm_session=" + Session(bo) + "&cm_type=link", bo.HTMLBody);
 
                 var status = addin.Backend.SendStatuses.Last();
