@@ -82,16 +82,13 @@ namespace PrivoRia.Tests
                 read.Close(OlInspectorClose.olDiscard);
                 Assert.Empty(addin.Module.wrappedInspectors);
 
-                // A compose window follows its recipients after the one-second pause.
+                // A compose window follows its recipients after the one-second pause, from the first change on.
                 var draft = addin.App.Compose();
                 var compose = addin.Host.OpenInspector(draft);
                 addin.Host.DeliverPendingMessages();
                 var composeRegion = InspectorRegion(addin, compose);
-                draft.To = "lee@client.example";
                 draft.To = "lee@client.example; sam@client.example";
-                var wait = Stopwatch.StartNew();
-                while (!(composeRegion.DashboardHelper.RequestedUrl ?? "").Contains("sam%40") && wait.ElapsedMilliseconds < 5000)
-                    System.Windows.Forms.Application.DoEvents();
+                WaitFor(composeRegion, "sam%40");
                 Assert.StartsWith(url + "compose&email[]=lee%40client.example&email[]=sam%40client.example", composeRegion.DashboardHelper.RequestedUrl);
                 Assert.Single(addin.Module.wrappedInspectors);
 
@@ -99,7 +96,12 @@ namespace PrivoRia.Tests
                 var appointment = addin.App.AddAppointment("Review", start, start.AddHours(1), "Room 1", "sam@client.example");
                 var meeting = addin.Host.OpenInspector(appointment);
                 addin.Host.DeliverPendingMessages();
-                Assert.StartsWith(url + "appointment&email[]=sam%40client.example", InspectorRegion(addin, meeting).DashboardHelper.RequestedUrl);
+                var meetingRegion = InspectorRegion(addin, meeting);
+                Assert.StartsWith(url + "appointment&email[]=sam%40client.example", meetingRegion.DashboardHelper.RequestedUrl);
+                appointment.RequiredAttendees = "sam@client.example; lee@client.example";
+                appointment.Recipients.ResolveAll(); // as Outlook does while the attendee is typed
+                WaitFor(meetingRegion, "lee%40");
+                Assert.StartsWith(url + "appointment&email[]=sam%40client.example&email[]=lee%40client.example", meetingRegion.DashboardHelper.RequestedUrl);
             }
         }
 
@@ -122,5 +124,13 @@ namespace PrivoRia.Tests
 
         static DashboardInspectorRegion InspectorRegion(LoadedAddin addin, Inspector inspector) =>
             addin.Host.GetRegions(inspector).Select(r => r.Form).OfType<DashboardInspectorRegion>().Single();
+
+        /// <summary>Runs the UI loop until the sidebar asks for a page naming the address, or five seconds pass.</summary>
+        static void WaitFor(DashboardInspectorRegion region, string address)
+        {
+            var wait = Stopwatch.StartNew();
+            while (!(region.DashboardHelper.RequestedUrl ?? "").Contains(address) && wait.ElapsedMilliseconds < 5000)
+                System.Windows.Forms.Application.DoEvents();
+        }
     }
 }

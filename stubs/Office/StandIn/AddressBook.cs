@@ -88,7 +88,8 @@ namespace OfficeStandIn
         {
             list.RemoveAll(r => r.Type == (int)t);
             foreach (var part in (value ?? "").Split(';').Select(p => p.Trim()).Where(p => p.Length > 0)) Add(part).Type = (int)t;
-            item.Changed(t == OlMailRecipientType.olTo ? "To" : t == OlMailRecipientType.olCC ? "CC" : "BCC");
+            if (item is OutlookAppointmentItem) item.Changed(t == OlMailRecipientType.olTo ? "RequiredAttendees" : "OptionalAttendees");
+            else item.Changed(t == OlMailRecipientType.olTo ? "To" : t == OlMailRecipientType.olCC ? "CC" : "BCC");
         }
     }
 }
