@@ -901,7 +901,6 @@ namespace PrivoRia
                             // address, in which case the display name is kept with that value.
                             if (olAEx.Type == "EX")
                             {
-                                // HF for issue 258 - NPD-2113
                                 // Not sure how this can be determined - the sender is an EX user (per RDO) but
                                 // Outlook returns a contact...
 
@@ -1221,7 +1220,6 @@ namespace PrivoRia
                                         case Microsoft.Office.Interop.Outlook.OlAddressEntryUserType.olOutlookContactAddressEntry:
                                             if (olAEx.Type == "EX")
                                             {
-                                                // HF for issue 258 - NPD-2113
                                                 // Not sure how this can be determined - the sender is an EX user (per RDO) but
                                                 // Outlook returns a contact... Null reference error seen, hence added condition below
                                                 try
@@ -1859,7 +1857,6 @@ namespace PrivoRia
                         case Microsoft.Office.Interop.Outlook.OlAddressEntryUserType.olOutlookContactAddressEntry:
                             if (olAEx.Type == "EX")
                             {
-                                // HF for issue 258 - NPD-2113
                                 // Not sure how this can be determined - the sender is an EX user (per RDO) but
                                 // Outlook returns a contact...
                                 try

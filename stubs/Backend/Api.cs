@@ -1,5 +1,5 @@
-// Stands in for the product backend's JSON API (survey libraries-and-backend.md §4, E1-E22), the
-// tracking URLs put into mail (§4.4) and the update files (Outlook/ADXVersion.xml, Outlook/PrivoRia.exe).
+// Stands in for the product backend's JSON API, the tracking URLs put into mail and the update
+// files (Outlook/ADXVersion.xml, Outlook/PrivoRia.exe).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,7 +48,7 @@ namespace Backend
             return Page(q) ?? Text(404, "Not found: " + p, "text/plain");
         }
 
-        // E1: JSON array with the signed-in user's Salesforce info; [] without a session.
+        // JSON array with the signed-in user's Salesforce info; [] without a session.
         Reply GetSfUserInfo(Req q)
         {
             if (q.User == null) return Json(new object[0]);
@@ -56,7 +56,7 @@ namespace Backend
             return Json(new[] { new { user_id = u.SfUserId, org_id = u.SfOrgId, salesforce_bcc_email = q.Q("include_sf_bcc_email") == "0" ? "" : u.SfBccEmail } });
         }
 
-        // E10/E11: the union of the three readers of user/info; status failure without a session.
+        // The union of the three readers of user/info; status failure without a session.
         Reply UserInfo(Req q)
         {
             var u = q.User;
@@ -79,7 +79,7 @@ namespace Backend
         static object TemplateList(IEnumerable<Template> ts) =>
             ts.OrderByDescending(t => t.UpdatedAt).Select(t => new { id = t.Id, name = t.Name, updated_at = t.UpdatedAt.ToString("yyyy-MM-ddTHH:mm:ssZ"), username = t.Owner }).ToList();
 
-        // E3/E4: store or update the appointment by entry id (POST creates, PUT updates an existing one).
+        // Store or update the appointment by entry id (POST creates, PUT updates an existing one).
         Reply PutEvent(Req q, string id)
         {
             var o = JObject.Parse(q.Text);
@@ -121,7 +121,7 @@ namespace Backend
             return Json(new { status = "success", task_ids_str = string.Join(",", r.TaskIds) });
         }
 
-        // E2: JSON {from[], to[], cc[], subject (url-encoded), email_message (url-encoded)}
+        // JSON {from[], to[], cc[], subject (url-encoded), email_message (url-encoded)}
         Reply AddToSfV1(Req q)
         {
             var o = JObject.Parse(q.Text);
@@ -133,7 +133,7 @@ namespace Backend
             });
         }
 
-        // E6: ASCII form; sobjects and email_id are sent raw.
+        // ASCII form; sobjects and email_id are sent raw.
         Reply AddToSfV2(Req q)
         {
             var f = Form(Encoding.ASCII.GetString(q.Body), "sobjects", "email_id");
@@ -146,7 +146,7 @@ namespace Backend
             });
         }
 
-        // E7: multipart task_ids, quick_add_attachment, file "upload"; the task ids must be known.
+        // Multipart task_ids, quick_add_attachment, file "upload"; the task ids must be known.
         Reply Attachment(Req q)
         {
             var parts = Multipart(q);
@@ -167,7 +167,7 @@ namespace Backend
             return Json(new { status = "success" });
         }
 
-        // E8: one session id per recipient and one tracker per sent link, in the order sent (§4.3.1).
+        // One session id per recipient and one tracker per sent link, in the order sent.
         Reply BulkTrackers(Req q)
         {
             var f = Form(Encoding.ASCII.GetString(q.Body), "[id]");
@@ -222,7 +222,7 @@ namespace Backend
             return Json(new { status = "success" });
         }
 
-        // E12: filter_by me | not_by_me | "" and a case-insensitive name search.
+        // filter_by me | not_by_me | "" and a case-insensitive name search.
         Reply TemplatesJson(Req q)
         {
             var filter = q.Q("filter_by") ?? "";
@@ -235,7 +235,7 @@ namespace Backend
             return Json(new { status = "success", templates = TemplateList(ts) });
         }
 
-        // E13: the template's HTML as-is (the caller passes the id in both parameters).
+        // The template's HTML as-is, found by its id.
         Reply BeeTemplate(Req q)
         {
             int.TryParse(q.Q("templates[template_id]") ?? q.Q("templates[template_name]"), out var id);
@@ -243,7 +243,7 @@ namespace Backend
             return t == null ? Text(404, "Template not found", "text/plain") : Text(200, t.Html ?? "", "text/html; charset=utf-8");
         }
 
-        // E14/E19/E20: PUT api/v1/email/{session}?...: merges query and body (form or JSON) into the record.
+        // PUT api/v1/email/{session}?...: merges query and body (form or JSON) into the record.
         Reply PutEmail(Req q, string session)
         {
             var fields = q.Query.ToDictionary(k => k.Key, k => string.Join(",", k.Value));
@@ -265,7 +265,7 @@ namespace Backend
             return Json(new { status = "success", message = "Successfully updated", session });
         }
 
-        // E21: a new e-mail session key for the signed-in user; the reply must start with {"session":
+        // A new e-mail session key for the signed-in user; the reply must start with {"session":
         Reply NewEmailSession(Req q)
         {
             if (q.User == null) return Fail(401, "Session rejected");
@@ -274,14 +274,14 @@ namespace Backend
             return Json(new { session = k.Session, user_email = k.UserEmail });
         }
 
-        // E22: Salesforce-REST-style array of the records of ?table=<type>.
+        // Salesforce-REST-style array of the records of ?table=<type>.
         Reply SfTable(Req q)
         {
             if (q.User == null) return Json(new object[0]);
             return Json(new JArray(SfRecords(q.Q("table"))));
         }
 
-        // E15: ends the session of the cookie sent.
+        // Ends the session of the cookie sent.
         Reply SignOut(Req q)
         {
             if (q.Token != null) lock (gate) sessions.Remove(q.Token);
@@ -290,7 +290,7 @@ namespace Backend
             return r;
         }
 
-        // E16: multipart (fields mail_merge_recipient_list_id, provider; files recipients_csv, body_template).
+        // Multipart (fields mail_merge_recipient_list_id, provider; files recipients_csv, body_template).
         Reply UploadList(Req q)
         {
             var parts = Multipart(q);
@@ -364,7 +364,7 @@ namespace Backend
             return rows;
         }
 
-        // E17 (POST, new) and E18 (PUT {id}, update). Values of send_at, user_timezone, list_names are sent raw.
+        // POST creates a campaign, PUT {id} updates one. Values of send_at, user_timezone, list_names are sent raw.
         Reply SaveCampaign(Req q, string id)
         {
             var f = Form(Encoding.ASCII.GetString(q.Body), "[draft_id]", "[change_key]", "[send_at]", "[user_timezone]", "[list_names]");
@@ -390,7 +390,7 @@ namespace Backend
 
         static readonly byte[] Gif = Convert.FromBase64String("R0lGODlhAQABAIAAAAAAAP///yH5BAEAAAAALAAAAAABAAEAAAIBRAA7");
 
-        // §4.4: api/v1/tracker (open, link), api/v1/read (read time), ratings: record the hit.
+        // api/v1/tracker (open, link), api/v1/read (read time), ratings: record the hit.
         // cm_destination comes unencoded and last, so it is taken as the raw rest of the query.
         Reply Track(Req q)
         {

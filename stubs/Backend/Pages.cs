@@ -1,4 +1,4 @@
-// Stands in for the product backend's browser pages (survey §4.6): welcome, sign-in (auth/index issues
+// Stands in for the product backend's browser pages: welcome, sign-in (auth/index issues
 // the session cookie, then outlook_login_complete), dashboard, stats, templates, campaign verify, the
 // sidebar's contacts/leads of an item's addresses, its Salesforce and e-mail templates and the
 // Salesforce add-email form. Plain minimal HTML built from the stored data.

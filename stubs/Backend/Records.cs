@@ -104,7 +104,7 @@ namespace Backend
         public DateTime UpdatedAt;
     }
 
-    /// <summary>A new e-mail session key handed out (E21).</summary>
+    /// <summary>A new e-mail session key handed out.</summary>
     public class EmailSessionKey
     {
         public string Session, UserEmail;
