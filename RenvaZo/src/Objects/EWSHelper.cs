@@ -186,8 +186,6 @@ namespace RenvaZo.Objects
                     // SingleOrDefault throws when more than one mailbox matches the name; the
                     // catch below then yields null.
                     var entry = nameResolutions.SingleOrDefault(names => names.Mailbox.MailboxType == MailboxType.Mailbox);
-                    if (entry == null)
-                        return null;
                     if (entry != null)
                     {
                         ewsMember.FirstName = entry.Contact.GivenName;
@@ -198,6 +196,8 @@ namespace RenvaZo.Objects
                         ewsMember.JobTitle = entry.Contact.JobTitle;
                         ewsMember.OfficeLocation = entry.Contact.OfficeLocation;
                     }
+                    else
+                        return null;
                 }
                 catch (Exception ex)
                 {
