@@ -476,11 +476,11 @@ namespace RenvaZo.Controls
 
         private void searchControl1_KeyDown(object sender, KeyEventArgs e)
         {
-            // Handled is set for every key, not just Enter, so the search control acts on no key
-            // itself. Searching runs only through RunTemplatesSearch.
-            e.Handled = true;
+            // Only Enter is marked handled, so the other keys keep their normal editing. Searching
+            // runs only through RunTemplatesSearch.
             if (e.KeyCode == Keys.Enter)
             {
+                e.Handled = true;
                 RunTemplatesSearch();
             }
         }
