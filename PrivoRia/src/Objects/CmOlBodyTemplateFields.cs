@@ -83,14 +83,11 @@ namespace PrivoRia.Objects
                 var matchStr1 = "{{" + column.ToLower() + "}}";
                 var matchStr2 = "{{" + column.ToLower() + "::";
 
-                // Find the matching template fields
-                List<CmOlBodyTemplateField> matches = this.Where(f =>
+                // Every matching template field gets the mapping
+                foreach (CmOlBodyTemplateField field in this.Where(f =>
                     ("{{" + f.SourceFieldName.ToLower() + "}}" == matchStr1)
                     || ("{{" + f.SourceFieldName).ToLower().StartsWith(matchStr2)
-                    ).OfType<CmOlBodyTemplateField>().ToList();
-
-                // If found, update the mapping
-                foreach (CmOlBodyTemplateField field in matches)
+                    ).OfType<CmOlBodyTemplateField>())
                 {
                     field.MappedCSVFieldName = column;
                 }
