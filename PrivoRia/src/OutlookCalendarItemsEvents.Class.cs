@@ -451,11 +451,12 @@ namespace PrivoRia
                 { Log.Error(ex); }
 
                 // An item that has never been flagged is treated as a quick add. It is created
-                // only when global sync is on, no matching inspector is still open, a Calendar
-                // context is active and the item was modified within the last day.
+                // only when global sync is on, the item is not being deleted or moved away, no
+                // matching inspector is still open, a Calendar context is active and the item was
+                // modified within the last day.
                 if (synchToSF == false && synchedToSF == false)
                 {
-                    if (AddinModule.CurrentInstance.Settings.SynchAppointmentsWithSF)
+                    if (AddinModule.CurrentInstance.Settings.SynchAppointmentsWithSF && changeType != ChangeTypes.Delete)
                     {
                         // The null-conditional operator makes a missing wrapper compare unequal to
                         // false, so only a matching inspector that is still open stops the sync
@@ -517,6 +518,9 @@ namespace PrivoRia
                         //already existing
                         Log.Warn("What??");
                         appointmentActionType = AppointmentSyncActionTypes.Edit;
+                        if (changeType != ChangeTypes.Delete)
+                            SynchronizeToSalesforce(appointmentActionType, appt,
+                                openForEdit ? AppointmentItemWrapperCompose.OpenModes.Edit : AppointmentItemWrapperCompose.OpenModes.New, sObjects);
                     }
                 }
                 else

@@ -79,7 +79,8 @@ namespace Backend
         static object TemplateList(IEnumerable<Template> ts) =>
             ts.OrderByDescending(t => t.UpdatedAt).Select(t => new { id = t.Id, name = t.Name, updated_at = t.UpdatedAt.ToString("yyyy-MM-ddTHH:mm:ssZ"), username = t.Owner }).ToList();
 
-        // Store or update the appointment by entry id (POST creates, PUT updates an existing one).
+        // Store or update the appointment by entry id. PUT stores an event the server hasn't seen
+        // too: the add-in sends the first sync of an item flagged in its window as an update.
         Reply PutEvent(Req q, string id)
         {
             var o = JObject.Parse(q.Text);
@@ -89,10 +90,7 @@ namespace Backend
             {
                 var e = events.FirstOrDefault(x => x.EntryId == id);
                 if (e == null)
-                {
-                    if (q.Method == "PUT") return Fail(404, "Event not found");
                     events.Add(e = new SfEvent { EntryId = id, Created = DateTime.UtcNow });
-                }
                 e.Sobjects = (string)o["sobjects"];
                 e.Event = o["event"] as JObject;
                 e.Owner = q.User?.Email ?? e.Owner;

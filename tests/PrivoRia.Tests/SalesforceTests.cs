@@ -276,7 +276,7 @@ namespace PrivoRia.Tests
         }
 
         [Fact]
-        public void SyncToggleFlagsTheAppointmentAndGlobalSyncOffSendsNothing()
+        public void SyncToggleSendsTheFlaggedAppointmentAndDeletingOneNeverSentSendsNothing()
         {
             using (var addin = CalendarAddin())
             {
@@ -289,8 +289,14 @@ namespace PrivoRia.Tests
                 Assert.Equal(true, Prop(appt, "CMSyncToSF"));
                 Assert.True(addin.Host.Query(toggle, appt.Inspector).Pressed);
 
-                appt.Close(OlInspectorClose.olSave);
-                Assert.Empty(addin.Backend.Events);
+                appt.Close(OlInspectorClose.olSave); // the calendar hears of it once the window is gone
+                Assert.Equal("Lunch", (string)Assert.Single(addin.Backend.Events).Event["subject"]);
+
+                var coffee = NewAppointment(addin, "Coffee");
+                coffee.Close(OlInspectorClose.olSave); // not flagged, and global sync is off
+                addin.Module.Settings.SynchAppointmentsWithSF = true;
+                coffee.Delete(); // deleting an item never sent creates nothing
+                Assert.Single(addin.Backend.Events);
             }
         }
 
