@@ -1054,8 +1054,8 @@ namespace PrivoRia.Regions
 						// Use less-restrictive Regex pattern
 						RegexPattern = "[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?";
 
-						// Empty cells are skipped with no error, and rowCount advances only for
-						// non-empty addresses.
+						// Empty cells are skipped with no error, but rowCount still advances for
+						// every row.
 						if (!string.IsNullOrEmpty(email))
 						{
 							try
@@ -1083,8 +1083,8 @@ namespace PrivoRia.Regions
 							{
 								Log.Error(e);
 							}
-							rowCount++;
 						}
+						rowCount++;
 
 					}
 				}
@@ -1106,7 +1106,10 @@ namespace PrivoRia.Regions
 		{
 			bool bResult = false;
 
-			PREVIEW_IsSubjectValid();
+			if (!PREVIEW_IsSubjectValid())
+			{
+				return false;
+			}
 
 			if (ActiveDataSourceInfo == null)
 			{
