@@ -309,11 +309,11 @@ namespace PrivoRia
                     Settings.Save();
                 }
 
-                // The folder module is shown only when custom features are off and an override
-                // exists that disables mail merge. This is the reverse of the calendar check
-                // further down, which acts only when custom features are on.
-                adxolSolutionModule1.Visible = !Settings.UseCustomFeatures() &&
-                    Settings.FeatureOverride != null && Settings.FeatureOverride.Features.DisableMailMerge;
+                // The mail-merge folder module is hidden only when custom features are on and
+                // the override disables mail merge, as the mail-merge menu and the calendar check
+                // further down decide.
+                adxolSolutionModule1.Visible = !Settings.UseCustomFeatures() ||
+                    Settings.FeatureOverride != null && !Settings.FeatureOverride.Features.DisableMailMerge;
 
                 if (!adxolSolutionModule1.Visible)
                 {
