@@ -35,6 +35,12 @@ namespace PrivoRia.Tests
             Assert.Contains("http://127.0.0.1:5080/api/v1/tracker?cm_session=S1&cm_type=open&cm_user_email=me@mail.example", html);
             Assert.DoesNotContain("href=\"https://one.example", html);
 
+            // A rating link on the custom host is a link to both passes, so the link after it keeps its own tracker.
+            parsed = RedemptionUtils.ParseHtmlBody2("<html><body><a href=\"https://mine.example/ratings?value=5\">5</a> " + Body.Substring(12), "http://127.0.0.1:5080/");
+            links.Insert(0, new BulkTrackerResponse.Link { DestinationUrl = "https://mine.example/ratings?value=5", TrackerUrl = "T0" });
+            html = RedemptionUtils.ConvertHtmlLinks2("http://127.0.0.1:5080/", "https://mine.example/", parsed.OriginalHtmlBody, "S2", links, false, null, parsed);
+            Assert.Contains("cm_link=T1&cm_destination=https://one.example/a", html);
+
             HtmlBodyDataObject plain = RedemptionUtils.ParseHtmlBody2("<html><body><p>No links</p></body></html>", "http://127.0.0.1:5080/");
             Assert.Empty(plain.Hyperlinks);
             Assert.Contains("<p>No links</p>", plain.OriginalHtmlBody);

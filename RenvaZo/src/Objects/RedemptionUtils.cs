@@ -139,8 +139,8 @@ namespace RenvaZo.Objects
 
                     // The collected list has one entry per anchor that ConvertHtmlLinks2 will
                     // later rewrite, in the same order, so the server's link list can be matched
-                    // by position. Both skip rules use the same apiURL here, while the later
-                    // conversion may pass a separate custom URL.
+                    // by position. Both skip rules use the same apiURL here, as they do in the
+                    // later conversion, which knows a separate custom URL only as tracker host.
                     bodyUpdater.OriginalHtmlBody =
                         ScanAnchors(
                             apiURL, 
@@ -942,7 +942,7 @@ namespace RenvaZo.Objects
                 hrefCount = 0;
 
                 string strAnchorsProcessed = ScanAnchors(
-                    apiURL, customApiURL, modifiedHtmlBody,
+                    apiURL, apiURL, modifiedHtmlBody,
                     null, oldUrl =>
                     {
                         // If the server sent fewer links than there are anchors, this throws on
