@@ -3,35 +3,11 @@ using System;
 namespace RenvaZo.Objects
 {
     /// <summary>
-    /// Each constructor fills only one of TemplateId or template; the other stays 0 or null.
-    /// Subject and Body are never set here.
+    /// No constructor fills Subject, Body or template; they stay null unless a handler sets them.
     /// </summary>
-    public class DMMControlMailMergeEventArgs : EventArgs
+    public partial class DMMControlMailMergeEventArgs : EventArgs
     {
-        #region Constructor
-
-        /// <summary>
-        /// Initializes a new instance of the <see cref="DMMControlMailMergeEventArgs"/> class.
-        /// </summary>
-        /// <param name="templateId">Template id.</param>
-        public DMMControlMailMergeEventArgs(int templateId)
-        {
-            this.TemplateId = templateId;
-        }
-
-        /// <summary>
-        /// TemplateId stays 0 with this constructor; read the id from t instead.
-        /// </summary>
-        public DMMControlMailMergeEventArgs(Template t)
-        {
-            this.template = t;
-        }
-
-        #endregion
-
         #region Accessors and Mutators
-
-        public int TemplateId { get; set; }
 
         public string Subject { get; set; }
 

@@ -6,7 +6,7 @@ namespace RenvaZo.Objects
     /// One args type serves several merge-control events; each constructor fills only the members
     /// for its event, and the rest stay null or 0.
     /// </summary>
-    public class DMMControlMailMergeEventArgs : EventArgs
+    public partial class DMMControlMailMergeEventArgs : EventArgs
     {
         public DMMControlMailMergeEventArgs()
         {
