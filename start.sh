@@ -7,6 +7,7 @@ cd "$(dirname "$0")"
 ./build.sh
 
 export MONO_IOMAP=all   # the add-in builds its settings paths with backslashes
+export LD_LIBRARY_PATH="$PWD/stubs/ole32/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 export XDG_CONFIG_HOME="${PRIVORIA_CONFIG_HOME:-$PWD/.run/config}"
 mkdir -p "$XDG_CONFIG_HOME/PrivoRia"
 settings="$XDG_CONFIG_HOME/PrivoRia/CMSettings.xml"

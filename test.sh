@@ -6,6 +6,7 @@ cd "$(dirname "$0")"
 RUNNER=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 export XDG_CONFIG_HOME=$(mktemp -d)
 export MONO_IOMAP=all
+export LD_LIBRARY_PATH="$PWD/stubs/ole32/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 # Mono's file dialogs start on the desktop folder and stop at a message box when it is missing.
 export XDG_DESKTOP_DIR="$XDG_CONFIG_HOME/Desktop"
 mkdir -p "$XDG_DESKTOP_DIR"
